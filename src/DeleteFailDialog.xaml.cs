@@ -4,8 +4,6 @@ using Evvinor.UI.Dialogs;
 using Evvinor.Common.Util;
 using Evvinor.Locale.Resources;
 using Evvinor.Interface.MainUI;
-using Evvinor.Locale;
-using Evvinor.UI.Parts;
 
 namespace Evvinor.Plugin.DeviceCommonLib
 {

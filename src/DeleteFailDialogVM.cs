@@ -4,7 +4,6 @@ using System.Windows;using Evvinor.Interface.Multimedia;
 using System.Windows.Input;
 using Evvinor.Interface.MainUI;
 using Evvinor.UI.Dialogs;
-using Evvinor.UI.Parts;
 using Evvinor.Locale.Resources;
 using Evvinor.Interface.Util;
 using Evvinor.Interface.Framework;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Evvinor.UI.Dialogs;
 
 using Evvinor.Locale.Resources;
-using Evvinor.Common.ContentMediaInfo;
 
 namespace Evvinor.Plugin.DeviceCommonLib
 {
