@@ -5,7 +5,6 @@ using Evvinor.Interface.MainUI;
 using Evvinor.Interface.Device;
 using Evvinor.Common.Util;
 using System.Data;
-using Evvinor.Common.Multimedia;
 using Evvinor.MVVM;
 using GongSolutions.Wpf.DragDrop;
 using System.Windows.Data;
@@ -13,19 +12,8 @@ using System.Windows.Controls;
 using Evvinor.Interface.Util;
 using System.Windows;
 using Evvinor.Locale.Resources;
-using Evvinor.Plugin.DeviceCommonLib.Views;
-using Evvinor.UI.Parts;
 using System.Windows.Threading;
-using Evvinor.DeviceMgr.DataProvider;
-using Evvinor.DeviceMgr.DataProvider.Multimedia;
-using Evvinor.Common.DeviceServiceLib.Interface;
-using Evvinor.DeviceMgr.DataProvider.PIM;
-using Evvinor.Interface.MainUI.Pages;
-using Evvinor.Common.Log;
 using System.Reflection.Emit;
-using Evvinor.UI.Converter;
-using Evvinor.Platform.Cooperation.Common;
-using Evvinor.UI.Adorners;
 
 namespace Evvinor.Plugin.DeviceCommonLib
 {

@@ -323,7 +323,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
 			if(this.Plugin.IsDispose) return null;
 
 			EBookMetadata meta = null;
-			if(ConMode == ConnectionMode.Internal_MDM && Plugin.PluginHost.FileFormatManager.RetrieveFileMediaType(strFilePath) == (int)EMediaType.ePub)
+			if(ConMode == ConnectionMode.Internal_MDM && Plugin.PluginHost.FileFormatManager.RetrieveFileMediaType(strFilePath) == EMediaType.ePub)
 			{
 				// In Internal_MDM mode an ePub is read from an unpacked folder beside the file,
 				// named "." plus the file name without extension. For example, "\\b\\x.epub"
@@ -745,11 +745,11 @@ namespace Evvinor.Plugin.DeviceCommonLib
 		{
 			get
 			{
-				return am;
+				return selectedPlaylist;
 			}
 			set
 			{
-				am = value;
+				selectedPlaylist = value;
 			}
 		}
 		public virtual void InitPluginContextMenu()

@@ -7,11 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using Evvinor.Common.Util;
 using Evvinor.Interface.Device;
 using Evvinor.Interface.Framework;
-using Evvinor.Interface.Log;
 using Evvinor.Interface.MainUI;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Util;
@@ -490,12 +488,12 @@ namespace Evvinor.Plugin.DeviceCommonLib
         {
             get
             {
-                return an;
+                return _connectionMode;
             }
 
             set
             {
-                an = value;
+                _connectionMode = value;
             }
         }
 
@@ -503,12 +501,12 @@ namespace Evvinor.Plugin.DeviceCommonLib
         {
             get
             {
-                return ao;
+                return _deviceType;
             }
 
             set
             {
-                ao = value;
+                _deviceType = value;
             }
         }
 

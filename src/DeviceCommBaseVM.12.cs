@@ -23,7 +23,6 @@ using Evvinor.MVVM;
 using Evvinor.UI.Controls;
 using Evvinor.UI.Dialogs;
 using GongSolutions.Wpf.DragDrop;
-using Evvinor.Common.DeviceServiceLib.Interface;
 
 namespace Evvinor.Plugin.DeviceCommonLib
 {
@@ -833,11 +832,6 @@ namespace Evvinor.Plugin.DeviceCommonLib
             {
                 THNRLogger.Log(e.Message);
             }
-        }
-
-        private static string EscapeFilterValue(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
 
         private void BindingTable(string FullPath, bool IsPUOID)

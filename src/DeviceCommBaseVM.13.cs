@@ -5,29 +5,17 @@ using System.Data;
 using System.IO;
 using System.Resources;
 using System.Windows;
-using DeviceCommonLib;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
-using Evvinor.Common.ClassUtil;
 using Evvinor.Common.Util;
-using Evvinor.Interface;
 using Evvinor.Interface.Device;
-using Evvinor.Interface.Device.Device.SiWrapper;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.MainUI;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Multimedia.Podcast;
 using Evvinor.Interface.Util;
-using Evvinor.Interface.Util.Extension;
 using Evvinor.Locale.Resources;
 using Evvinor.MVVM;
-using Evvinor.Plugin.DeviceConfiguration;
-using Evvinor.UI;
 using Evvinor.UI.Controls;
-using Evvinor.UI.Controls.FolderBrowser;
-using Evvinor.UI.Utility;
-using Evvinor.UI.ViewModel;
-using Evvinor.UI.Views;
 
 
 namespace Evvinor.Plugin.DeviceCommonLib
@@ -478,9 +466,9 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                                                                        // uses UseViewEMemoryType.ToString() here, while
                                                                                        // Drop looks items up with the "in" and "out_add1"
                                                                                        // keys.
-                                                                                       if (curPlaylistItemMgr.Name !=
+                                                                                       if (curPlaylistItemMgr.PlaylistName !=
                                                                                                 RESID.MNU_Music_AllMusics &&
-                                                                                                curPlaylistItemMgr.Name !=
+                                                                                                curPlaylistItemMgr.PlaylistName !=
                                                                                                 RESID.MNU_Video_AllVideo)
                                                                                            Plugin.InvokeAST(
                                                                                                RemovePlayListItem, row,

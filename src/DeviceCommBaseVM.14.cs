@@ -154,7 +154,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                         arrTempDropFiles = new string[testCol.Count];
                         testCol.CopyTo(arrTempDropFiles, 0);
 
-                        _arrDropFiles = CheckVellavanFeaturePhoneMusicTransfer(arrTempDropFiles);
+                        _arrDropFiles = CheckSktFeaturePhoneMusicTransfer(arrTempDropFiles);
 
                         // The ringtone view transfers straight to the ringtone location without
                         // going through the memory menu.
@@ -362,7 +362,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                         IsDeviceToDeviceDrop = true;
                         string[] tempDropFile = new string[dragData.GetFileDropList().Count];
                         dragData.GetFileDropList().CopyTo(tempDropFile, 0);
-                        _arrDropFiles = CheckVellavanFeaturePhoneMusicTransfer(tempDropFile);
+                        _arrDropFiles = CheckSktFeaturePhoneMusicTransfer(tempDropFile);
                         if (MyContentsType == EContentsType.Ringtone)   // ringtone(single file)
                         {
                             GetDeviceInformationForRingtone();
@@ -674,11 +674,11 @@ namespace Evvinor.Plugin.DeviceCommonLib
         {
             get
             {
-                return ap;
+                return _managerType;
             }
             set
             {
-                ap = value;
+                _managerType = value;
             }
         }
 
@@ -747,11 +747,11 @@ namespace Evvinor.Plugin.DeviceCommonLib
     {
       get
       {
-        return aq;
+        return currentDropAction;
       }
       set
       {
-        aq = value;
+        currentDropAction = value;
       }
     }
 
@@ -759,11 +759,11 @@ namespace Evvinor.Plugin.DeviceCommonLib
     {
       get
       {
-        return ar;
+        return currentDropData;
       }
       set
       {
-        ar = value;
+        currentDropData = value;
       }
     }
   }

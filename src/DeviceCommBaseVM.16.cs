@@ -9,7 +9,6 @@ using System.Windows;
 using GongSolutions.Wpf.DragDrop;
 using Evvinor.Interface.Device;
 using Evvinor.Interface.Framework;
-using Evvinor.Interface.Link;
 using Evvinor.Interface.MainUI;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Locale.Resources;
@@ -67,24 +66,6 @@ namespace Evvinor.Plugin.DeviceCommonLib
             }
             return filePathList.ToArray();
 
-        }
-
-        /// <summary>
-        /// Escapes a value for a DataTable.Select LIKE filter. '[', ']', '*' and '%' are wrapped in
-        /// brackets so they match literally, and a single quote is doubled so it cannot end the
-        /// string literal. For example, "a[1]'s%" becomes "a[[]1[]]''s[%]". A null value yields an
-        /// empty string.
-        /// </summary>
-        private static string EscapeLikeValue(string value)
-        {
-            StringBuilder escaped = new StringBuilder();
-            foreach (char ch in value ?? string.Empty)
-            {
-                if (ch == '[' || ch == ']' || ch == '*' || ch == '%') escaped.Append('[').Append(ch).Append(']');
-                else if (ch == '\'') escaped.Append("''");
-                else escaped.Append(ch);
-            }
-            return escaped.ToString();
         }
 
         public void BATExportTest(string[] fileList, string folder, EMediaType type)

@@ -12,42 +12,19 @@ using System.Windows.Threading;
 
 using Evvinor.MVVM;
 
-using Evvinor.Plugin.DeviceCommonLib.Control;
-using Evvinor.Plugin.DeviceCommonLib.Audio;
-using Evvinor.Plugin.DeviceCommonLib.UserContolMessageBox;
-using Evvinor.Plugin.DeviceCommonLib.Detail;
-using Evvinor.Plugin.DeviceCommonLib.FolderView;
-using Evvinor.Plugin.DeviceCommonLib.MemorySelect;
-using Evvinor.Plugin.DeviceCommonLib.PlaylistMerge;
-using Evvinor.Plugin.DeviceCommonLib.PlaylistSearch;
 
-using Evvinor.Interface.ApplicationExecute;
 using Evvinor.Interface.Device;
 using Evvinor.Interface.DeviceDataService;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.MainUI;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Multimedia.Metadata;
-using Evvinor.Interface.MultimediaDialog;
-using Evvinor.Interface.Resources;
 using Evvinor.Interface.Sync;
-using Evvinor.Interface.Setup;
-using Evvinor.Interface.Trace;
 using Evvinor.Interface.Util;
-using Evvinor.Interface.DeviceManagerService;
 
-using Evvinor.Common.BlockControl;
-using Evvinor.Common.DeviceServiceLib.Service;
-using Evvinor.Common.DeviceServiceLib.Interface;
-using Evvinor.Common.QueryRunner;
-using Evvinor.Common.Result;
-using Evvinor.Common.SMLod;
-using Evvinor.Common.StringValidation;
-using Evvinor.Common.TaskCancelableControl;
 using Evvinor.Common.Util;
 
 using GongSolutions.Wpf.DragDrop;
-using Evvinor.Interface.DeviceManagerService.History;
 
 namespace Evvinor.Plugin.DeviceCommonLib
 {

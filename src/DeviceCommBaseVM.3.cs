@@ -7,40 +7,28 @@ using Evvinor.Interface.Device;
 using System.Data;
 using System.IO;
 using Evvinor.Interface.Util;
-using Evvinor.Interface.Resources;
-using Evvinor.Interface.DataProcess;
 using Evvinor.Locale.Resources;
 
-using Evvinor.UI.Converters;
 
 using System.Windows;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.MainUI;
 using Evvinor.UI.Controls;
-using Evvinor.Interface.Player;
 using Evvinor.UI.Dialogs;
 using System.Windows.Controls;
 using System.Threading;
-using Evvinor.UI.EvvinorCommonFunctions;
 using System.Windows.Threading;
 
 using System.Windows.Data;
 using System.Timers;
-using Evvinor.Interface;
 
-using Evvinor.Common.DeviceServiceLibInterface.Share.DeviceInfo;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
-using Evvinor.UI.Util.DragAndDrop;
 
 using System.Windows.Controls.Primitives;
-using Evvinor.UI.Localization;
 
 
 using Evvinor.Interface.Multimedia.Metadata;
-using Evvinor.Interface.Multimedia.Metadata.Tag;
 
-using Evvinor.Interface.Device.MTPDeviceInterfaces;
 
 using System.Collections.Concurrent;
 

@@ -13,9 +13,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml;
 using GongSolutions.Wpf.DragDrop;
-using Evvinor.Common.DeviceServiceLib.Interface;
 using Evvinor.Common.Util;
-using Evvinor.Interface.Database;
 using Evvinor.Interface.DeviceDataService;
 using Evvinor.Interface.Device;
 using Evvinor.Interface.Framework;
@@ -919,8 +917,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
         private int CurSelectedItems
         {
-            get { return aj; }
-            set { aj = value; }
+            get { return CurrentIndex; }
+            set { CurrentIndex = value; }
         }
 
         public bool DelFilesCommand_CanExecute(object sender)

@@ -286,8 +286,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
         private string _deleteFileTargetPlaylistName
         {
-            get { return ak; }
-            set { ak = value; }
+            get { return currentMenifestPath; }
+            set { currentMenifestPath = value; }
         }
 
         #endregion

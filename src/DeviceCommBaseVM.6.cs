@@ -11,8 +11,6 @@ using Evvinor.MVVM;
 using Evvinor.Interface.Framework;
 
 using Evvinor.Interface.Device;
-using Evvinor.Interface.ADB;
-using Evvinor.Locale;
 using Evvinor.Locale.Resources;
 using System.Data;
 using System.Data.OleDb;
@@ -23,7 +21,6 @@ using System.Diagnostics;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Multimedia.Metadata;
 using Evvinor.Common.Util;
-using LayoutAnimationSample;
 using Evvinor.Interface.MainUI;
 
 

@@ -1,18 +1,11 @@
 using GongSolutions.Wpf.DragDrop;
-using Evvinor.Common;
 using Evvinor.Common.Util;
-using Evvinor.Interface;
 using Evvinor.Interface.Device;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.MainUI;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Util;
 using Evvinor.MVVM;
-using Evvinor.Plugin.DeviceCommonLib.UI;
-using Evvinor.Plugin.DeviceCommonLib.UI.DragAndDrop;
-using Evvinor.UI.CommandHandle;
-using Evvinor.UI.HostFrame.MainUI.ViewModel;
-using Evvinor.UI.ProgressDialog;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -29,8 +22,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
         #region ContextMenu-Managed for Drag&Drop
         private ContextMenu Memorymenu
         {
-            get { return al; }
-            set { al = value; }
+            get { return _contextMenu; }
+            set { _contextMenu = value; }
         }
 
         /// <summary>

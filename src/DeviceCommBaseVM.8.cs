@@ -10,7 +10,6 @@ using System.ComponentModel;
 using GongSolutions.Wpf.DragDrop;
 using Evvinor.MVVM;
 
-using Evvinor.Interface.Controls.WPF;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.MainUI;
 using Evvinor.Interface.Multimedia;

@@ -16,7 +16,6 @@ using System.IO;
 using Microsoft.Win32.SafeHandles;
 using System.Xml.Linq;
 using Evvinor.Interface.Framework;
-using Evvinor.Locale;
 
 namespace Evvinor.Plugin.DeviceCommonLib
 {

@@ -1,8 +1,5 @@
 using GongSolutions.Wpf.DragDrop;
-using Evvinor.Common.DeviceServiceLib.Interface;
 using Evvinor.Common.Util;
-using Evvinor.Common.Util.Logging;
-using Evvinor.Interface;
 using Evvinor.Interface.Device;
 using Evvinor.Interface.DeviceDataService;
 using Evvinor.Interface.Framework;
@@ -12,9 +9,7 @@ using Evvinor.Interface.Multimedia.Metadata;
 using Evvinor.Interface.Util;
 using Evvinor.Locale.Resources;
 using Evvinor.MVVM;
-using Evvinor.UI;
 using Evvinor.UI.Controls;
-using Evvinor.UI.MessageBoxs;
 using Microsoft.Win32;
 using System;
 using System.Collections;
@@ -753,6 +748,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
         ConnectionMode _connectionMode = ConnectionMode.None;
         DeviceType _deviceType = DeviceType.None;
         protected DevicePluginBase Plugin { get; set; }
+        protected PluginHost PluginHost { get { return Plugin.PluginHost; } }
 
 
         #region ManagerType
