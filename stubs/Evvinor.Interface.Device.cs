@@ -1,11 +1,217 @@
 // Stand-in for the device: the types of Evvinor.Interface.Device that the host program's device
-// service hands to a plugin. Plain: properties hold what is set.
+// service hands to a plugin, and a plain phone that keeps its files and playlists in memory and
+// answers each request through its callback. It is not the real device service.
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Evvinor.Interface.DeviceDataService;
+using Evvinor.Interface.Framework;
 using Evvinor.Interface.MainUI;
+using Evvinor.Interface.Multimedia;
 
 namespace Evvinor.Interface.Device
 {
     public delegate object BeginFuncDelegate(string filePath);
+
+    public delegate bool ExecCallback(CallbackInfo info);
+
+    public delegate bool CallbackDelegate(CallbackInfo info);
+
+    /// <summary>
+    /// The state a device callback reports. Spellings of one kind share one value where one flow
+    /// reports a value under one spelling and tests it under another: a listed item
+    /// (Listing, ListUpdate, Progress...), a removed item (Succeeded, ListingDel...), an added file
+    /// (AddedItem, CREATE_FILE) and the end of a transfer or delete (Complete, COMPLETED, RESULT).
+    /// </summary>
+    public enum CallStatus
+    {
+        CallStatusNull,
+        NotInit,
+        Start,
+        Started = Start,
+        Listing,
+        ListUpdate = Listing,
+        Progress = Listing,
+        Progressing = Listing,
+        InProgress = Listing,
+        ListingEnd,
+        ListingDel,
+        Succeeded = ListingDel,
+        Success = ListingDel,
+        Successful = ListingDel,
+        AddedItem,
+        CREATE_FILE = AddedItem,
+        Create,
+        InitPlayList,
+        Rename,
+        PlayListChanged,
+        Delete,
+        DELETE = Delete,
+        DeleteItem,
+        Complete,
+        COMPLETED = Complete,
+        Completed = Complete,
+        RESULT = Complete,
+        Finished,
+        End,
+        MODE_FINISHED,
+        TransferBegin,
+        TransferEnd,
+        Cancel,
+        TransferCancel = Cancel,
+        ERROR,
+        ErrorOccured = ERROR
+    }
+
+    /// <summary>
+    /// The error a device callback reports; every spelling of "no error" is one value.
+    /// </summary>
+    public enum CallError
+    {
+        None,
+        NONE = None,
+        Success = None,
+        SUCCESS = None,
+        PhoneSuccess = None,
+        DRM,
+        DRMFILE = DRM,
+        FILE_NOT_FOUND,
+        OUTOFSPACE,
+        SomeItemsNotExist
+    }
+
+    public enum EMemoryType
+    {
+        Whole,
+        Internal,
+        External_Add1,
+        Internal_Add2,
+        Internal_Add3
+    }
+
+    public enum ConnectionMode
+    {
+        None, AccessoryNSAProtocol, Both_EVVINOR_Mode, CONNECTION_MODE_IP_OVER_USB, CONNECTION_MODE_MTP,
+        CONNECTION_MODE_USB_MSC, CONNECTION_MODE_WIFI, D2DWiFi, Detection, GWADConnection, Internal_Browser,
+        Internal_MDM, Iokit, LocalContents, LocalPC, MSC, MSC_REAL, MS_MODE, MTP, MTP_MODE, MassStorage,
+        Mobile_MSC_Connection, Modem_Mode, NOT_CONNECT, Obex, Odin, Offline, PCPUSH, PC_MODE, PC_Sync,
+        PMP_USB_MSC_Connection, Serial, Storage, UNKNOWN, USB, USBConnection, USB_OTGConnection, VDLNASERVER,
+        WIFI, WLAN, WPD, WindowsMobile, WirelessConnection
+    }
+
+    public enum DeviceType { None, Phone, EVVINOR_CONN_WIFI }
+
+    public enum VolumeInfo { FixedVolume, Volume, Primary, Secondary }
+
+    public enum DeviceOperation { IS_TASKING, GetMetaData, Get, ReceiveOperation, Sync }
+
+    public enum EventMode { OnDelObject, OnFileChanged, OnNewObject, OnUpdated, OnPlaylistTargetDeleted, Insert }
+
+    public enum DeviceConnectMode { USB, MS, MTP, Wifi }
+
+    public enum DeviceConnectionErrorCode { DeviceRemove }
+
+    public enum useSyncBox { TRUE, FALSE }
+
+    public enum receiveMetaUI { TRUE, FALSE }
+
+    public enum CompareDuplicateCache { PUOID }
+
+    public enum EFileType { Photo }
+
+    public enum PrivacyLockType { FilesBy }
+
+    public enum LockResponseInfo { Ok }
+
+    public enum BATErrorCode
+    {
+        NONE, SUCCESS, Success, ERROR_OK, Fail, ERROR_FAIL, DELETE_FAIL, CancelOfFileTransfer, NoFileExists,
+        NotSupportedTest, PlaylistNotExist, RemoveDeviceDuringBAT, USER_SCENARIO_CANCEL_REQUESTED_BY_USER
+    }
+
+    public enum BATAction { PLAYLIST_ADD_TO_PLAYLIST_ALL, PLAYLIST_CREATE, PLAYLIST_DELETE, PLAYLIST_DELETE_ALL }
+
+    /// <summary>
+    /// A file (or folder) on the device.
+    /// </summary>
+    public class FileInfo_
+    {
+        public IDeviceConnectionInfo ConInfo { get; set; }
+        public string Path { get; set; }
+        public string PUOID { get; set; }
+        public ulong Size { get; set; }
+        public DateTime CreatedTime { get; set; }
+        public DateTime ModifiedTime { get; set; }
+        /// <summary>
+        /// The file this one was copied from, on the PC or on the device; null for a file made on
+        /// the device.
+        /// </summary>
+        public string SourcePath { get; set; }
+        public bool IsDirectory { get; set; }
+    }
+
+    /// <summary>
+    /// A device file named by its connection and path, for a transfer to the PC.
+    /// </summary>
+    public class DevFileInfo
+    {
+        public IDeviceConnectionInfo conInfo { get; set; }
+        public string devicePath { get; set; }
+    }
+
+    /// <summary>
+    /// What a device callback reports: its status and error, the file it is about, and a message.
+    /// </summary>
+    public class CallbackInfo
+    {
+        public CallbackInfo(CallError error, CallStatus status, string errorMessage, int current, int total, FileInfo_ fileInfo)
+        {
+            Error = error;
+            Status = status;
+            ErrorMessage = errorMessage;
+            Current = current;
+            Total = total;
+            FileInfo = fileInfo;
+            ConInfo = fileInfo == null ? null : fileInfo.ConInfo;
+        }
+
+        public CallError Error { get; set; }
+        public CallStatus Status { get; set; }
+        public string ErrorMessage { get; set; }
+        public int Current { get; set; }
+        public int Total { get; set; }
+        public FileInfo_ FileInfo { get; set; }
+        public IDeviceConnectionInfo ConInfo { get; set; }
+        public ITaskProvider Provider { get; set; }
+        public object MetaDataInfo { get; set; }
+    }
+
+    public class DeviceConnectionEventArgs : EventArgs
+    {
+        public DeviceConnectionErrorCode ErrorCode { get; set; }
+    }
+
+    public class FileServiceEventArgs : EventArgs
+    {
+        public EventMode EventMode { get; set; }
+        public FileInfo_ FileInfo { get; set; }
+    }
+
+    public class PlayListEventArgs : EventArgs
+    {
+        public string PlaylistPath { get; set; }
+        public string PlaylistName { get; set; }
+    }
+
+    public class PlayListItemEventArgs : EventArgs
+    {
+        /// <summary>
+        /// The name of the playlist the item went into.
+        /// </summary>
+        public string ItemName { get; set; }
+        public string ItemPath { get; set; }
+    }
 
     /// <summary>
     /// A job run against a device.
@@ -50,5 +256,760 @@ namespace Evvinor.Interface.Device
     /// </summary>
     public interface IDeviceConnectionInfo
     {
+        PhoneDevice Parent { get; }
+        string Drive { get; }
+        string HardwareID { get; }
+        int HardwareIndex { get; }
+        ConnectionMode ConnectionMode { get; }
+        bool CanBeBrowsed { get; }
+        VolumeInfo VolumeInfo { get; }
+        string DisplayVolumeName { get; }
+        event EventHandler<DeviceConnectionEventArgs> OpenStateEvent;
+        string GetDeviceDBProperty(string name);
+        string GetPathName();
+    }
+
+    /// <summary>
+    /// Stand-in connection: one memory of the stand-in phone, with its size.
+    /// </summary>
+    public class DeviceConnection : IDeviceConnectionInfo
+    {
+        private readonly Dictionary<string, string> _dbProperties = new Dictionary<string, string>();
+
+        public DeviceConnection(PhoneDevice parent, VolumeInfo volume, string drive, ConnectionMode mode, long totalSize)
+        {
+            Parent = parent;
+            VolumeInfo = volume;
+            Drive = drive;
+            ConnectionMode = mode;
+            TotalSize = totalSize;
+            CanBeBrowsed = true;
+            HardwareID = parent.DisplayName + drive;
+            DisplayVolumeName = volume.ToString();
+        }
+
+        public PhoneDevice Parent { get; private set; }
+        public string Drive { get; private set; }
+        public string HardwareID { get; private set; }
+        public int HardwareIndex { get; set; }
+        public ConnectionMode ConnectionMode { get; private set; }
+        public bool CanBeBrowsed { get; set; }
+        public VolumeInfo VolumeInfo { get; private set; }
+        public string DisplayVolumeName { get; set; }
+        public long TotalSize { get; private set; }
+
+        public event EventHandler<DeviceConnectionEventArgs> OpenStateEvent;
+
+        public string GetDeviceDBProperty(string name)
+        {
+            string value;
+            return _dbProperties.TryGetValue(name, out value) ? value : null;
+        }
+
+        public void SetDeviceDBProperty(string name, string value)
+        {
+            _dbProperties[name] = value;
+        }
+
+        public string GetPathName()
+        {
+            return Drive;
+        }
+
+        /// <summary>
+        /// Tells the listeners that this memory was taken out.
+        /// </summary>
+        public void Remove()
+        {
+            CanBeBrowsed = false;
+            if (OpenStateEvent != null)
+            {
+                OpenStateEvent(this, new DeviceConnectionEventArgs { ErrorCode = DeviceConnectionErrorCode.DeviceRemove });
+            }
+        }
+    }
+
+    public class PhoneInfoHelper
+    {
+        public System.Collections.IList PhoneInfoElements { get; set; }
+    }
+
+    public class VideoInfo
+    {
+        public bool isForceConvert { get; set; }
+    }
+
+    /// <summary>
+    /// Stand-in phone: its connections (memories), its profile, and the operations under way.
+    /// </summary>
+    public class PhoneDevice
+    {
+        private readonly Dictionary<string, string> _modelProperties = new Dictionary<string, string>();
+
+        public PhoneDevice(string displayName)
+        {
+            DisplayName = displayName;
+            Type = DeviceType.Phone;
+            Operator = string.Empty;
+            DCAProgID = string.Empty;
+            ModelName = displayName;
+            IMEI = string.Empty;
+            DeviceConnectionMode = DeviceConnectMode.USB;
+            DeviceConnectionList = new List<IDeviceConnectionInfo>();
+            PhoneInfoHelper = new PhoneInfoHelper { PhoneInfoElements = new List<object>() };
+            VideoInfo = new VideoInfo();
+            WorkingOperations = new HashSet<DeviceOperation>();
+        }
+
+        public string DisplayName { get; set; }
+        public string ModelName { get; set; }
+        public string Operator { get; set; }
+        public string DCAProgID { get; set; }
+        public string IMEI { get; set; }
+        public DeviceType Type { get; set; }
+        public DeviceConnectMode DeviceConnectionMode { get; set; }
+        public List<IDeviceConnectionInfo> DeviceConnectionList { get; private set; }
+        public PhoneInfoHelper PhoneInfoHelper { get; set; }
+        public VideoInfo VideoInfo { get; set; }
+        /// <summary>
+        /// The operations under way on the device.
+        /// </summary>
+        public HashSet<DeviceOperation> WorkingOperations { get; private set; }
+
+        public event EventHandler AddableConnectionEvent;
+
+        public DeviceConnection AddConnection(VolumeInfo volume, string drive, ConnectionMode mode, long totalSize)
+        {
+            DeviceConnection connection = new DeviceConnection(this, volume, drive, mode, totalSize);
+            DeviceConnectionList.Add(connection);
+            if (AddableConnectionEvent != null)
+            {
+                AddableConnectionEvent(this, EventArgs.Empty);
+            }
+            return connection;
+        }
+
+        public bool CheckWorking(DeviceOperation operation)
+        {
+            return WorkingOperations.Contains(operation);
+        }
+
+        public bool IsUsedPhoneinfo()
+        {
+            return PhoneInfoHelper.PhoneInfoElements.Count > 0;
+        }
+
+        public string GetModelDBProperty(string name)
+        {
+            string value;
+            return _modelProperties.TryGetValue(name, out value) ? value : null;
+        }
+
+        public void SetModelDBProperty(string name, string value)
+        {
+            _modelProperties[name] = value;
+        }
+
+        public string GetPropertyValueFromProfile(string name, int index)
+        {
+            return GetModelDBProperty(name + index);
+        }
+
+        public void GetThumbnailFile(string path, int size, string targetPath, CallbackDelegate callback, EFileType type)
+        {
+            callback(new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.TransferEnd, path, 0, 0, null));
+        }
+    }
+
+    /// <summary>
+    /// Stand-in device service of one phone: keeps the phone's files and playlists in memory and
+    /// answers each request through its callback, with the statuses its callers test for. A file
+    /// sent from the PC keeps that PC file as its SourcePath; a file saved to the PC copies it.
+    /// </summary>
+    public class DeviceHelper
+    {
+        private const string PuoidPrefix = "[PUOID]";
+        private readonly List<FileInfo_> _files = new List<FileInfo_>();
+        private readonly Dictionary<string, List<string>> _playlists = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+        private readonly HashSet<string> _cache = new HashSet<string>();
+        private readonly Dictionary<Type, object> _dataServices = new Dictionary<Type, object>();
+        private int _nextPuoid = 1;
+
+        public DeviceHelper(PhoneDevice device)
+        {
+            Device = device;
+            DeviceName = device.DisplayName;
+            SupportedApps = new HashSet<DeviceServiceEnum>();
+        }
+
+        public PhoneDevice Device { get; private set; }
+        public string DeviceName { get; set; }
+        public bool IsListingProgressed { get; set; }
+        public HashSet<DeviceServiceEnum> SupportedApps { get; private set; }
+        /// <summary>
+        /// The folder into which files sent to the device go, "\" by default.
+        /// </summary>
+        public string DefaultFolder { get; set; }
+
+        public event EventHandler<FileServiceEventArgs> FileEvent;
+        public event EventHandler<PlayListEventArgs> CreatePlayListEvent;
+        public event EventHandler<PlayListItemEventArgs> InsertPlayListItemEvent;
+
+        public IEnumerable<FileInfo_> Files
+        {
+            get { return _files; }
+        }
+
+        #region Files
+
+        /// <summary>
+        /// Puts a file on the device, as if it were made there.
+        /// </summary>
+        public FileInfo_ AddFile(IDeviceConnectionInfo conInfo, string path, ulong size)
+        {
+            FileInfo_ file = new FileInfo_
+            {
+                ConInfo = conInfo,
+                Path = path,
+                Size = size,
+                PUOID = (_nextPuoid++).ToString(),
+                CreatedTime = DateTime.Now,
+                ModifiedTime = DateTime.Now
+            };
+            _files.Add(file);
+            RaiseFileEvent(EventMode.OnNewObject, file);
+            return file;
+        }
+
+        /// <summary>
+        /// The file at that path on that connection; a path may start with "[PUOID]id", which names
+        /// the file by its object ID.
+        /// </summary>
+        private FileInfo_ FindFile(IDeviceConnectionInfo conInfo, string path)
+        {
+            if (path != null && path.StartsWith(PuoidPrefix))
+            {
+                string id = path.Substring(PuoidPrefix.Length);
+                int end = id.IndexOf('\\');
+                if (end > -1)
+                {
+                    id = id.Substring(0, end);
+                }
+                return _files.FirstOrDefault(f => f.ConInfo == conInfo && f.PUOID == id);
+            }
+            return _files.FirstOrDefault(f => f.ConInfo == conInfo && string.Equals(f.Path, path, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private FileInfo_ FindFile(string path)
+        {
+            return _files.FirstOrDefault(f => string.Equals(f.Path, path, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private void RaiseFileEvent(EventMode mode, FileInfo_ file)
+        {
+            if (FileEvent != null)
+            {
+                FileEvent(this, new FileServiceEventArgs { EventMode = mode, FileInfo = file });
+            }
+        }
+
+        public void ListAllFiles(IDeviceConnectionInfo conInfo, EContentsType contentsType, ExecCallback callback)
+        {
+            ListAllFiles(conInfo, contentsType, callback, true);
+        }
+
+        /// <summary>
+        /// Reports each file of the connection (Listing), then the end of the listing (Complete).
+        /// </summary>
+        public void ListAllFiles(IDeviceConnectionInfo conInfo, EContentsType contentsType, ExecCallback callback, bool fromCache)
+        {
+            IsListingProgressed = true;
+            List<FileInfo_> files = _files.Where(f => f.ConInfo == conInfo).ToList();
+            for (int i = 0; i < files.Count; i++)
+            {
+                callback(new CallbackInfo(CallError.Success, CallStatus.Listing, string.Empty, i + 1, files.Count, files[i]));
+            }
+            IsListingProgressed = false;
+            callback(new CallbackInfo(CallError.Success, CallStatus.Complete, string.Empty, files.Count, files.Count, null));
+        }
+
+        /// <summary>
+        /// Deletes one file and reports DELETE, or FILE_NOT_FOUND; then RESULT.
+        /// </summary>
+        public void Delete(IDeviceConnectionInfo conInfo, string path, ExecCallback callback)
+        {
+            FileInfo_ file = RemoveFile(conInfo, path);
+            CallError error = file == null ? CallError.FILE_NOT_FOUND : CallError.NONE;
+            FileInfo_ reported = file ?? new FileInfo_ { ConInfo = conInfo, Path = path };
+            callback(new CallbackInfo(error, CallStatus.DELETE, string.Empty, 1, 1, reported));
+            callback(new CallbackInfo(error, CallStatus.RESULT, string.Empty, 1, 1, reported));
+        }
+
+        /// <summary>
+        /// Deletes one file and reports Succeeded; then Complete, with SomeItemsNotExist where the
+        /// file was not there, carrying the task.
+        /// </summary>
+        public void Delete(IDeviceConnectionInfo conInfo, string path, ITaskProvider provider, ExecCallback callback)
+        {
+            FileInfo_ file = RemoveFile(conInfo, path);
+            if (file != null)
+            {
+                callback(new CallbackInfo(CallError.Success, CallStatus.Succeeded, string.Empty, 1, 1, file) { Provider = provider });
+            }
+            CallError error = file == null ? CallError.SomeItemsNotExist : CallError.Success;
+            FileInfo_ reported = file ?? new FileInfo_ { ConInfo = conInfo, Path = path };
+            callback(new CallbackInfo(error, CallStatus.Complete, string.Empty, 1, 1, reported) { Provider = provider });
+        }
+
+        private FileInfo_ RemoveFile(IDeviceConnectionInfo conInfo, string path)
+        {
+            FileInfo_ file = FindFile(conInfo, path);
+            if (file != null)
+            {
+                _files.Remove(file);
+                foreach (List<string> items in _playlists.Values)
+                {
+                    items.RemoveAll(item => string.Equals(item, file.Path, StringComparison.OrdinalIgnoreCase));
+                }
+                RaiseFileEvent(EventMode.OnDelObject, file);
+            }
+            return file;
+        }
+
+        public void RenameDeviceFile(IDeviceConnectionInfo conInfo, string path, string newName, ExecCallback callback)
+        {
+            string newPath = Path.Combine(Path.GetDirectoryName(path) ?? string.Empty, newName);
+            string oldName = Path.GetFileNameWithoutExtension(path);
+            List<string> items;
+            if (_playlists.TryGetValue(oldName, out items))
+            {
+                if (string.IsNullOrEmpty(Path.GetExtension(newPath)))
+                {
+                    newPath += Path.GetExtension(path);
+                }
+                _playlists.Remove(oldName);
+                _playlists[Path.GetFileNameWithoutExtension(newPath)] = items;
+                callback(new CallbackInfo(CallError.None, CallStatus.Rename, string.Empty, 1, 1, new FileInfo_ { ConInfo = conInfo, Path = newPath }));
+                return;
+            }
+            FileInfo_ file = FindFile(conInfo, path);
+            if (file == null)
+            {
+                callback(new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.Rename, string.Empty, 0, 0, new FileInfo_ { ConInfo = conInfo, Path = path }));
+                return;
+            }
+            file.Path = newPath;
+            file.ModifiedTime = DateTime.Now;
+            RaiseFileEvent(EventMode.OnFileChanged, file);
+            callback(new CallbackInfo(CallError.None, CallStatus.Rename, string.Empty, 1, 1, file));
+        }
+
+        public bool IsDriveReady(IDeviceConnectionInfo conInfo)
+        {
+            return conInfo != null && conInfo.CanBeBrowsed && Device.DeviceConnectionList.Contains(conInfo);
+        }
+
+        /// <summary>
+        /// The free and the total bytes of the connection's memory.
+        /// </summary>
+        public void GetMemorySize(IDeviceConnectionInfo conInfo, ref long free, ref long total)
+        {
+            DeviceConnection connection = conInfo as DeviceConnection;
+            total = connection == null ? 0 : connection.TotalSize;
+            long used = _files.Where(f => f.ConInfo == conInfo).Sum(f => (long)f.Size);
+            free = Math.Max(0, total - used);
+        }
+
+        public void RefreshDeviceCache()
+        {
+            _cache.Clear();
+        }
+
+        public bool CheckExistCache(FileInfo_ fileInfo)
+        {
+            return _cache.Contains(fileInfo.Path);
+        }
+
+        public void AddCacheFile(FileInfo_ fileInfo)
+        {
+            _cache.Add(fileInfo.Path);
+        }
+
+        public void DeleteCacheFile(FileInfo_ fileInfo, EMediaType mediaType, CompareDuplicateCache compare)
+        {
+            _cache.Remove(fileInfo.Path);
+        }
+
+        #endregion
+
+        #region Transfer
+
+        private string DeviceFolder(string folder)
+        {
+            return string.IsNullOrEmpty(folder) ? (DefaultFolder ?? "\\") : folder;
+        }
+
+        /// <summary>
+        /// Copies a PC file onto the device; null where the PC file is missing or the memory is full.
+        /// </summary>
+        private FileInfo_ ReceiveFile(IDeviceConnectionInfo conInfo, string pcPath, string folder, out CallError error)
+        {
+            error = CallError.SUCCESS;
+            if (!File.Exists(pcPath))
+            {
+                error = CallError.FILE_NOT_FOUND;
+                return null;
+            }
+            long free = 0, total = 0;
+            GetMemorySize(conInfo, ref free, ref total);
+            long size = new FileInfo(pcPath).Length;
+            if (size > free)
+            {
+                error = CallError.OUTOFSPACE;
+                return null;
+            }
+            FileInfo_ file = new FileInfo_
+            {
+                ConInfo = conInfo,
+                Path = Path.Combine(DeviceFolder(folder), Path.GetFileName(pcPath)),
+                Size = (ulong)size,
+                PUOID = (_nextPuoid++).ToString(),
+                SourcePath = pcPath,
+                CreatedTime = DateTime.Now,
+                ModifiedTime = DateTime.Now
+            };
+            _files.RemoveAll(f => f.ConInfo == conInfo && string.Equals(f.Path, file.Path, StringComparison.OrdinalIgnoreCase));
+            _files.Add(file);
+            RaiseFileEvent(EventMode.OnNewObject, file);
+            return file;
+        }
+
+        /// <summary>
+        /// Sends PC files to the device: reports each file (itemStatus, or OUTOFSPACE /
+        /// FILE_NOT_FOUND), adds it to the playlist where one is named, then reports endStatus.
+        /// </summary>
+        private void SendFiles(IDeviceConnectionInfo conInfo, string[] pcPaths, string playlistName, CallStatus itemStatus, CallStatus endStatus, ExecCallback callback)
+        {
+            for (int i = 0; i < pcPaths.Length; i++)
+            {
+                CallError error;
+                FileInfo_ file = ReceiveFile(conInfo, pcPaths[i], null, out error);
+                if (file != null && !string.IsNullOrEmpty(playlistName))
+                {
+                    AddToPlaylist(playlistName, file.Path);
+                }
+                callback(new CallbackInfo(error, itemStatus, string.Empty, i + 1, pcPaths.Length, file ?? new FileInfo_ { ConInfo = conInfo, Path = pcPaths[i] }));
+            }
+            callback(new CallbackInfo(CallError.SUCCESS, endStatus, string.Empty, pcPaths.Length, pcPaths.Length, null));
+        }
+
+        public void TransferToDevice(IDeviceConnectionInfo conInfo, string[] pcPaths, ExecCallback callback, bool showProgress)
+        {
+            SendFiles(conInfo, pcPaths, null, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+        }
+
+        public void TransferToDevice(IDeviceConnectionInfo conInfo, string[] pcPaths, ExecCallback callback, bool showProgress, string playlistName)
+        {
+            SendFiles(conInfo, pcPaths, playlistName, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+        }
+
+        public void TransferToDevice(IDeviceConnectionInfo conInfo, string[] pcPaths, useSyncBox syncBox, receiveMetaUI metaUI, ExecCallback callback)
+        {
+            SendFiles(conInfo, pcPaths, null, CallStatus.InProgress, CallStatus.Completed, callback);
+        }
+
+        public void TransferToDevice2(IDeviceConnectionInfo conInfo, string[] pcPaths, useSyncBox syncBox, ExecCallback callback)
+        {
+            SendFiles(conInfo, pcPaths, null, CallStatus.InProgress, CallStatus.Completed, callback);
+        }
+
+        /// <summary>
+        /// Copies device files from one connection into a folder of another.
+        /// </summary>
+        public void TransferDeviceToDevice(IDeviceConnectionInfo source, string[] paths, IDeviceConnectionInfo target, string folder, ExecCallback callback, bool showProgress)
+        {
+            for (int i = 0; i < paths.Length; i++)
+            {
+                FileInfo_ original = FindFile(source, paths[i]);
+                CallError error = CallError.FILE_NOT_FOUND;
+                FileInfo_ copy = null;
+                if (original != null)
+                {
+                    copy = new FileInfo_
+                    {
+                        ConInfo = target,
+                        Path = Path.Combine(DeviceFolder(folder), Path.GetFileName(original.Path)),
+                        Size = original.Size,
+                        PUOID = (_nextPuoid++).ToString(),
+                        SourcePath = original.SourcePath,
+                        CreatedTime = DateTime.Now,
+                        ModifiedTime = DateTime.Now
+                    };
+                    _files.Add(copy);
+                    RaiseFileEvent(EventMode.OnNewObject, copy);
+                    error = CallError.SUCCESS;
+                }
+                callback(new CallbackInfo(error, CallStatus.AddedItem, string.Empty, i + 1, paths.Length, copy ?? new FileInfo_ { ConInfo = source, Path = paths[i] }));
+            }
+            callback(new CallbackInfo(CallError.SUCCESS, CallStatus.COMPLETED, string.Empty, paths.Length, paths.Length, null));
+        }
+
+        /// <summary>
+        /// Writes a device file into a PC folder: a copy of its source where that is on the PC,
+        /// otherwise an empty file. The report's FileInfo is the PC file, with the device path as
+        /// its SourcePath.
+        /// </summary>
+        private FileInfo_ SaveFile(IDeviceConnectionInfo conInfo, string devicePath, string pcPath)
+        {
+            FileInfo_ file = FindFile(conInfo, devicePath);
+            if (file == null)
+            {
+                return null;
+            }
+            if (Directory.Exists(pcPath))
+            {
+                pcPath = Path.Combine(pcPath, Path.GetFileName(file.Path));
+            }
+            if (!string.IsNullOrEmpty(file.SourcePath) && File.Exists(file.SourcePath))
+            {
+                File.Copy(file.SourcePath, pcPath, true);
+            }
+            else
+            {
+                File.WriteAllBytes(pcPath, new byte[0]);
+            }
+            return new FileInfo_ { ConInfo = conInfo, Path = pcPath, Size = file.Size, PUOID = file.PUOID, SourcePath = file.Path };
+        }
+
+        private void SaveFiles(DevFileInfo[] files, string folder, CallStatus itemStatus, CallStatus endStatus, ExecCallback callback)
+        {
+            for (int i = 0; i < files.Length; i++)
+            {
+                FileInfo_ saved = SaveFile(files[i].conInfo, files[i].devicePath, folder);
+                CallError error = saved == null ? CallError.FILE_NOT_FOUND : CallError.SUCCESS;
+                CallbackInfo info = new CallbackInfo(error, itemStatus, string.Empty, i + 1, files.Length, saved ?? new FileInfo_ { ConInfo = files[i].conInfo, Path = files[i].devicePath });
+                callback(info);
+            }
+            callback(new CallbackInfo(CallError.SUCCESS, endStatus, string.Empty, files.Length, files.Length, null));
+        }
+
+        private static DevFileInfo[] ToDevFiles(IDeviceConnectionInfo conInfo, string[] paths)
+        {
+            return paths.Select(p => new DevFileInfo { conInfo = conInfo, devicePath = p }).ToArray();
+        }
+
+        public void TransferToPC(DevFileInfo[] files, ulong totalSize, string folder, ExecCallback callback, bool showProgress)
+        {
+            SaveFiles(files, folder, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+        }
+
+        public void TransferToPC(IDeviceConnectionInfo conInfo, string[] paths, int index, string folder, ExecCallback callback, bool showProgress)
+        {
+            SaveFiles(ToDevFiles(conInfo, paths), folder, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+        }
+
+        public void TransferToPC(IDeviceConnectionInfo conInfo, string[] paths, string folder, ExecCallback callback, bool showProgress, bool overwrite)
+        {
+            SaveFiles(ToDevFiles(conInfo, paths), folder, CallStatus.InProgress, CallStatus.Completed, callback);
+        }
+
+        /// <summary>
+        /// Saves one device file to a PC path, reporting TransferBegin and then TransferEnd.
+        /// </summary>
+        public void TransferFileToPCAuto(string devicePath, string pcPath, EContentsType contentsType, CallbackDelegate callback)
+        {
+            FileInfo_ file = FindFile(devicePath);
+            IDeviceConnectionInfo conInfo = file == null ? null : file.ConInfo;
+            callback(new CallbackInfo(CallError.PhoneSuccess, CallStatus.TransferBegin, string.Empty, 0, 1, file));
+            FileInfo_ saved = file == null ? null : SaveFile(conInfo, devicePath, pcPath);
+            CallError error = saved == null ? CallError.FILE_NOT_FOUND : CallError.PhoneSuccess;
+            callback(new CallbackInfo(error, CallStatus.TransferEnd, string.Empty, 1, 1, saved ?? new FileInfo_ { Path = devicePath }) { ConInfo = conInfo });
+        }
+
+        #endregion
+
+        #region Playlists
+
+        private string PlaylistPath(string name)
+        {
+            return "\\Playlists\\" + name + ".m3u";
+        }
+
+        private FileInfo_ PlaylistFile(string name)
+        {
+            return new FileInfo_ { ConInfo = Device.DeviceConnectionList.FirstOrDefault(), Path = PlaylistPath(name) };
+        }
+
+        private void AddToPlaylist(string name, string itemPath)
+        {
+            List<string> items;
+            if (!_playlists.TryGetValue(name, out items))
+            {
+                return;
+            }
+            items.Add(itemPath);
+            if (InsertPlayListItemEvent != null)
+            {
+                InsertPlayListItemEvent(this, new PlayListItemEventArgs { ItemName = name, ItemPath = itemPath });
+            }
+        }
+
+        public IEnumerable<string> GetPlaylistItems(string name)
+        {
+            List<string> items;
+            return _playlists.TryGetValue(name, out items) ? items : Enumerable.Empty<string>();
+        }
+
+        /// <summary>
+        /// Makes an empty playlist; reports Create, then PlayListChanged.
+        /// </summary>
+        public void CreatePlaylist(EContentsType contentsType, string name, ExecCallback callback)
+        {
+            bool created = AddPlaylist(name);
+            callback(new CallbackInfo(created ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.Create, name, 1, 1, PlaylistFile(name)));
+            if (created && CreatePlayListEvent != null)
+            {
+                CreatePlayListEvent(this, new PlayListEventArgs { PlaylistName = name, PlaylistPath = PlaylistPath(name) });
+            }
+            callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, name, 1, 1, PlaylistFile(name)));
+        }
+
+        /// <summary>
+        /// Makes an empty playlist of one media type; reports InProgress, then Completed.
+        /// </summary>
+        public void CreatePlaylist(EContentsType contentsType, string name, EMediaType mediaType, ExecCallback callback)
+        {
+            bool created = AddPlaylist(name);
+            callback(new CallbackInfo(created ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.InProgress, name, 1, 1, PlaylistFile(name)));
+            callback(new CallbackInfo(CallError.None, CallStatus.Completed, name, 1, 1, PlaylistFile(name)));
+        }
+
+        private bool AddPlaylist(string name)
+        {
+            if (string.IsNullOrEmpty(name) || _playlists.ContainsKey(name))
+            {
+                return false;
+            }
+            _playlists.Add(name, new List<string>());
+            return true;
+        }
+
+        /// <summary>
+        /// Deletes a playlist (not its files); reports Delete, then PlayListChanged.
+        /// </summary>
+        public void DeletePlaylist(EContentsType contentsType, string name, ExecCallback callback)
+        {
+            CallError error = _playlists.Remove(name) ? CallError.None : CallError.FILE_NOT_FOUND;
+            callback(new CallbackInfo(error, CallStatus.Delete, name, 1, 1, PlaylistFile(name)));
+            callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, name, 1, 1, PlaylistFile(name)));
+        }
+
+        /// <summary>
+        /// Reports each playlist (InitPlayList), then PlayListChanged.
+        /// </summary>
+        public void ListPlaylist(EContentsType contentsType, ExecCallback callback)
+        {
+            List<string> names = _playlists.Keys.ToList();
+            for (int i = 0; i < names.Count; i++)
+            {
+                callback(new CallbackInfo(CallError.None, CallStatus.InitPlayList, names[i], i + 1, names.Count, PlaylistFile(names[i])));
+            }
+            callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, string.Empty, names.Count, names.Count, null));
+        }
+
+        /// <summary>
+        /// Reports each item of a playlist (Progress, with the playlist's name as the message), then
+        /// End.
+        /// </summary>
+        public void ListPlaylistItem(EContentsType contentsType, string name, ExecCallback callback)
+        {
+            List<string> items = GetPlaylistItems(name).ToList();
+            for (int i = 0; i < items.Count; i++)
+            {
+                FileInfo_ file = FindFile(items[i]) ?? new FileInfo_ { Path = items[i] };
+                callback(new CallbackInfo(CallError.None, CallStatus.Progress, name, i + 1, items.Count, file));
+            }
+            callback(new CallbackInfo(CallError.None, CallStatus.End, name, items.Count, items.Count, null));
+        }
+
+        /// <summary>
+        /// Adds a device file to a playlist; reports Start, Progress, then End.
+        /// </summary>
+        public void InsertPlaylistItem(EContentsType contentsType, string name, string path, ExecCallback callback)
+        {
+            callback(new CallbackInfo(CallError.None, CallStatus.Start, name, 0, 1, null));
+            FileInfo_ file = path != null && path.StartsWith(PuoidPrefix)
+                ? _files.FirstOrDefault(f => path.StartsWith(PuoidPrefix + f.PUOID + "\\") || path == PuoidPrefix + f.PUOID)
+                : FindFile(path);
+            if (file == null || !_playlists.ContainsKey(name))
+            {
+                callback(new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.End, name, 0, 1, null));
+                return;
+            }
+            AddToPlaylist(name, file.Path);
+            callback(new CallbackInfo(CallError.None, CallStatus.Progress, name, 1, 1, file));
+            callback(new CallbackInfo(CallError.None, CallStatus.End, name, 1, 1, null));
+        }
+
+        /// <summary>
+        /// Takes a file out of a playlist; reports DeleteItem with the task, then End.
+        /// </summary>
+        public void DeletePlaylistItem(EContentsType contentsType, string name, string path, ITaskProvider provider, ExecCallback callback)
+        {
+            string itemPath = path;
+            if (path != null && path.StartsWith(PuoidPrefix))
+            {
+                FileInfo_ file = FindFile(Device.DeviceConnectionList.FirstOrDefault(f => FindFile(f, path) != null), path);
+                itemPath = file == null ? path : file.Path;
+            }
+            List<string> items;
+            bool removed = _playlists.TryGetValue(name, out items) && items.RemoveAll(i => string.Equals(i, itemPath, StringComparison.OrdinalIgnoreCase)) > 0;
+            FileInfo_ reported = FindFile(itemPath) ?? new FileInfo_ { Path = itemPath };
+            callback(new CallbackInfo(removed ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.DeleteItem, name, 1, 1, reported) { Provider = provider });
+            callback(new CallbackInfo(CallError.None, CallStatus.End, name, 1, 1, null) { Provider = provider });
+        }
+
+        #endregion
+
+        #region Services
+
+        public bool CheckSupportApp(DeviceServiceEnum service)
+        {
+            return SupportedApps.Contains(service);
+        }
+
+        /// <summary>
+        /// Registers the data service that GetDataService hands out for its type.
+        /// </summary>
+        public void SetDataService<T>(T service)
+        {
+            _dataServices[typeof(T)] = service;
+        }
+
+        public T GetDataService<T>()
+        {
+            object service;
+            return _dataServices.TryGetValue(typeof(T), out service) ? (T)service : default(T);
+        }
+
+        /// <summary>
+        /// Removes from the name every character listed in trimChars.
+        /// </summary>
+        public string GetMakeTrimString(string trimChars, string name)
+        {
+            return new string(name.Where(c => trimChars.IndexOf(c) < 0).ToArray());
+        }
+
+        /// <summary>
+        /// The last address opened in the browser.
+        /// </summary>
+        public string OpenedAddress { get; private set; }
+
+        public void OpenBrowser(string address)
+        {
+            OpenedAddress = address;
+        }
+
+        #endregion
     }
 }

@@ -1,9 +1,948 @@
-// Stand-in for the host program's interfaces Evvinor.Interface.Framework: the plugin base, the host
-// and the device helper. Plain: properties hold what is set.
+// Stand-in for the host program (Evvinor.Interface.Framework): the plugin base that a media plugin
+// derives from, the device host and the plugin host with the services it hands to a plugin. It is
+// not the real host: each service is plain, holding what is set and doing the small work its
+// callers need, so that the library's code runs.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Evvinor.Common.Util;
+using Evvinor.Interface.Device;
+using Evvinor.Interface.MainUI;
+using Evvinor.Interface.Multimedia;
+using Evvinor.Interface.Multimedia.DRM;
+using Evvinor.Interface.Multimedia.Metadata;
+using Evvinor.Interface.Sync;
+using GongSolutions.Wpf.DragDrop;
+
 namespace Evvinor.Interface.Framework
 {
     public enum DeviceServiceEnum
     {
-        Music
+        Video, Photo, Music, Ebook, Contacts, AudioPlaylist, EBookService, PHONEBOOK, PODCAST, Playlist, Podcast, TESTSERVICE
+    }
+
+    public enum CRM_Category { CRM_CATEGORY_EBOOK_LOCATION, DMUSIC, Music, Ebook }
+
+    public enum DMusicAction { AddedPlaylist, DragandDropInMusic }
+
+    public enum DEbookAction { EBOOK_PC, AddTo }
+
+    public interface IPlugin
+    {
+        string PluginName { get; }
+        void DragOver(DropInfo dropInfo);
+    }
+
+    public interface IDevicePlugin : IPlugin
+    {
+        void Drop(DropInfo dropInfo);
+    }
+
+    /// <summary>
+    /// A plugin that has playlists.
+    /// </summary>
+    public interface IPlaylistFramework
+    {
+        IPluginPlaylist SelectedPlaylist { get; set; }
+        ObservableCollection<IPluginPlaylist> PlaylistList { get; }
+    }
+
+    /// <summary>
+    /// A plugin of the host: it knows the host and the test action it runs.
+    /// </summary>
+    public abstract class PluginBase : IPlugin
+    {
+        public PluginHost PluginHost { get; set; }
+        public string BatActionID { get; set; }
+        public string PluginName { get; set; }
+
+        public abstract void DragOver(DropInfo dropInfo);
+    }
+
+    /// <summary>
+    /// A plugin for a connected device; the host sets its PluginHost, DeviceHost and DeviceHelper.
+    /// </summary>
+    public abstract class DevicePluginBase : PluginBase, IDevicePlugin
+    {
+        public bool IsDispose { get; set; }
+        public DeviceHelper DeviceHelper { get; set; }
+        public DeviceHost DeviceHost { get; set; }
+        public string StatusBarMessage { get; set; }
+        public bool IsGetMetaData { get; set; }
+
+        public abstract void Drop(DropInfo dropInfo);
+
+        /// <summary>
+        /// Runs the action on the UI thread and waits for it.
+        /// </summary>
+        public void InvokeAST(Action<DataRow, string, bool> action, DataRow row, string name, bool flag)
+        {
+            if (Application.Current == null || Application.Current.Dispatcher.CheckAccess())
+            {
+                action(row, name, flag);
+            }
+            else
+            {
+                Application.Current.Dispatcher.Invoke(action, row, name, flag);
+            }
+        }
+    }
+
+    public class BATParameter
+    {
+        public BATErrorCode ErrorCode { get; set; }
+        public string ErrorDescription { get; set; }
+        public int ValidFileCount { get; set; }
+        public long TotalValidFileSize { get; set; }
+    }
+
+    /// <summary>
+    /// The result of a test action, sent back to the host.
+    /// </summary>
+    public class ActionResponse
+    {
+        public ActionResponse()
+        {
+            Parameter = new BATParameter();
+        }
+
+        public string ActionID { get; set; }
+        public BATParameter Parameter { get; set; }
+    }
+
+    /// <summary>
+    /// Stand-in device host: the device's plugins, its shared tables and its settings.
+    /// </summary>
+    public class DeviceHost
+    {
+        public DeviceHost(DeviceHelper deviceHelper)
+        {
+            DeviceHelper = deviceHelper;
+            PluginName = deviceHelper.DeviceName;
+            DevicePluginList = new List<IDevicePlugin>();
+            ItemTable = new DataTable[] { new DataTable(), new DataTable(), new DataTable(), new DataTable() };
+            MultimediaSync = new MultimediaSync();
+            DefaultFolders = new Dictionary<EMediaType, string>();
+            SupportMusic = "*.mp3;*.m4a;*.aac;*.amr;*.ogg;*.wav";
+            SupportPhoto = "*.jpg;*.jpeg;*.png;*.gif;*.bmp";
+            SupportVideo = "*.mp4;*.3gp;*.avi;*.wmv";
+            AllVideo = "*.mp4;*.3gp;*.avi;*.wmv;*.mkv;*.mov";
+            PodcastPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        }
+
+        public DeviceHelper DeviceHelper { get; set; }
+        public string PluginName { get; set; }
+        public List<IDevicePlugin> DevicePluginList { get; private set; }
+        public DataTable[] ItemTable { get; set; }
+        public MultimediaSync MultimediaSync { get; set; }
+        public bool IsGetMetaData { get; set; }
+        public bool IsListingFromRoot { get; set; }
+        public bool IsModemListing { get; set; }
+        public bool IsPrivacyLockCanceled { get; set; }
+        public bool IsShowingLoadingAnimation { get; private set; }
+        public bool IsListed { get; private set; }
+        public int ReloadCount { get; private set; }
+        public int MetadataRefreshCount { get; private set; }
+        /// <summary>
+        /// The device folder of each media type; "\" where none is set.
+        /// </summary>
+        public Dictionary<EMediaType, string> DefaultFolders { get; private set; }
+        /// <summary>
+        /// Device paths of the podcast files, which media lists leave out.
+        /// </summary>
+        public HashSet<string> PodcastPaths { get; private set; }
+        public string SupportMusic { get; set; }
+        public string SupportPhoto { get; set; }
+        public string SupportVideo { get; set; }
+        public string AllVideo { get; set; }
+
+        public void DevicePluginReload()
+        {
+            ReloadCount++;
+        }
+
+        public string GetDefaultFolder(IDeviceConnectionInfo conInfo, EMediaType mediaType, bool all)
+        {
+            string folder;
+            return DefaultFolders.TryGetValue(mediaType, out folder) ? folder : "\\";
+        }
+
+        /// <summary>
+        /// The path with the drive of the device's connection it starts with removed.
+        /// </summary>
+        public string GetRelativePath(string path)
+        {
+            foreach (IDeviceConnectionInfo conInfo in DeviceHelper.Device.DeviceConnectionList)
+            {
+                if (!string.IsNullOrEmpty(conInfo.Drive) && path.StartsWith(conInfo.Drive, StringComparison.OrdinalIgnoreCase))
+                {
+                    return "\\" + path.Substring(conInfo.Drive.Length).TrimStart('\\');
+                }
+            }
+            return path;
+        }
+
+        public void ShowLoadingAnimationofDevicePlugin(bool show)
+        {
+            IsShowingLoadingAnimation = show;
+        }
+
+        /// <summary>
+        /// The stand-in phone has no privacy lock: it always answers Ok.
+        /// </summary>
+        public LockResponseInfo CheckPrivacyLock(PrivacyLockType type)
+        {
+            return LockResponseInfo.Ok;
+        }
+
+        public bool CheckPodCastData(FileInfo_ fileInfo)
+        {
+            return fileInfo != null && PodcastPaths.Contains(fileInfo.Path);
+        }
+
+        public void RefreshMetadata()
+        {
+            MetadataRefreshCount++;
+        }
+
+        public string GetSupportMusicFromDevice()
+        {
+            return SupportMusic;
+        }
+
+        public string GetSupportPhotoFromDevice()
+        {
+            return SupportPhoto;
+        }
+
+        public string GetSupportVideoFromDevice()
+        {
+            return SupportVideo;
+        }
+
+        public string GetAllVideoFormat()
+        {
+            return AllVideo;
+        }
+
+        public void SetListedStatusofDevicePlugin()
+        {
+            IsListed = true;
+        }
+    }
+
+    public class MultimediaSync
+    {
+        public bool MusicSyncIsCheck { get; set; }
+        public bool EbookSynIsCheck { get; set; }
+
+        public event FileSyncEventHandler FileSyncCompleted;
+
+        /// <summary>
+        /// Tells the listeners that a sync ended.
+        /// </summary>
+        public void RaiseFileSyncCompleted(bool flag, List<string> ebookFilePath)
+        {
+            if (FileSyncCompleted != null)
+            {
+                FileSyncCompleted(flag, ebookFilePath);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Stand-in plugin host: the services the host program hands to a plugin.
+    /// </summary>
+    public class PluginHost
+    {
+        public PluginHost()
+        {
+            MetadataManager = new MetadataManager();
+            FileFormatManager = new FileFormatManager();
+            MainMenu = new MainMenu();
+            PluginTree = new PluginTree();
+            CRMManager = new CRMManager();
+            CommonDialog = new CommonDialog();
+            ProgressManager = new ProgressManager();
+            DragDropHelper = new DragDropHelper();
+            ClipboardManager = new ClipboardManager();
+            EvvinorLogger = new HostLogger();
+            EnvironVar = new EnvironVar();
+            MusicDB = new MediaDB();
+            VideoDB = new MediaDB();
+            PhotoDB = new MediaDB();
+            EBookDB = new MediaDB();
+            DeviceMediaFileManager = new DeviceMediaFileManager();
+            EPubConverter = new EPubConverter();
+            Player = new Player();
+            DRMManager = new DRMService();
+            DeviceCenter = new DeviceCenter();
+            BATResults = new List<ActionResponse>();
+        }
+
+        public MetadataManager MetadataManager { get; set; }
+        public FileFormatManager FileFormatManager { get; set; }
+        public MainMenu MainMenu { get; set; }
+        public PluginTree PluginTree { get; set; }
+        public CRMManager CRMManager { get; set; }
+        public CommonDialog CommonDialog { get; set; }
+        public ProgressManager ProgressManager { get; set; }
+        public IDragDropHelper DragDropHelper { get; set; }
+        public ClipboardManager ClipboardManager { get; set; }
+        public HostLogger EvvinorLogger { get; set; }
+        public EnvironVar EnvironVar { get; set; }
+        public MediaDB MusicDB { get; set; }
+        public MediaDB VideoDB { get; set; }
+        public MediaDB PhotoDB { get; set; }
+        public MediaDB EBookDB { get; set; }
+        public DeviceMediaFileManager DeviceMediaFileManager { get; set; }
+        public EPubConverter EPubConverter { get; set; }
+        public Player Player { get; set; }
+        public DRMService DRMManager { get; set; }
+        public DeviceCenter DeviceCenter { get; set; }
+        /// <summary>
+        /// The test results the plugins sent back, in order.
+        /// </summary>
+        public List<ActionResponse> BATResults { get; private set; }
+
+        public void SendBATResult(ActionResponse response)
+        {
+            BATResults.Add(response);
+        }
+
+        /// <summary>
+        /// Whether the device takes that media type: music needs its Music service, photos Photo,
+        /// videos Video and e-books Ebook.
+        /// </summary>
+        public bool CheckSupportedMediaType(DeviceHelper deviceHelper, EMediaType mediaType)
+        {
+            if ((mediaType & EMediaType.Audio) == EMediaType.Audio)
+            {
+                return deviceHelper.CheckSupportApp(DeviceServiceEnum.Music);
+            }
+            if ((mediaType & EMediaType.Image) == EMediaType.Image)
+            {
+                return deviceHelper.CheckSupportApp(DeviceServiceEnum.Photo);
+            }
+            if ((mediaType & EMediaType.Video) == EMediaType.Video)
+            {
+                return deviceHelper.CheckSupportApp(DeviceServiceEnum.Video);
+            }
+            if ((mediaType & EMediaType.Ebook) == EMediaType.Ebook)
+            {
+                return deviceHelper.CheckSupportApp(DeviceServiceEnum.Ebook);
+            }
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Keeps the metadata set for each file; a file with none gets its name and size.
+    /// </summary>
+    public class MetadataManager
+    {
+        private readonly Dictionary<string, MetadataBase> _metadata = new Dictionary<string, MetadataBase>(StringComparer.OrdinalIgnoreCase);
+
+        private T Get<T>(string path) where T : MetadataBase, new()
+        {
+            MetadataBase stored;
+            if (path != null && _metadata.TryGetValue(path, out stored) && stored is T)
+            {
+                return (T)stored;
+            }
+            if (path == null || !File.Exists(path))
+            {
+                return null;
+            }
+            return new T { FileName = Path.GetFileName(path), FileSize = new FileInfo(path).Length };
+        }
+
+        public void SetMetadata(string path, AudioMetadata metadata)
+        {
+            _metadata[path] = metadata;
+        }
+
+        public void SetMetadata(string path, MetadataBase metadata)
+        {
+            _metadata[path] = metadata;
+        }
+
+        public void GetAudioMetadata(string path, out AudioMetadata metadata)
+        {
+            metadata = Get<AudioMetadata>(path);
+            if (metadata != null && metadata.Title == null)
+            {
+                metadata.Title = Path.GetFileNameWithoutExtension(path);
+            }
+        }
+
+        public void GetImageMetadata(string path, out ImageMetadata metadata)
+        {
+            metadata = Get<ImageMetadata>(path);
+        }
+
+        public void GetVideoMetadata(string path, out VideoMetadata metadata)
+        {
+            metadata = Get<VideoMetadata>(path);
+        }
+
+        public void GetEBookMetadata(string path, out EBookMetadata metadata)
+        {
+            metadata = Get<EBookMetadata>(path);
+        }
+
+        /// <summary>
+        /// The e-book's metadata; contentFile is its unpacked container file.
+        /// </summary>
+        public void GetEBookMetadata(string path, string contentFile, out EBookMetadata metadata)
+        {
+            metadata = Get<EBookMetadata>(path);
+        }
+    }
+
+    /// <summary>
+    /// Tells a file's media type from its extension.
+    /// </summary>
+    public class FileFormatManager
+    {
+        private static readonly Dictionary<string, EMediaType> Types = new Dictionary<string, EMediaType>(StringComparer.OrdinalIgnoreCase)
+        {
+            { ".mp3", EMediaType.MP3 }, { ".m4a", EMediaType.M4A }, { ".aac", EMediaType.AAC }, { ".amr", EMediaType.AMR },
+            { ".ogg", EMediaType.MUSIC_OGG }, { ".wav", EMediaType.Audio }, { ".wma", EMediaType.Audio },
+            { ".m3u", EMediaType.Audio_Playlist }, { ".zpl", EMediaType.Audio_Playlist_Zune }, { ".pla", EMediaType.Audio_Playlist_Dap },
+            { ".jpg", EMediaType.Image }, { ".jpeg", EMediaType.Image }, { ".png", EMediaType.Image }, { ".gif", EMediaType.Image },
+            { ".bmp", EMediaType.Image },
+            { ".mp4", EMediaType.Video }, { ".3gp", EMediaType.Video }, { ".avi", EMediaType.Video }, { ".wmv", EMediaType.Video },
+            { ".mkv", EMediaType.VIDEO_OTHER }, { ".mov", EMediaType.VIDEO_OTHER },
+            { ".epub", EMediaType.ePub }, { ".pdf", EMediaType.EPUB }, { ".zip", EMediaType.EBOOK_ZIP },
+            { ".apk", EMediaType.APK }, { ".obb", EMediaType.OBB }
+        };
+
+        public List<string> SupportedFormats
+        {
+            get { return Types.Keys.ToList(); }
+        }
+
+        /// <summary>
+        /// The media type of the path's extension; None for an extension it does not know.
+        /// </summary>
+        public EMediaType RetrieveFileMediaType(string path)
+        {
+            EMediaType type;
+            return Types.TryGetValue(Path.GetExtension(path ?? string.Empty), out type) ? type : EMediaType.None;
+        }
+    }
+
+    /// <summary>
+    /// The main window's menu: one item for each category and name, made when first asked for.
+    /// </summary>
+    public class MainMenu
+    {
+        private readonly Dictionary<string, MenuItem> _items = new Dictionary<string, MenuItem>();
+
+        public MenuItem GetCategorySubMenu(string category, string name)
+        {
+            string key = category + "/" + name;
+            MenuItem item;
+            if (!_items.TryGetValue(key, out item))
+            {
+                item = new MenuItem { Header = name };
+                _items.Add(key, item);
+            }
+            return item;
+        }
+
+        public MenuItem GetSubMenu(string name, MenuItem parent)
+        {
+            MenuItem item = parent.Items.OfType<MenuItem>().FirstOrDefault(i => Equals(i.Header, name));
+            if (item == null)
+            {
+                item = new MenuItem { Header = name };
+                parent.Items.Add(item);
+            }
+            return item;
+        }
+
+        public void SetMenuCommand(string category, string name, ICommand command)
+        {
+            SetMenuCommand(GetCategorySubMenu(category, name), command);
+        }
+
+        public void SetMenuCommand(MenuItem item, ICommand command)
+        {
+            item.Command = command;
+        }
+
+        public void UnSetMenuCommand(string category, string name)
+        {
+            GetCategorySubMenu(category, name).Command = null;
+        }
+
+        public void ShowMenuCommand(string category, string name)
+        {
+            GetCategorySubMenu(category, name).Visibility = Visibility.Visible;
+        }
+
+        public void HideMenuCommand(string category, string name)
+        {
+            GetCategorySubMenu(category, name).Visibility = Visibility.Collapsed;
+        }
+
+        public void ChangeDisplayMenuName(string category, string name, string displayName)
+        {
+            GetCategorySubMenu(category, name).Header = displayName;
+        }
+    }
+
+    /// <summary>
+    /// The main window's tree of plugins and their playlists.
+    /// </summary>
+    public class PluginTree
+    {
+        private readonly Dictionary<string, PluginTreeItem> _playlists = new Dictionary<string, PluginTreeItem>();
+
+        public IPlugin CurrentPlugin { get; set; }
+        public string SelectedPlaylist { get; private set; }
+        public DeviceHost CurrentDeviceHost { get; private set; }
+
+        public void SelectPlaylist(IPlugin plugin, string name)
+        {
+            CurrentPlugin = plugin;
+            SelectedPlaylist = name;
+        }
+
+        public IPluginTreeItem GetPluginPlaylistVM(IPlugin plugin, string name)
+        {
+            string key = plugin.PluginName + "/" + name;
+            PluginTreeItem item;
+            if (!_playlists.TryGetValue(key, out item))
+            {
+                item = new PluginTreeItem { DataContext = name };
+                _playlists.Add(key, item);
+            }
+            return item;
+        }
+
+        public void GotoPlugin(DeviceHost deviceHost)
+        {
+            CurrentDeviceHost = deviceHost;
+        }
+    }
+
+    public class PluginTreeItem : IPluginTreeItem
+    {
+        public object DataContext { get; set; }
+        public bool IsInEditMode { get; set; }
+    }
+
+    /// <summary>
+    /// Counts the user's actions for the usage statistics.
+    /// </summary>
+    public class CRMManager
+    {
+        public CRMManager()
+        {
+            Actions = new List<string>();
+        }
+
+        public List<string> Actions { get; private set; }
+
+        public void AddAction(CRM_Category category, DMusicAction action, bool value)
+        {
+            Actions.Add(category + "/" + action);
+        }
+
+        public void AddAction(CRM_Category category, DEbookAction action, bool value)
+        {
+            Actions.Add(category + "/" + action);
+        }
+
+        public void AddAction(CRM_Category category, DEbookAction action, string detail, bool value)
+        {
+            Actions.Add(category + "/" + action + "/" + detail);
+        }
+    }
+
+    public class CommonDialog
+    {
+        public CommonDialog()
+        {
+            OpenFolderDlg = new OpenFolderDialog();
+            OpenFileDlg = new OpenFileDlg();
+        }
+
+        public IOpenFolderDialog OpenFolderDlg { get; set; }
+        public OpenFileDlg OpenFileDlg { get; set; }
+    }
+
+    /// <summary>
+    /// Picks a folder with the system's folder browser.
+    /// </summary>
+    public class OpenFolderDialog : IOpenFolderDialog
+    {
+        public string SelectedPath { get; set; }
+        public bool ShowNewButton { get; set; }
+
+        public bool ShowDialog()
+        {
+            using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
+            {
+                dialog.SelectedPath = SelectedPath ?? string.Empty;
+                dialog.ShowNewFolderButton = ShowNewButton;
+                if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                {
+                    return false;
+                }
+                SelectedPath = dialog.SelectedPath;
+                return true;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Picks files with the system's open-file dialog.
+    /// </summary>
+    public class OpenFileDlg
+    {
+        public bool IsMultiSelect { get; set; }
+        public string Filter { get; set; }
+        public string[] FileNames { get; private set; }
+
+        /// <summary>
+        /// Sets the filter to the extensions of the given media types.
+        /// </summary>
+        public void SetFilter(params EMediaType[] mediaTypes)
+        {
+            FileFormatManager formats = new FileFormatManager();
+            IEnumerable<string> patterns = formats.SupportedFormats
+                .Where(ext => mediaTypes.Any(t => t != EMediaType.None && (formats.RetrieveFileMediaType(ext) & t) == t))
+                .Select(ext => "*" + ext);
+            Filter = string.Join(";", patterns);
+        }
+
+        public bool ShowDialog()
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Multiselect = IsMultiSelect;
+            if (!string.IsNullOrEmpty(Filter))
+            {
+                dialog.Filter = Filter.Contains("|") ? Filter : Filter + "|" + Filter;
+            }
+            if (dialog.ShowDialog() != true)
+            {
+                return false;
+            }
+            FileNames = dialog.FileNames;
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// The host's list of running tasks.
+    /// </summary>
+    public class ProgressManager
+    {
+        public ProgressManager()
+        {
+            Tasks = new ObservableCollection<ITaskProvider>();
+        }
+
+        public ObservableCollection<ITaskProvider> Tasks { get; private set; }
+
+        public void RegisterTask(ITaskProvider task)
+        {
+            if (!Tasks.Contains(task))
+            {
+                Tasks.Add(task);
+            }
+        }
+
+        public void DeRegisterTask(ITaskProvider task)
+        {
+            Tasks.Remove(task);
+        }
+    }
+
+    /// <summary>
+    /// The host's clipboard of device files, and the system clipboard's PC files.
+    /// </summary>
+    public class ClipboardManager
+    {
+        private DeviceMultimediaDataObject _deviceFiles;
+
+        public IDeviceConnectionInfo DevInfo_Internal { get; set; }
+        public IDeviceConnectionInfo DevInfo_Internal_2 { get; set; }
+        public IDeviceConnectionInfo DevInfo_Internal_3 { get; set; }
+        public IDeviceConnectionInfo DevInfo_External { get; set; }
+        public List<DataRowView> SelectedItems { get; set; }
+        public bool IsDeviceMTPCopy { get; set; }
+
+        /// <summary>
+        /// Keeps the selected rows (DataRowView with FilePath and MemoryType columns) as the
+        /// device files on the clipboard, with the connections they came from.
+        /// </summary>
+        public void SetDeviceFileListClipboard(IList selectedItems, IDeviceConnectionInfo internalInfo, IDeviceConnectionInfo internalInfo2, IDeviceConnectionInfo externalInfo)
+        {
+            DevInfo_Internal = internalInfo;
+            DevInfo_Internal_2 = internalInfo2;
+            DevInfo_External = externalInfo;
+            SelectedItems = selectedItems.OfType<DataRowView>().ToList();
+            _deviceFiles = new DeviceMultimediaDataObject();
+            foreach (DataRowView row in SelectedItems)
+            {
+                DataColumnCollection columns = row.Row.Table.Columns;
+                _deviceFiles.fileList.Add(new MediaFilePath
+                {
+                    FilePath = columns.Contains("FilePath") ? row["FilePath"].ToString() : string.Empty,
+                    MemoryType = columns.Contains("MemoryType") ? row["MemoryType"].ToString() : string.Empty
+                });
+            }
+        }
+
+        public bool HasDeviceFileObject()
+        {
+            return _deviceFiles != null && _deviceFiles.fileList.Count > 0;
+        }
+
+        public DeviceMultimediaDataObject GetDeviceFileLIstClipboard()
+        {
+            return _deviceFiles;
+        }
+
+        public bool HasFileDropObject()
+        {
+            return Clipboard.ContainsFileDropList();
+        }
+
+        public List<string> GetFileNameList()
+        {
+            return Clipboard.GetFileDropList().Cast<string>().ToList();
+        }
+    }
+
+    /// <summary>
+    /// The host's log; writes to the trace output.
+    /// </summary>
+    public class HostLogger
+    {
+        public void Log(string message)
+        {
+            THNRLogger.Log(message);
+        }
+    }
+
+    /// <summary>
+    /// The host's settings.
+    /// </summary>
+    public class EnvironVar
+    {
+        public EnvironVar()
+        {
+            string root = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+            DefaultAudioFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
+            DefaultPhotoFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+            DefaultVideoFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyVideos);
+            DefaultEbookFolder = root;
+            DefaultRingtoneFolder = root;
+        }
+
+        public bool DoNotAskLaterDRM { get; set; }
+        public bool IsDemoMode { get; set; }
+        public string DefaultAudioFolder { get; set; }
+        public string DefaultPhotoFolder { get; set; }
+        public string DefaultVideoFolder { get; set; }
+        public string DefaultEbookFolder { get; set; }
+        public string DefaultRingtoneFolder { get; set; }
+    }
+
+    /// <summary>
+    /// One of the host's media libraries of PC files.
+    /// </summary>
+    public class MediaDB
+    {
+        public MediaDB()
+        {
+            Items = new List<string>();
+        }
+
+        public List<string> Items { get; private set; }
+
+        public void AddItem(string path)
+        {
+            if (!Items.Contains(path))
+            {
+                Items.Add(path);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The host's table of device files saved on the PC, one row a device file.
+    /// </summary>
+    public class DeviceMediaFileManager
+    {
+        private readonly DataTable _table = new DataTable("DeviceMediaFile");
+
+        public DeviceMediaFileManager()
+        {
+            _table.Columns.Add("DeviceSpecificID", typeof(string));
+            _table.Columns.Add("DeviceFilePath", typeof(string));
+            _table.Columns.Add("DeviceMemType", typeof(string));
+            _table.Columns.Add("PCFilePath", typeof(string));
+            _table.Columns.Add("PCFileSize", typeof(ulong));
+            _table.Columns.Add("FileSize", typeof(ulong));
+            _table.Columns.Add("Image", typeof(byte[]));
+            _table.Columns.Add("MetaWidth", typeof(string));
+            _table.Columns.Add("MetaHeight", typeof(string));
+            _table.Columns.Add("MetaShootingDate", typeof(string));
+            _table.Columns.Add("MetaDuration", typeof(string));
+        }
+
+        private IEnumerable<DataRow> Rows(string deviceId)
+        {
+            return _table.Rows.Cast<DataRow>().Where(r => (string)r["DeviceSpecificID"] == deviceId);
+        }
+
+        public void AddDeviceMediaFileItem(DeviceMediaFileInfo info)
+        {
+            DeleteDeviceMediaFileItem(info.DeviceSpecificID, info.DeviceFilePath, info.DeviceMemType);
+            _table.Rows.Add(info.DeviceSpecificID, info.DeviceFilePath, info.DeviceMemType, info.PCFilePath, info.PCFileSize,
+                info.fileSize, info.Image, info.metaWidth, info.metaHeight, info.metaShootingDate, info.metaDuration);
+        }
+
+        public void DeleteDeviceMediaFileItem(string deviceId, string deviceFilePath, string memType)
+        {
+            foreach (DataRow row in Rows(deviceId).Where(r => (string)r["DeviceFilePath"] == deviceFilePath && (string)r["DeviceMemType"] == memType).ToList())
+            {
+                _table.Rows.Remove(row);
+            }
+        }
+
+        public DataRow GetDataRowFromDB(string deviceId, string deviceFilePath, string memType)
+        {
+            return Rows(deviceId).FirstOrDefault(r => (string)r["DeviceFilePath"] == deviceFilePath && (string)r["DeviceMemType"] == memType);
+        }
+
+        public DataTable GetSpecificIDTable(string deviceId)
+        {
+            DataTable result = _table.Clone();
+            foreach (DataRow row in Rows(deviceId))
+            {
+                result.ImportRow(row);
+            }
+            return result;
+        }
+    }
+
+    /// <summary>
+    /// Stand-in for the host's e-book converter, which the host program does not hand over: it
+    /// puts a copy of the file under the .epub name in the temporary folder and returns that path.
+    /// </summary>
+    public class EPubConverter
+    {
+        public string Convert(string path)
+        {
+            string target = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(path) + ".epub");
+            File.Copy(path, target, true);
+            return target;
+        }
+    }
+
+    /// <summary>
+    /// The host's media player.
+    /// </summary>
+    public class Player
+    {
+        public bool IsOpen { get; set; }
+
+        public void CloseHandle()
+        {
+            IsOpen = false;
+        }
+    }
+
+    public class DRMService
+    {
+        private readonly DRMChecker _checker = new DRMChecker();
+
+        public IDRMManager GetDRMManager()
+        {
+            return _checker;
+        }
+    }
+
+    /// <summary>
+    /// Tells the DRM type of a file: full DRM for the files registered as protected, 0 otherwise.
+    /// </summary>
+    public class DRMChecker : IDRMManager
+    {
+        public DRMChecker()
+        {
+            ProtectedFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        }
+
+        public HashSet<string> ProtectedFiles { get; private set; }
+
+        public int GetDRMType(string path)
+        {
+            return ProtectedFiles.Contains(path) ? (int)eDRMType.FULLDRM : 0;
+        }
+    }
+
+    /// <summary>
+    /// The host's register of connected devices and their device services.
+    /// </summary>
+    public class DeviceCenter
+    {
+        private readonly Dictionary<PhoneDevice, DeviceHelper> _helpers = new Dictionary<PhoneDevice, DeviceHelper>();
+
+        public event EventHandler<FileServiceEventArgs> OnDirectCreated;
+        public event EventHandler<FileServiceEventArgs> OnDirectDeleted;
+        public event EventHandler<FileServiceEventArgs> OnDirectUpdated;
+
+        public void Register(DeviceHelper helper)
+        {
+            _helpers[helper.Device] = helper;
+        }
+
+        public DeviceHelper GetDeviceHelper(PhoneDevice device)
+        {
+            DeviceHelper helper;
+            return _helpers.TryGetValue(device, out helper) ? helper : null;
+        }
+
+        /// <summary>
+        /// One menu item for each memory of the device, running the command with that memory.
+        /// </summary>
+        public ObservableCollection<MenuItem> GetDeviceConnectionMenuItems(PhoneDevice device, ICommand command)
+        {
+            ObservableCollection<MenuItem> items = new ObservableCollection<MenuItem>();
+            foreach (IDeviceConnectionInfo conInfo in device.DeviceConnectionList)
+            {
+                items.Add(new MenuItem { Header = conInfo.DisplayVolumeName, Command = command, CommandParameter = conInfo });
+            }
+            return items;
+        }
+
+        /// <summary>
+        /// Tells the listeners that a file was made, deleted or changed directly on a device.
+        /// </summary>
+        public void RaiseDirect(EventMode mode, FileInfo_ fileInfo)
+        {
+            FileServiceEventArgs args = new FileServiceEventArgs { EventMode = mode, FileInfo = fileInfo };
+            EventHandler<FileServiceEventArgs> handler = mode == EventMode.OnNewObject ? OnDirectCreated
+                : mode == EventMode.OnDelObject ? OnDirectDeleted : OnDirectUpdated;
+            if (handler != null)
+            {
+                handler(this, args);
+            }
+        }
     }
 }

@@ -1,9 +1,52 @@
-// Stand-in for the host program's interfaces Evvinor.Interface.MainUI: the progress tasks, playlists,
-// dialogs and drag-and-drop helper of the main window. Plain: properties hold what is set.
+// Stand-in for the host program's interfaces Evvinor.Interface.MainUI: the progress tasks, dialogs,
+// tree items and drag-and-drop helper of the main window. Plain: properties hold what is set.
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows;
+using Evvinor.Interface.Framework;
+using Evvinor.Interface.Multimedia;
+using GongSolutions.Wpf.DragDrop;
 
 namespace Evvinor.Interface.MainUI
 {
+    /// <summary>
+    /// A view model whose loading animation the host shows.
+    /// </summary>
+    public interface IShowLoadingAnimation
+    {
+    }
+
+    /// <summary>
+    /// A view model that shows the properties of its items.
+    /// </summary>
+    public interface IViewProperties
+    {
+    }
+
+    /// <summary>
+    /// A view model that opens its items in Windows Explorer.
+    /// </summary>
+    public interface IViewInWindowsExplorer
+    {
+    }
+
+    /// <summary>
+    /// A drop source that takes back the files a drop made; also the data format key of it.
+    /// </summary>
+    public interface IDropCallBackObject
+    {
+    }
+
+    /// <summary>
+    /// A drag source of device files; also the data format key that marks a drag from a device.
+    /// </summary>
+    public interface IDragInfoObject
+    {
+    }
+
     /// <summary>
     /// A task shown in the host's progress list.
     /// </summary>
@@ -19,5 +62,147 @@ namespace Evvinor.Interface.MainUI
         event Action<ITaskProvider> Aborted;
         void Complete();
         void Abort();
+    }
+
+    /// <summary>
+    /// A task with its progress; Abort raises Aborted, Complete sets Current to Max.
+    /// </summary>
+    public class TaskProvider : ITaskProvider
+    {
+        public int Min { get; set; }
+        public int Max { get; set; }
+        public int Current { get; set; }
+        public bool IsShowValue { get; set; }
+        public bool IsShowAbortButton { get; set; }
+        public string UnitFormat { get; set; }
+        public string Title { get; set; }
+        public bool IsAborted { get; private set; }
+
+        public event Action<ITaskProvider> Aborted;
+
+        public void Complete()
+        {
+            Current = Max;
+        }
+
+        public void Abort()
+        {
+            IsAborted = true;
+            if (Aborted != null)
+            {
+                Aborted(this);
+            }
+        }
+    }
+
+    public interface IOpenFolderDialog
+    {
+        string SelectedPath { get; set; }
+        bool ShowNewButton { get; set; }
+        bool ShowDialog();
+    }
+
+    public interface IPluginTreeItem
+    {
+        object DataContext { get; set; }
+        bool IsInEditMode { get; set; }
+    }
+
+    public interface IDragDropHelper
+    {
+        void OnFileDragOver(DropInfo dropInfo, FileFormatManager fileFormatManager);
+        void OnFileDragOver(DropInfo dropInfo, FileFormatManager fileFormatManager, EContentsType contentsType);
+        void OnStarPlaylistDrag<T>(DragInfo dragInfo, PlaylistProperty playlist, IEnumerable items, Func<object, string> getPath, Func<T, byte[]> getThumbnail, Action<DataObject, object> afterDrop);
+        void OnStarFileDrag<T>(DragInfo dragInfo, IList items, Func<T, string> getPath, Func<T, byte[]> getThumbnail, Action<DataObject> setDropSource);
+        DragFromType? GetDropSourceType(DropInfo dropInfo);
+        void CheckIsOnDraggableControl(FrameworkElement element);
+        void CheckPointIsInSelecteItems(FrameworkElement element, IList selectedItems);
+    }
+
+    /// <summary>
+    /// The host's drag-and-drop helper: accepts dropped media files and drags files out with the
+    /// system's drag and drop.
+    /// </summary>
+    public class DragDropHelper : IDragDropHelper
+    {
+        /// <summary>
+        /// Whether the last press was on an item that can be dragged.
+        /// </summary>
+        public bool IsOnDraggableControl { get; private set; }
+        /// <summary>
+        /// Whether the last press was on one of the selected items.
+        /// </summary>
+        public bool IsPointInSelectedItems { get; private set; }
+
+        private static IEnumerable<string> DroppedFiles(DropInfo dropInfo)
+        {
+            IDataObject data = dropInfo.Data as IDataObject;
+            if (data == null || !data.GetDataPresent(DataFormats.FileDrop))
+            {
+                return Enumerable.Empty<string>();
+            }
+            return (string[])data.GetData(DataFormats.FileDrop) ?? Enumerable.Empty<string>();
+        }
+
+        public void OnFileDragOver(DropInfo dropInfo, FileFormatManager fileFormatManager)
+        {
+            bool any = DroppedFiles(dropInfo).Any(f => fileFormatManager.RetrieveFileMediaType(f) != EMediaType.None || System.IO.Directory.Exists(f));
+            dropInfo.Effects = any ? DragDropEffects.Copy : DragDropEffects.None;
+        }
+
+        public void OnFileDragOver(DropInfo dropInfo, FileFormatManager fileFormatManager, EContentsType contentsType)
+        {
+            OnFileDragOver(dropInfo, fileFormatManager);
+        }
+
+        private static DataObject FileData(IEnumerable<string> paths)
+        {
+            StringCollection files = new StringCollection();
+            files.AddRange(paths.Where(p => !string.IsNullOrEmpty(p)).ToArray());
+            DataObject data = new DataObject();
+            data.SetFileDropList(files);
+            return data;
+        }
+
+        public void OnStarPlaylistDrag<T>(DragInfo dragInfo, PlaylistProperty playlist, IEnumerable items, Func<object, string> getPath, Func<T, byte[]> getThumbnail, Action<DataObject, object> afterDrop)
+        {
+            DataObject data = FileData(items.Cast<object>().Select(getPath));
+            data.SetData(typeof(PlaylistProperty), playlist);
+            dragInfo.Effects = DragDrop.DoDragDrop(dragInfo.VisualSource, data, DragDropEffects.Copy | DragDropEffects.Move);
+            if (dragInfo.Effects != DragDropEffects.None)
+            {
+                afterDrop(data, playlist);
+            }
+        }
+
+        public void OnStarFileDrag<T>(DragInfo dragInfo, IList items, Func<T, string> getPath, Func<T, byte[]> getThumbnail, Action<DataObject> setDropSource)
+        {
+            DataObject data = FileData(items.OfType<T>().Select(getPath));
+            setDropSource(data);
+            dragInfo.Effects = DragDrop.DoDragDrop(dragInfo.VisualSource, data, DragDropEffects.Copy);
+        }
+
+        /// <summary>
+        /// Device where the dragged data carries a device drag source, null otherwise.
+        /// </summary>
+        public DragFromType? GetDropSourceType(DropInfo dropInfo)
+        {
+            IDataObject data = dropInfo.Data as IDataObject;
+            if (data != null && data.GetDataPresent(typeof(IDragInfoObject)))
+            {
+                return DragFromType.Device;
+            }
+            return null;
+        }
+
+        public void CheckIsOnDraggableControl(FrameworkElement element)
+        {
+            IsOnDraggableControl = element != null && element.DataContext != null;
+        }
+
+        public void CheckPointIsInSelecteItems(FrameworkElement element, IList selectedItems)
+        {
+            IsPointInSelectedItems = element != null && selectedItems != null && selectedItems.Contains(element.DataContext);
+        }
     }
 }
