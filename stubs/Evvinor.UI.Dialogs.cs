@@ -1,5 +1,6 @@
 // Stand-in for the framework library Evvinor.UI.Dialogs: the popup frame that shows the library's
 // dialogs in a modal window, and the message box. It does the plain work of each member.
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -30,7 +31,8 @@ namespace Evvinor.UI.Dialogs
 
         /// <summary>
         /// Shows the control in a modal window owned by the given window, with the given title, until
-        /// it closes; returns the control's DialogResult where it is an IPopupFrame, false otherwise.
+        /// it closes; returns the control's DialogResult (a bool property of that name), false where
+        /// it has none.
         /// </summary>
         public static bool Show(Window owner, UserControl control, string title)
         {
@@ -70,7 +72,8 @@ namespace Evvinor.UI.Dialogs
                     frame.TitleChange -= titleHandler;
                 }
             }
-            return frame != null && frame.DialogResult;
+            PropertyInfo dialogResult = control.GetType().GetProperty("DialogResult", typeof(bool));
+            return dialogResult != null && (bool)dialogResult.GetValue(control, null);
         }
 
         /// <summary>
