@@ -640,6 +640,37 @@ namespace Evvinor.Plugin.DeviceCommonLib
             return null;
         }
 
+        /// <summary>
+        /// The item manager of the playlist that holds the file at that path (or with that PUOID),
+        /// or null.
+        /// </summary>
+        private PlayListItemManager FindPlaylistItemMgrContainItem(string path)
+        {
+            foreach (PlayListItemManager _pli in PlaylistItemMgr)
+            {
+                foreach (PlayListItem item in _pli.iteminPlaylist)
+                {
+                    if (item.ID == path)
+                        return _pli;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Puts the name of the playlist at that path into edit mode in the plugin tree.
+        /// </summary>
+        private void EditPlaylist(string path)
+        {
+            PluginPlaylist playlist = FindPluginPlaylistPath(path);
+            if (playlist == null)
+                return;
+
+            IPluginTreeItem item = Plugin.PluginHost.PluginTree.GetPluginPlaylistVM(Plugin, playlist.Name);
+            if (item != null)
+                item.IsInEditMode = true;
+        }
+
         private PluginPlaylist FindPluginPlaylistPath(string path)
         {
             foreach (PluginPlaylist p in PlaylistList)

@@ -425,6 +425,45 @@ namespace Evvinor.Plugin.DeviceCommonLib
             return TransferFiles;
         }
 
+        /// <summary>
+        /// The ItemsTable row of the file at that path in that memory. The memory is an EMemoryType
+        /// name where isMemoryTypeName is true ("Internal"), else a Position code ("in"); Whole
+        /// takes the file in whichever memory holds it.
+        /// </summary>
+        private DataRow FindItem(string filePath, string memoryType, bool isMemoryTypeName)
+        {
+            if (ItemsTable == null)
+                return null;
+
+            string position = isMemoryTypeName
+                ? GetStringMemoryType((EMemoryType)Enum.Parse(typeof(EMemoryType), memoryType))
+                : memoryType;
+            if (!string.IsNullOrEmpty(position))
+                return ItemsTable.Rows.Find(new object[] { filePath, position });
+
+            DataRow[] rows = ItemsTable.Select("FilePath='" + EscapeFilterValue(filePath) + "'");
+            return rows.Length > 0 ? rows[0] : null;
+        }
+
+        /// <summary>
+        /// Takes the row's file out of the named playlist on the device; with updateView the
+        /// playlist's view drops it too once the device reports it. MTP devices name the file by
+        /// its PUOID.
+        /// </summary>
+        private void RemovePlayListItem(DataRow row, string playlistName, bool updateView)
+        {
+            if (Plugin.IsDispose)
+                return;
+
+            if (updateView)
+                _deleteFileTargetPlaylistName = playlistName;
+
+            string path = row["FilePath"].ToString();
+            if (ConMode == ConnectionMode.MTP)
+                path = "[PUOID]" + row["PUOID"].ToString() + path;
+            Plugin.DeviceHelper.DeletePlaylistItem(EContentsType.PLD, playlistName, path, null, PlayListItemCallBack);
+        }
+
         public void PlayListDrag(DragInfo dragInfo, IPluginPlaylist playlist)
         {
             if (Plugin.IsDispose) return;

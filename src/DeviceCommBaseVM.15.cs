@@ -948,6 +948,39 @@ namespace Evvinor.Plugin.DeviceCommonLib
 				);
 		}
 
+		private readonly System.Windows.Controls.ComboBoxItem forceMusicCBI = new System.Windows.Controls.ComboBoxItem { Content = EContentsType.Music };
+		private readonly System.Windows.Controls.ComboBoxItem forcePhotoCBI = new System.Windows.Controls.ComboBoxItem { Content = EContentsType.Image };
+		private readonly System.Windows.Controls.ComboBoxItem forceVideoCBI = new System.Windows.Controls.ComboBoxItem { Content = EContentsType.Video };
+		private readonly System.Windows.Controls.ComboBoxItem forceEbookCBI = new System.Windows.Controls.ComboBoxItem { Content = EContentsType.Ebook };
+		private readonly System.Windows.Controls.ComboBoxItem forceRingtoneCBI = new System.Windows.Controls.ComboBoxItem { Content = EContentsType.Ringtone };
+
+		/// <summary>
+		/// Chooses the contents item of the test's dropdown, as a user would.
+		/// </summary>
+		private void DropDownContent(System.Windows.Controls.ComboBoxItem item)
+		{
+			item.IsSelected = true;
+		}
+
+		/// <summary>
+		/// Lists the files of the current memory that lie in the folder (all of them for an empty
+		/// folder); Callback_ListProgress ends the test when the last listing ends.
+		/// </summary>
+		private void Listing(EContentsType type, string folderPath)
+		{
+			_listCount++;
+			this.Plugin.DeviceHelper.ListAllFiles(DevInfo_Current, type, info =>
+				info.Status != CallStatus.Listing || string.IsNullOrEmpty(folderPath)
+				|| info.FileInfo.Path.StartsWith(folderPath, StringComparison.OrdinalIgnoreCase)
+					? Callback_ListProgress(info) : false);
+		}
+
+		private void ReFreash()
+		{
+			if (_mdListView != null)
+				_mdListView.Items.Refresh();
+		}
+
 		private bool Callback_BATDeleteProgress(CallbackInfo info)
 		{
 			if (this.Plugin.IsDispose || info == null)
