@@ -502,7 +502,8 @@ namespace Evvinor.Interface.Framework
     }
 
     /// <summary>
-    /// The main window's tree of plugins and their playlists.
+    /// The main window's tree of plugins and their playlists; a playlist's tree item has the
+    /// playlist as its DataContext.
     /// </summary>
     public class PluginTree
     {
@@ -524,7 +525,9 @@ namespace Evvinor.Interface.Framework
             PluginTreeItem item;
             if (!_playlists.TryGetValue(key, out item))
             {
-                item = new PluginTreeItem { DataContext = name };
+                IPlaylistFramework playlists = plugin as IPlaylistFramework;
+                IPluginPlaylist playlist = playlists == null ? null : playlists.PlaylistList.FirstOrDefault(p => p.Name == name);
+                item = new PluginTreeItem { DataContext = playlist };
                 _playlists.Add(key, item);
             }
             return item;
