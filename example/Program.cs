@@ -72,12 +72,12 @@ namespace Evvinor.Plugin.DeviceCommonLib.Example
 
             // The stand-in host, and a phone whose internal memory holds three songs.
             PhoneDevice phone = new PhoneDevice("Phone");
-            DeviceConnection memory = phone.AddConnection(VolumeInfo.Primary, "X:\\", ConnectionMode.MTP, 1L << 30);
+            DeviceConnection memory = phone.AddConnection(VolumeInfo.FixedVolume, "X:\\", ConnectionMode.MSC, 1L << 30);
             DeviceHelper device = new DeviceHelper(phone);
             device.SupportedApps.Add(DeviceServiceEnum.Music);
-            device.AddFile(memory, "\\Music\\First.mp3", 3200000);
-            device.AddFile(memory, "\\Music\\Second.m4a", 4100000);
-            device.AddFile(memory, "\\Music\\Third.mp3", 2700000);
+            device.AddFile(memory, "\\Music\\First.ogg", 3200000);
+            device.AddFile(memory, "\\Music\\Second.wav", 4100000);
+            device.AddFile(memory, "\\Music\\Third.ogg", 2700000);
             PluginHost host = new PluginHost();
             host.DeviceCenter.Register(device);
 

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Evvinor.Interface.DeviceDataService;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.MainUI;
@@ -90,19 +91,41 @@ namespace Evvinor.Interface.Device
         Internal_Add3
     }
 
+    /// <summary>
+    /// How a connection reaches the device. Spellings of one kind share one value: MTP, MSC (mass
+    /// storage) and Wi-Fi each have several.
+    /// </summary>
     public enum ConnectionMode
     {
-        None, AccessoryNSAProtocol, Both_EVVINOR_Mode, CONNECTION_MODE_IP_OVER_USB, CONNECTION_MODE_MTP,
-        CONNECTION_MODE_USB_MSC, CONNECTION_MODE_WIFI, D2DWiFi, Detection, GWADConnection, Internal_Browser,
-        Internal_MDM, Iokit, LocalContents, LocalPC, MSC, MSC_REAL, MS_MODE, MTP, MTP_MODE, MassStorage,
-        Mobile_MSC_Connection, Modem_Mode, NOT_CONNECT, Obex, Odin, Offline, PCPUSH, PC_MODE, PC_Sync,
-        PMP_USB_MSC_Connection, Serial, Storage, UNKNOWN, USB, USBConnection, USB_OTGConnection, VDLNASERVER,
-        WIFI, WLAN, WPD, WindowsMobile, WirelessConnection
+        None, AccessoryNSAProtocol, Both_EVVINOR_Mode, CONNECTION_MODE_IP_OVER_USB, D2DWiFi, Detection, GWADConnection,
+        Internal_Browser, Internal_MDM, Iokit, LocalContents, LocalPC, Mobile_MSC_Connection, Modem_Mode, NOT_CONNECT, Obex,
+        Odin, Offline, PCPUSH, PC_MODE, PC_Sync, PMP_USB_MSC_Connection, Serial, Storage, UNKNOWN, USB, USBConnection,
+        USB_OTGConnection, VDLNASERVER, WPD, WindowsMobile, WirelessConnection,
+        MTP,
+        CONNECTION_MODE_MTP = MTP,
+        MTP_MODE = MTP,
+        MSC,
+        CONNECTION_MODE_USB_MSC = MSC,
+        MassStorage = MSC,
+        MS_MODE = MSC,
+        MSC_REAL = MSC,
+        WIFI,
+        CONNECTION_MODE_WIFI = WIFI,
+        WLAN = WIFI
     }
 
     public enum DeviceType { None, Phone, EVVINOR_CONN_WIFI }
 
-    public enum VolumeInfo { FixedVolume, Volume, Primary, Secondary }
+    /// <summary>
+    /// Which memory a connection is: the fixed (primary) one or an added (secondary) volume.
+    /// </summary>
+    public enum VolumeInfo
+    {
+        FixedVolume,
+        Primary = FixedVolume,
+        Volume,
+        Secondary = Volume
+    }
 
     public enum DeviceOperation { IS_TASKING, GetMetaData, Get, ReceiveOperation, Sync }
 
@@ -423,7 +446,8 @@ namespace Evvinor.Interface.Device
 
     /// <summary>
     /// Stand-in device service of one phone: keeps the phone's files and playlists in memory and
-    /// answers each request through its callback, with the statuses its callers test for. A file
+    /// answers each request through its callback, on its own thread, with the statuses its
+    /// callers test for. A file
     /// sent from the PC keeps that PC file as its SourcePath; a file saved to the PC copies it.
     /// </summary>
     public class DeviceHelper
@@ -434,6 +458,8 @@ namespace Evvinor.Interface.Device
         private readonly HashSet<string> _cache = new HashSet<string>();
         private readonly Dictionary<Type, object> _dataServices = new Dictionary<Type, object>();
         private int _nextPuoid = 1;
+        private readonly object _queueLock = new object();
+        private Task _queue = Task.FromResult(0);
 
         public DeviceHelper(PhoneDevice device)
         {
@@ -458,6 +484,18 @@ namespace Evvinor.Interface.Device
         public IEnumerable<FileInfo_> Files
         {
             get { return _files; }
+        }
+
+        /// <summary>
+        /// Runs a request on the device's own thread, after the requests before it, as the device
+        /// service answers: the caller goes on while the callback comes later.
+        /// </summary>
+        private void Run(Action request)
+        {
+            lock (_queueLock)
+            {
+                _queue = _queue.ContinueWith(done => request(), TaskScheduler.Default);
+            }
         }
 
         #region Files
@@ -523,14 +561,17 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void ListAllFiles(IDeviceConnectionInfo conInfo, EContentsType contentsType, ExecCallback callback, bool fromCache)
         {
-            IsListingProgressed = true;
-            List<FileInfo_> files = _files.Where(f => f.ConInfo == conInfo).ToList();
-            for (int i = 0; i < files.Count; i++)
+            Run(() =>
             {
-                callback(new CallbackInfo(CallError.Success, CallStatus.Listing, string.Empty, i + 1, files.Count, files[i]));
-            }
-            IsListingProgressed = false;
-            callback(new CallbackInfo(CallError.Success, CallStatus.Complete, string.Empty, files.Count, files.Count, null));
+                IsListingProgressed = true;
+                List<FileInfo_> files = _files.Where(f => f.ConInfo == conInfo).ToList();
+                for (int i = 0; i < files.Count; i++)
+                {
+                    callback(new CallbackInfo(CallError.Success, CallStatus.Listing, string.Empty, i + 1, files.Count, files[i]));
+                }
+                IsListingProgressed = false;
+                callback(new CallbackInfo(CallError.Success, CallStatus.Complete, string.Empty, files.Count, files.Count, null));
+            });
         }
 
         /// <summary>
@@ -538,11 +579,14 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void Delete(IDeviceConnectionInfo conInfo, string path, ExecCallback callback)
         {
-            FileInfo_ file = RemoveFile(conInfo, path);
-            CallError error = file == null ? CallError.FILE_NOT_FOUND : CallError.NONE;
-            FileInfo_ reported = file ?? new FileInfo_ { ConInfo = conInfo, Path = path };
-            callback(new CallbackInfo(error, CallStatus.DELETE, string.Empty, 1, 1, reported));
-            callback(new CallbackInfo(error, CallStatus.RESULT, string.Empty, 1, 1, reported));
+            Run(() =>
+            {
+                FileInfo_ file = RemoveFile(conInfo, path);
+                CallError error = file == null ? CallError.FILE_NOT_FOUND : CallError.NONE;
+                FileInfo_ reported = file ?? new FileInfo_ { ConInfo = conInfo, Path = path };
+                callback(new CallbackInfo(error, CallStatus.DELETE, string.Empty, 1, 1, reported));
+                callback(new CallbackInfo(error, CallStatus.RESULT, string.Empty, 1, 1, reported));
+            });
         }
 
         /// <summary>
@@ -551,14 +595,17 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void Delete(IDeviceConnectionInfo conInfo, string path, ITaskProvider provider, ExecCallback callback)
         {
-            FileInfo_ file = RemoveFile(conInfo, path);
-            if (file != null)
+            Run(() =>
             {
-                callback(new CallbackInfo(CallError.Success, CallStatus.Succeeded, string.Empty, 1, 1, file) { Provider = provider });
-            }
-            CallError error = file == null ? CallError.SomeItemsNotExist : CallError.Success;
-            FileInfo_ reported = file ?? new FileInfo_ { ConInfo = conInfo, Path = path };
-            callback(new CallbackInfo(error, CallStatus.Complete, string.Empty, 1, 1, reported) { Provider = provider });
+                FileInfo_ file = RemoveFile(conInfo, path);
+                if (file != null)
+                {
+                    callback(new CallbackInfo(CallError.Success, CallStatus.Succeeded, string.Empty, 1, 1, file) { Provider = provider });
+                }
+                CallError error = file == null ? CallError.SomeItemsNotExist : CallError.Success;
+                FileInfo_ reported = file ?? new FileInfo_ { ConInfo = conInfo, Path = path };
+                callback(new CallbackInfo(error, CallStatus.Complete, string.Empty, 1, 1, reported) { Provider = provider });
+            });
         }
 
         private FileInfo_ RemoveFile(IDeviceConnectionInfo conInfo, string path)
@@ -578,30 +625,33 @@ namespace Evvinor.Interface.Device
 
         public void RenameDeviceFile(IDeviceConnectionInfo conInfo, string path, string newName, ExecCallback callback)
         {
-            string newPath = Path.Combine(Path.GetDirectoryName(path) ?? string.Empty, newName);
-            string oldName = Path.GetFileNameWithoutExtension(path);
-            List<string> items;
-            if (_playlists.TryGetValue(oldName, out items))
+            Run(() =>
             {
-                if (string.IsNullOrEmpty(Path.GetExtension(newPath)))
+                string newPath = Path.Combine(Path.GetDirectoryName(path) ?? string.Empty, newName);
+                string oldName = Path.GetFileNameWithoutExtension(path);
+                List<string> items;
+                if (_playlists.TryGetValue(oldName, out items))
                 {
-                    newPath += Path.GetExtension(path);
+                    if (string.IsNullOrEmpty(Path.GetExtension(newPath)))
+                    {
+                        newPath += Path.GetExtension(path);
+                    }
+                    _playlists.Remove(oldName);
+                    _playlists[Path.GetFileNameWithoutExtension(newPath)] = items;
+                    callback(new CallbackInfo(CallError.None, CallStatus.Rename, string.Empty, 1, 1, new FileInfo_ { ConInfo = conInfo, Path = newPath }));
+                    return;
                 }
-                _playlists.Remove(oldName);
-                _playlists[Path.GetFileNameWithoutExtension(newPath)] = items;
-                callback(new CallbackInfo(CallError.None, CallStatus.Rename, string.Empty, 1, 1, new FileInfo_ { ConInfo = conInfo, Path = newPath }));
-                return;
-            }
-            FileInfo_ file = FindFile(conInfo, path);
-            if (file == null)
-            {
-                callback(new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.Rename, string.Empty, 0, 0, new FileInfo_ { ConInfo = conInfo, Path = path }));
-                return;
-            }
-            file.Path = newPath;
-            file.ModifiedTime = DateTime.Now;
-            RaiseFileEvent(EventMode.OnFileChanged, file);
-            callback(new CallbackInfo(CallError.None, CallStatus.Rename, string.Empty, 1, 1, file));
+                FileInfo_ file = FindFile(conInfo, path);
+                if (file == null)
+                {
+                    callback(new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.Rename, string.Empty, 0, 0, new FileInfo_ { ConInfo = conInfo, Path = path }));
+                    return;
+                }
+                file.Path = newPath;
+                file.ModifiedTime = DateTime.Now;
+                RaiseFileEvent(EventMode.OnFileChanged, file);
+                callback(new CallbackInfo(CallError.None, CallStatus.Rename, string.Empty, 1, 1, file));
+            });
         }
 
         public bool IsDriveReady(IDeviceConnectionInfo conInfo)
@@ -705,22 +755,34 @@ namespace Evvinor.Interface.Device
 
         public void TransferToDevice(IDeviceConnectionInfo conInfo, string[] pcPaths, ExecCallback callback, bool showProgress)
         {
-            SendFiles(conInfo, pcPaths, null, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+            Run(() =>
+            {
+                SendFiles(conInfo, pcPaths, null, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+            });
         }
 
         public void TransferToDevice(IDeviceConnectionInfo conInfo, string[] pcPaths, ExecCallback callback, bool showProgress, string playlistName)
         {
-            SendFiles(conInfo, pcPaths, playlistName, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+            Run(() =>
+            {
+                SendFiles(conInfo, pcPaths, playlistName, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+            });
         }
 
         public void TransferToDevice(IDeviceConnectionInfo conInfo, string[] pcPaths, useSyncBox syncBox, receiveMetaUI metaUI, ExecCallback callback)
         {
-            SendFiles(conInfo, pcPaths, null, CallStatus.InProgress, CallStatus.Completed, callback);
+            Run(() =>
+            {
+                SendFiles(conInfo, pcPaths, null, CallStatus.InProgress, CallStatus.Completed, callback);
+            });
         }
 
         public void TransferToDevice2(IDeviceConnectionInfo conInfo, string[] pcPaths, useSyncBox syncBox, ExecCallback callback)
         {
-            SendFiles(conInfo, pcPaths, null, CallStatus.InProgress, CallStatus.Completed, callback);
+            Run(() =>
+            {
+                SendFiles(conInfo, pcPaths, null, CallStatus.InProgress, CallStatus.Completed, callback);
+            });
         }
 
         /// <summary>
@@ -728,30 +790,33 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void TransferDeviceToDevice(IDeviceConnectionInfo source, string[] paths, IDeviceConnectionInfo target, string folder, ExecCallback callback, bool showProgress)
         {
-            for (int i = 0; i < paths.Length; i++)
+            Run(() =>
             {
-                FileInfo_ original = FindFile(source, paths[i]);
-                CallError error = CallError.FILE_NOT_FOUND;
-                FileInfo_ copy = null;
-                if (original != null)
+                for (int i = 0; i < paths.Length; i++)
                 {
-                    copy = new FileInfo_
+                    FileInfo_ original = FindFile(source, paths[i]);
+                    CallError error = CallError.FILE_NOT_FOUND;
+                    FileInfo_ copy = null;
+                    if (original != null)
                     {
-                        ConInfo = target,
-                        Path = Path.Combine(DeviceFolder(folder), Path.GetFileName(original.Path)),
-                        Size = original.Size,
-                        PUOID = (_nextPuoid++).ToString(),
-                        SourcePath = original.SourcePath,
-                        CreatedTime = DateTime.Now,
-                        ModifiedTime = DateTime.Now
-                    };
-                    _files.Add(copy);
-                    RaiseFileEvent(EventMode.OnNewObject, copy);
-                    error = CallError.SUCCESS;
+                        copy = new FileInfo_
+                        {
+                            ConInfo = target,
+                            Path = Path.Combine(DeviceFolder(folder), Path.GetFileName(original.Path)),
+                            Size = original.Size,
+                            PUOID = (_nextPuoid++).ToString(),
+                            SourcePath = original.SourcePath,
+                            CreatedTime = DateTime.Now,
+                            ModifiedTime = DateTime.Now
+                        };
+                        _files.Add(copy);
+                        RaiseFileEvent(EventMode.OnNewObject, copy);
+                        error = CallError.SUCCESS;
+                    }
+                    callback(new CallbackInfo(error, CallStatus.AddedItem, string.Empty, i + 1, paths.Length, copy ?? new FileInfo_ { ConInfo = source, Path = paths[i] }));
                 }
-                callback(new CallbackInfo(error, CallStatus.AddedItem, string.Empty, i + 1, paths.Length, copy ?? new FileInfo_ { ConInfo = source, Path = paths[i] }));
-            }
-            callback(new CallbackInfo(CallError.SUCCESS, CallStatus.COMPLETED, string.Empty, paths.Length, paths.Length, null));
+                callback(new CallbackInfo(CallError.SUCCESS, CallStatus.COMPLETED, string.Empty, paths.Length, paths.Length, null));
+            });
         }
 
         /// <summary>
@@ -800,17 +865,26 @@ namespace Evvinor.Interface.Device
 
         public void TransferToPC(DevFileInfo[] files, ulong totalSize, string folder, ExecCallback callback, bool showProgress)
         {
-            SaveFiles(files, folder, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+            Run(() =>
+            {
+                SaveFiles(files, folder, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+            });
         }
 
         public void TransferToPC(IDeviceConnectionInfo conInfo, string[] paths, int index, string folder, ExecCallback callback, bool showProgress)
         {
-            SaveFiles(ToDevFiles(conInfo, paths), folder, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+            Run(() =>
+            {
+                SaveFiles(ToDevFiles(conInfo, paths), folder, CallStatus.AddedItem, CallStatus.COMPLETED, callback);
+            });
         }
 
         public void TransferToPC(IDeviceConnectionInfo conInfo, string[] paths, string folder, ExecCallback callback, bool showProgress, bool overwrite)
         {
-            SaveFiles(ToDevFiles(conInfo, paths), folder, CallStatus.InProgress, CallStatus.Completed, callback);
+            Run(() =>
+            {
+                SaveFiles(ToDevFiles(conInfo, paths), folder, CallStatus.InProgress, CallStatus.Completed, callback);
+            });
         }
 
         /// <summary>
@@ -818,12 +892,15 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void TransferFileToPCAuto(string devicePath, string pcPath, EContentsType contentsType, CallbackDelegate callback)
         {
-            FileInfo_ file = FindFile(devicePath);
-            IDeviceConnectionInfo conInfo = file == null ? null : file.ConInfo;
-            callback(new CallbackInfo(CallError.PhoneSuccess, CallStatus.TransferBegin, string.Empty, 0, 1, file));
-            FileInfo_ saved = file == null ? null : SaveFile(conInfo, devicePath, pcPath);
-            CallError error = saved == null ? CallError.FILE_NOT_FOUND : CallError.PhoneSuccess;
-            callback(new CallbackInfo(error, CallStatus.TransferEnd, string.Empty, 1, 1, saved ?? new FileInfo_ { Path = devicePath }) { ConInfo = conInfo });
+            Run(() =>
+            {
+                FileInfo_ file = FindFile(devicePath);
+                IDeviceConnectionInfo conInfo = file == null ? null : file.ConInfo;
+                callback(new CallbackInfo(CallError.PhoneSuccess, CallStatus.TransferBegin, string.Empty, 0, 1, file));
+                FileInfo_ saved = file == null ? null : SaveFile(conInfo, devicePath, pcPath);
+                CallError error = saved == null ? CallError.FILE_NOT_FOUND : CallError.PhoneSuccess;
+                callback(new CallbackInfo(error, CallStatus.TransferEnd, string.Empty, 1, 1, saved ?? new FileInfo_ { Path = devicePath }) { ConInfo = conInfo });
+            });
         }
 
         #endregion
@@ -865,13 +942,16 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void CreatePlaylist(EContentsType contentsType, string name, ExecCallback callback)
         {
-            bool created = AddPlaylist(name);
-            callback(new CallbackInfo(created ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.Create, name, 1, 1, PlaylistFile(name)));
-            if (created && CreatePlayListEvent != null)
+            Run(() =>
             {
-                CreatePlayListEvent(this, new PlayListEventArgs { PlaylistName = name, PlaylistPath = PlaylistPath(name) });
-            }
-            callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, name, 1, 1, PlaylistFile(name)));
+                bool created = AddPlaylist(name);
+                callback(new CallbackInfo(created ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.Create, name, 1, 1, PlaylistFile(name)));
+                if (created && CreatePlayListEvent != null)
+                {
+                    CreatePlayListEvent(this, new PlayListEventArgs { PlaylistName = name, PlaylistPath = PlaylistPath(name) });
+                }
+                callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, name, 1, 1, PlaylistFile(name)));
+            });
         }
 
         /// <summary>
@@ -879,9 +959,12 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void CreatePlaylist(EContentsType contentsType, string name, EMediaType mediaType, ExecCallback callback)
         {
-            bool created = AddPlaylist(name);
-            callback(new CallbackInfo(created ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.InProgress, name, 1, 1, PlaylistFile(name)));
-            callback(new CallbackInfo(CallError.None, CallStatus.Completed, name, 1, 1, PlaylistFile(name)));
+            Run(() =>
+            {
+                bool created = AddPlaylist(name);
+                callback(new CallbackInfo(created ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.InProgress, name, 1, 1, PlaylistFile(name)));
+                callback(new CallbackInfo(CallError.None, CallStatus.Completed, name, 1, 1, PlaylistFile(name)));
+            });
         }
 
         private bool AddPlaylist(string name)
@@ -899,9 +982,12 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void DeletePlaylist(EContentsType contentsType, string name, ExecCallback callback)
         {
-            CallError error = _playlists.Remove(name) ? CallError.None : CallError.FILE_NOT_FOUND;
-            callback(new CallbackInfo(error, CallStatus.Delete, name, 1, 1, PlaylistFile(name)));
-            callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, name, 1, 1, PlaylistFile(name)));
+            Run(() =>
+            {
+                CallError error = _playlists.Remove(name) ? CallError.None : CallError.FILE_NOT_FOUND;
+                callback(new CallbackInfo(error, CallStatus.Delete, name, 1, 1, PlaylistFile(name)));
+                callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, name, 1, 1, PlaylistFile(name)));
+            });
         }
 
         /// <summary>
@@ -909,12 +995,15 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void ListPlaylist(EContentsType contentsType, ExecCallback callback)
         {
-            List<string> names = _playlists.Keys.ToList();
-            for (int i = 0; i < names.Count; i++)
+            Run(() =>
             {
-                callback(new CallbackInfo(CallError.None, CallStatus.InitPlayList, names[i], i + 1, names.Count, PlaylistFile(names[i])));
-            }
-            callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, string.Empty, names.Count, names.Count, null));
+                List<string> names = _playlists.Keys.ToList();
+                for (int i = 0; i < names.Count; i++)
+                {
+                    callback(new CallbackInfo(CallError.None, CallStatus.InitPlayList, names[i], i + 1, names.Count, PlaylistFile(names[i])));
+                }
+                callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, string.Empty, names.Count, names.Count, null));
+            });
         }
 
         /// <summary>
@@ -923,13 +1012,16 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void ListPlaylistItem(EContentsType contentsType, string name, ExecCallback callback)
         {
-            List<string> items = GetPlaylistItems(name).ToList();
-            for (int i = 0; i < items.Count; i++)
+            Run(() =>
             {
-                FileInfo_ file = FindFile(items[i]) ?? new FileInfo_ { Path = items[i] };
-                callback(new CallbackInfo(CallError.None, CallStatus.Progress, name, i + 1, items.Count, file));
-            }
-            callback(new CallbackInfo(CallError.None, CallStatus.End, name, items.Count, items.Count, null));
+                List<string> items = GetPlaylistItems(name).ToList();
+                for (int i = 0; i < items.Count; i++)
+                {
+                    FileInfo_ file = FindFile(items[i]) ?? new FileInfo_ { Path = items[i] };
+                    callback(new CallbackInfo(CallError.None, CallStatus.Progress, name, i + 1, items.Count, file));
+                }
+                callback(new CallbackInfo(CallError.None, CallStatus.End, name, items.Count, items.Count, null));
+            });
         }
 
         /// <summary>
@@ -937,18 +1029,21 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void InsertPlaylistItem(EContentsType contentsType, string name, string path, ExecCallback callback)
         {
-            callback(new CallbackInfo(CallError.None, CallStatus.Start, name, 0, 1, null));
-            FileInfo_ file = path != null && path.StartsWith(PuoidPrefix)
-                ? _files.FirstOrDefault(f => path.StartsWith(PuoidPrefix + f.PUOID + "\\") || path == PuoidPrefix + f.PUOID)
-                : FindFile(path);
-            if (file == null || !_playlists.ContainsKey(name))
+            Run(() =>
             {
-                callback(new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.End, name, 0, 1, null));
-                return;
-            }
-            AddToPlaylist(name, file.Path);
-            callback(new CallbackInfo(CallError.None, CallStatus.Progress, name, 1, 1, file));
-            callback(new CallbackInfo(CallError.None, CallStatus.End, name, 1, 1, null));
+                callback(new CallbackInfo(CallError.None, CallStatus.Start, name, 0, 1, null));
+                FileInfo_ file = path != null && path.StartsWith(PuoidPrefix)
+                    ? _files.FirstOrDefault(f => path.StartsWith(PuoidPrefix + f.PUOID + "\\") || path == PuoidPrefix + f.PUOID)
+                    : FindFile(path);
+                if (file == null || !_playlists.ContainsKey(name))
+                {
+                    callback(new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.End, name, 0, 1, null));
+                    return;
+                }
+                AddToPlaylist(name, file.Path);
+                callback(new CallbackInfo(CallError.None, CallStatus.Progress, name, 1, 1, file));
+                callback(new CallbackInfo(CallError.None, CallStatus.End, name, 1, 1, null));
+            });
         }
 
         /// <summary>
@@ -956,17 +1051,20 @@ namespace Evvinor.Interface.Device
         /// </summary>
         public void DeletePlaylistItem(EContentsType contentsType, string name, string path, ITaskProvider provider, ExecCallback callback)
         {
-            string itemPath = path;
-            if (path != null && path.StartsWith(PuoidPrefix))
+            Run(() =>
             {
-                FileInfo_ file = FindFile(Device.DeviceConnectionList.FirstOrDefault(f => FindFile(f, path) != null), path);
-                itemPath = file == null ? path : file.Path;
-            }
-            List<string> items;
-            bool removed = _playlists.TryGetValue(name, out items) && items.RemoveAll(i => string.Equals(i, itemPath, StringComparison.OrdinalIgnoreCase)) > 0;
-            FileInfo_ reported = FindFile(itemPath) ?? new FileInfo_ { Path = itemPath };
-            callback(new CallbackInfo(removed ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.DeleteItem, name, 1, 1, reported) { Provider = provider });
-            callback(new CallbackInfo(CallError.None, CallStatus.End, name, 1, 1, null) { Provider = provider });
+                string itemPath = path;
+                if (path != null && path.StartsWith(PuoidPrefix))
+                {
+                    FileInfo_ file = FindFile(Device.DeviceConnectionList.FirstOrDefault(f => FindFile(f, path) != null), path);
+                    itemPath = file == null ? path : file.Path;
+                }
+                List<string> items;
+                bool removed = _playlists.TryGetValue(name, out items) && items.RemoveAll(i => string.Equals(i, itemPath, StringComparison.OrdinalIgnoreCase)) > 0;
+                FileInfo_ reported = FindFile(itemPath) ?? new FileInfo_ { Path = itemPath };
+                callback(new CallbackInfo(removed ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.DeleteItem, name, 1, 1, reported) { Provider = provider });
+                callback(new CallbackInfo(CallError.None, CallStatus.End, name, 1, 1, null) { Provider = provider });
+            });
         }
 
         #endregion
