@@ -13,7 +13,7 @@ using Evvinor.Interface.Multimedia;
 
 namespace Evvinor.Interface.Device
 {
-    public delegate object BeginFuncDelegate(string filePath);
+    public delegate void BeginFuncDelegate(object parameter);
 
     public delegate bool ExecCallback(CallbackInfo info);
 
@@ -257,7 +257,8 @@ namespace Evvinor.Interface.Device
     }
 
     /// <summary>
-    /// A job that the host runs: Begin calls BeginFunc once, with no file path.
+    /// A job that the host runs: Begin calls BeginFunc once, with the job's Parameter where it is an
+    /// ISyncJob.
     /// </summary>
     public class DeviceJob : IDeviceJob
     {
@@ -269,7 +270,8 @@ namespace Evvinor.Interface.Device
         {
             if (BeginFunc != null)
             {
-                BeginFunc(null);
+                ISyncJob syncJob = this as ISyncJob;
+                BeginFunc(syncJob == null ? null : syncJob.Parameter);
             }
         }
     }
@@ -1099,13 +1101,11 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// The last address opened in the browser.
+        /// Opens Windows Explorer at the path (a folder, or a shell path of the device).
         /// </summary>
-        public string OpenedAddress { get; private set; }
-
-        public void OpenBrowser(string address)
+        public void OpenBrowser(string path)
         {
-            OpenedAddress = address;
+            System.Diagnostics.Process.Start("explorer.exe", "\"" + path + "\"");
         }
 
         #endregion
