@@ -148,8 +148,6 @@ namespace Evvinor.Interface.Framework
         public bool IsPrivacyLockCanceled { get; set; }
         public bool IsShowingLoadingAnimation { get; private set; }
         public bool IsListed { get; private set; }
-        public int ReloadCount { get; private set; }
-        public int MetadataRefreshCount { get; private set; }
         /// <summary>
         /// The device folder of each media type; "\" where none is set.
         /// </summary>
@@ -163,9 +161,11 @@ namespace Evvinor.Interface.Framework
         public string SupportVideo { get; set; }
         public string AllVideo { get; set; }
 
+        /// <summary>
+        /// The host reloads the device's plugins; the stand-in has none to reload.
+        /// </summary>
         public void DevicePluginReload()
         {
-            ReloadCount++;
         }
 
         public string GetDefaultFolder(IDeviceConnectionInfo conInfo, EMediaType mediaType, bool all)
@@ -207,9 +207,11 @@ namespace Evvinor.Interface.Framework
             return fileInfo != null && PodcastPaths.Contains(fileInfo.Path);
         }
 
+        /// <summary>
+        /// The host refreshes the metadata of the shared tables; the stand-in keeps none.
+        /// </summary>
         public void RefreshMetadata()
         {
-            MetadataRefreshCount++;
         }
 
         public string GetSupportMusicFromDevice()
