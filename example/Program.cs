@@ -79,9 +79,8 @@ namespace Evvinor.Plugin.DeviceCommonLib.Example
             device.AddFile(memory, "\\Music\\Second.wav", 4100000);
             device.AddFile(memory, "\\Music\\Third.ogg", 2700000);
             PluginHost host = new PluginHost();
-            host.DeviceCenter.Register(device);
-
-            MusicPlugin plugin = new MusicPlugin { PluginName = "Music", PluginHost = host, DeviceHelper = device, DeviceHost = new DeviceHost(device) };
+            MusicPlugin plugin = new MusicPlugin { PluginName = "Music" };
+            host.LoadPlugin(plugin, device);
             MusicVM viewModel = new MusicVM(plugin);
             plugin.ViewModel = viewModel;
 

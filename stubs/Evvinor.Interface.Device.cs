@@ -641,6 +641,7 @@ namespace Evvinor.Interface.Device
                     _playlists.Remove(oldName);
                     _playlists[Path.GetFileNameWithoutExtension(newPath)] = items;
                     callback(new CallbackInfo(CallError.None, CallStatus.Rename, string.Empty, 1, 1, new FileInfo_ { ConInfo = conInfo, Path = newPath }));
+                    callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, string.Empty, 1, 1, null));
                     return;
                 }
                 FileInfo_ file = FindFile(conInfo, path);

@@ -314,6 +314,19 @@ namespace Evvinor.Interface.Framework
         /// </summary>
         public List<ActionResponse> BATResults { get; private set; }
 
+        /// <summary>
+        /// Sets up a device plugin as the host does when a device connects: the plugin gets this
+        /// host, the device's service and a device host for it.
+        /// </summary>
+        public void LoadPlugin(DevicePluginBase plugin, DeviceHelper deviceHelper)
+        {
+            DeviceCenter.Register(deviceHelper);
+            plugin.PluginHost = this;
+            plugin.DeviceHelper = deviceHelper;
+            plugin.DeviceHost = new DeviceHost(deviceHelper);
+            plugin.DeviceHost.DevicePluginList.Add(plugin);
+        }
+
         public void SendBATResult(ActionResponse response)
         {
             BATResults.Add(response);
