@@ -703,24 +703,15 @@ namespace Evvinor.Interface.Framework
         public bool IsDeviceMTPCopy { get; set; }
 
         /// <summary>
-        /// Keeps the selected rows (DataRowView with FilePath and MemoryType columns) as the
-        /// device files on the clipboard, with the connections they came from.
+        /// Keeps the selected rows (with their FilePath and Position columns) as the device files on
+        /// the clipboard; the connections are those of the internal, external and ringtone memory.
         /// </summary>
-        public void SetDeviceFileListClipboard(IList selectedItems, IDeviceConnectionInfo internalInfo, IDeviceConnectionInfo internalInfo2, IDeviceConnectionInfo externalInfo)
+        public void SetDeviceFileListClipboard(IList selectedItems, IDeviceConnectionInfo internalInfo, IDeviceConnectionInfo externalInfo, IDeviceConnectionInfo ringtoneInfo)
         {
-            DevInfo_Internal = internalInfo;
-            DevInfo_Internal_2 = internalInfo2;
-            DevInfo_External = externalInfo;
-            SelectedItems = selectedItems.OfType<DataRowView>().ToList();
             _deviceFiles = new DeviceMultimediaDataObject();
-            foreach (DataRowView row in SelectedItems)
+            foreach (DataRowView row in selectedItems.OfType<DataRowView>())
             {
-                DataColumnCollection columns = row.Row.Table.Columns;
-                _deviceFiles.fileList.Add(new MediaFilePath
-                {
-                    FilePath = columns.Contains("FilePath") ? row["FilePath"].ToString() : string.Empty,
-                    MemoryType = columns.Contains("MemoryType") ? row["MemoryType"].ToString() : string.Empty
-                });
+                _deviceFiles.fileList.Add(new MediaFilePath { FilePath = row["FilePath"].ToString(), MemoryType = row["Position"].ToString() });
             }
         }
 
