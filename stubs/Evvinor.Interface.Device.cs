@@ -522,8 +522,8 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// The file at that path on that connection; a path may start with "[PUOID]id", which names
-        /// the file by its object ID.
+        /// The file at that path on that connection (on any connection where conInfo is null); a
+        /// path may start with "[PUOID]id", which names the file by its object ID.
         /// </summary>
         private FileInfo_ FindFile(IDeviceConnectionInfo conInfo, string path)
         {
@@ -535,14 +535,14 @@ namespace Evvinor.Interface.Device
                 {
                     id = id.Substring(0, end);
                 }
-                return _files.FirstOrDefault(f => f.ConInfo == conInfo && f.PUOID == id);
+                return _files.FirstOrDefault(f => (conInfo == null || f.ConInfo == conInfo) && f.PUOID == id);
             }
-            return _files.FirstOrDefault(f => f.ConInfo == conInfo && string.Equals(f.Path, path, StringComparison.OrdinalIgnoreCase));
+            return _files.FirstOrDefault(f => (conInfo == null || f.ConInfo == conInfo) && string.Equals(f.Path, path, StringComparison.OrdinalIgnoreCase));
         }
 
         private FileInfo_ FindFile(string path)
         {
-            return _files.FirstOrDefault(f => string.Equals(f.Path, path, StringComparison.OrdinalIgnoreCase));
+            return FindFile(null, path);
         }
 
         private void RaiseFileEvent(EventMode mode, FileInfo_ file)
@@ -1035,9 +1035,7 @@ namespace Evvinor.Interface.Device
             Run(() =>
             {
                 callback(new CallbackInfo(CallError.None, CallStatus.Start, name, 0, 1, null));
-                FileInfo_ file = path != null && path.StartsWith(PuoidPrefix)
-                    ? _files.FirstOrDefault(f => path.StartsWith(PuoidPrefix + f.PUOID + "\\") || path == PuoidPrefix + f.PUOID)
-                    : FindFile(path);
+                FileInfo_ file = FindFile(path);
                 if (file == null || !_playlists.ContainsKey(name))
                 {
                     callback(new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.End, name, 0, 1, null));
@@ -1056,12 +1054,8 @@ namespace Evvinor.Interface.Device
         {
             Run(() =>
             {
-                string itemPath = path;
-                if (path != null && path.StartsWith(PuoidPrefix))
-                {
-                    FileInfo_ file = FindFile(Device.DeviceConnectionList.FirstOrDefault(f => FindFile(f, path) != null), path);
-                    itemPath = file == null ? path : file.Path;
-                }
+                FileInfo_ file = FindFile(path);
+                string itemPath = file == null ? path : file.Path;
                 List<string> items;
                 bool removed = _playlists.TryGetValue(name, out items) && items.RemoveAll(i => string.Equals(i, itemPath, StringComparison.OrdinalIgnoreCase)) > 0;
                 FileInfo_ reported = FindFile(itemPath) ?? new FileInfo_ { Path = itemPath };
