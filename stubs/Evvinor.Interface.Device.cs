@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Evvinor.Interface.DeviceDataService;
 using Evvinor.Interface.Framework;
@@ -22,15 +23,16 @@ namespace Evvinor.Interface.Device
     /// <summary>
     /// The state a device callback reports. Spellings of one kind share one value where one flow
     /// reports a value under one spelling and tests it under another: a listed item
-    /// (Listing, ListUpdate, Progress...), a removed item (Succeeded, ListingDel...), an added file
-    /// (AddedItem, CREATE_FILE) and the end of a transfer or delete (Complete, COMPLETED, RESULT).
+    /// (Listing, ListUpdate, Progress...), a removed item or playlist (Succeeded, ListingDel,
+    /// Delete...), an added file (AddedItem, CREATE_FILE), a listed playlist (InitPlayList,
+    /// Started) and the end of a transfer, delete or playlist request (Complete, COMPLETED, RESULT,
+    /// PlayListChanged). DELETE, the file delete's report, stays apart from a playlist's Delete.
     /// </summary>
     public enum CallStatus
     {
         CallStatusNull,
         NotInit,
         Start,
-        Started = Start,
         Listing,
         ListUpdate = Listing,
         Progress = Listing,
@@ -41,19 +43,20 @@ namespace Evvinor.Interface.Device
         Succeeded = ListingDel,
         Success = ListingDel,
         Successful = ListingDel,
+        Delete = ListingDel,
         AddedItem,
         CREATE_FILE = AddedItem,
         Create,
         InitPlayList,
+        Started = InitPlayList,
         Rename,
-        PlayListChanged,
-        Delete,
-        DELETE = Delete,
+        DELETE,
         DeleteItem,
         Complete,
         COMPLETED = Complete,
         Completed = Complete,
         RESULT = Complete,
+        PlayListChanged = Complete,
         Finished,
         End,
         MODE_FINISHED,
@@ -79,7 +82,15 @@ namespace Evvinor.Interface.Device
         DRMFILE = DRM,
         FILE_NOT_FOUND,
         OUTOFSPACE,
-        SomeItemsNotExist
+        SomeItemsNotExist,
+        /// <summary>
+        /// The device refused to delete the file.
+        /// </summary>
+        ACCESS_DENIED,
+        /// <summary>
+        /// The name is taken already.
+        /// </summary>
+        ALREADY_EXISTS
     }
 
     public enum EMemoryType
@@ -129,7 +140,10 @@ namespace Evvinor.Interface.Device
 
     public enum DeviceOperation { IS_TASKING, GetMetaData, Get, ReceiveOperation, Sync }
 
-    public enum EventMode { OnDelObject, OnFileChanged, OnNewObject, OnUpdated, OnPlaylistTargetDeleted, Insert }
+    /// <summary>
+    /// What happened to a file; Insert is the direct events' spelling of OnNewObject.
+    /// </summary>
+    public enum EventMode { OnDelObject, OnFileChanged, OnNewObject, Insert = OnNewObject, OnUpdated, OnPlaylistTargetDeleted }
 
     public enum DeviceConnectMode { USB, MS, MTP, Wifi }
 
@@ -342,11 +356,12 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// Tells the listeners that this memory was taken out.
+        /// Takes this memory out of its phone and tells the listeners.
         /// </summary>
         public void Remove()
         {
             CanBeBrowsed = false;
+            Parent.DeviceConnectionList.Remove(this);
             if (OpenStateEvent != null)
             {
                 OpenStateEvent(this, new DeviceConnectionEventArgs { ErrorCode = DeviceConnectionErrorCode.DeviceRemove });
@@ -378,7 +393,7 @@ namespace Evvinor.Interface.Device
             Operator = string.Empty;
             DCAProgID = string.Empty;
             ModelName = displayName;
-            IMEI = string.Empty;
+            IMEI = displayName;
             DeviceConnectionMode = DeviceConnectMode.USB;
             DeviceConnectionList = new List<IDeviceConnectionInfo>();
             PhoneInfoHelper = new PhoneInfoHelper { PhoneInfoElements = new List<object>() };
@@ -390,6 +405,9 @@ namespace Evvinor.Interface.Device
         public string ModelName { get; set; }
         public string Operator { get; set; }
         public string DCAProgID { get; set; }
+        /// <summary>
+        /// The device's ID; the display name unless set.
+        /// </summary>
         public string IMEI { get; set; }
         public DeviceType Type { get; set; }
         public DeviceConnectMode DeviceConnectionMode { get; set; }
@@ -400,6 +418,10 @@ namespace Evvinor.Interface.Device
         /// The operations under way on the device.
         /// </summary>
         public HashSet<DeviceOperation> WorkingOperations { get; private set; }
+        /// <summary>
+        /// The device service that keeps this phone's files.
+        /// </summary>
+        internal DeviceHelper Service { get; set; }
 
         public event EventHandler AddableConnectionEvent;
 
@@ -440,17 +462,22 @@ namespace Evvinor.Interface.Device
             return GetModelDBProperty(name + index);
         }
 
+        /// <summary>
+        /// Saves the file into the target folder as its thumbnail, reporting as
+        /// TransferFileToPCAuto does.
+        /// </summary>
         public void GetThumbnailFile(string path, int size, string targetPath, CallbackDelegate callback, EFileType type)
         {
-            callback(new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.TransferEnd, path, 0, 0, null));
+            Service.TransferFileToPCAuto(path, targetPath, EContentsType.Image, callback);
         }
     }
 
     /// <summary>
     /// Stand-in device service of one phone: keeps the phone's files and playlists in memory and
-    /// answers each request through its callback, on its own thread, with the statuses its
-    /// callers test for. A file
-    /// sent from the PC keeps that PC file as its SourcePath; a file saved to the PC copies it.
+    /// answers each request through its callback, later, with the statuses its callers test for.
+    /// A file sent from the PC keeps that PC file as its SourcePath; a file saved to the PC copies
+    /// it. A mass-storage memory is a drive, so its files are reported with the drive in front;
+    /// playlist items are kept and reported without it.
     /// </summary>
     public class DeviceHelper
     {
@@ -466,8 +493,11 @@ namespace Evvinor.Interface.Device
         public DeviceHelper(PhoneDevice device)
         {
             Device = device;
+            device.Service = this;
             DeviceName = device.DisplayName;
             SupportedApps = new HashSet<DeviceServiceEnum>();
+            LockedFiles = new HashSet<FileInfo_>();
+            ProtectedFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         }
 
         public PhoneDevice Device { get; private set; }
@@ -478,6 +508,19 @@ namespace Evvinor.Interface.Device
         /// The folder into which files sent to the device go, "\" by default.
         /// </summary>
         public string DefaultFolder { get; set; }
+        /// <summary>
+        /// The files that the phone refuses to delete.
+        /// </summary>
+        public HashSet<FileInfo_> LockedFiles { get; private set; }
+        /// <summary>
+        /// The PC files that the phone refuses to take, as DRM-protected.
+        /// </summary>
+        public HashSet<string> ProtectedFiles { get; private set; }
+        /// <summary>
+        /// The host's register of devices, which raises the direct events; set when it registers
+        /// this service.
+        /// </summary>
+        internal DeviceCenter DeviceCenter { get; set; }
 
         public event EventHandler<FileServiceEventArgs> FileEvent;
         public event EventHandler<PlayListEventArgs> CreatePlayListEvent;
@@ -489,11 +532,18 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// Runs a request on the device's own thread, after the requests before it, as the device
-        /// service answers: the caller goes on while the callback comes later.
+        /// Runs a request after the requests before it, as the device service answers: the caller
+        /// goes on while the callback comes later, on the caller's SynchronizationContext (the UI
+        /// thread) where it has one, otherwise on the device's own thread.
         /// </summary>
         private void Run(Action request)
         {
+            SynchronizationContext context = SynchronizationContext.Current;
+            if (context != null)
+            {
+                context.Post(state => request(), null);
+                return;
+            }
             lock (_queueLock)
             {
                 _queue = _queue.ContinueWith(done => request(), TaskScheduler.Default);
@@ -503,6 +553,28 @@ namespace Evvinor.Interface.Device
         #region Files
 
         /// <summary>
+        /// The path without the connection's drive, starting with "\".
+        /// </summary>
+        private static string RelativePath(IDeviceConnectionInfo conInfo, string path)
+        {
+            if (conInfo != null && !string.IsNullOrEmpty(conInfo.Drive) && path.StartsWith(conInfo.Drive, StringComparison.OrdinalIgnoreCase))
+            {
+                path = path.Substring(conInfo.Drive.Length);
+            }
+            return "\\" + path.TrimStart('\\');
+        }
+
+        /// <summary>
+        /// The path as the connection reports it: with the drive in front on a mass-storage
+        /// memory ("X:\Music\a.ogg"), without it elsewhere.
+        /// </summary>
+        private static string DevicePath(IDeviceConnectionInfo conInfo, string path)
+        {
+            path = RelativePath(conInfo, path);
+            return conInfo.ConnectionMode == ConnectionMode.MSC ? conInfo.Drive.TrimEnd('\\') + path : path;
+        }
+
+        /// <summary>
         /// Puts a file on the device, as if it were made there.
         /// </summary>
         public FileInfo_ AddFile(IDeviceConnectionInfo conInfo, string path, ulong size)
@@ -510,7 +582,7 @@ namespace Evvinor.Interface.Device
             FileInfo_ file = new FileInfo_
             {
                 ConInfo = conInfo,
-                Path = path,
+                Path = DevicePath(conInfo, path),
                 Size = size,
                 PUOID = (_nextPuoid++).ToString(),
                 CreatedTime = DateTime.Now,
@@ -522,8 +594,9 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// The file at that path on that connection (on any connection where conInfo is null); a
-        /// path may start with "[PUOID]id", which names the file by its object ID.
+        /// The file at that path on that connection (on any connection where conInfo is null),
+        /// with or without the drive; a path may start with "[PUOID]id", which names the file by
+        /// its object ID.
         /// </summary>
         private FileInfo_ FindFile(IDeviceConnectionInfo conInfo, string path)
         {
@@ -537,7 +610,8 @@ namespace Evvinor.Interface.Device
                 }
                 return _files.FirstOrDefault(f => (conInfo == null || f.ConInfo == conInfo) && f.PUOID == id);
             }
-            return _files.FirstOrDefault(f => (conInfo == null || f.ConInfo == conInfo) && string.Equals(f.Path, path, StringComparison.OrdinalIgnoreCase));
+            return path == null ? null : _files.FirstOrDefault(f => (conInfo == null || f.ConInfo == conInfo)
+                && string.Equals(RelativePath(f.ConInfo, f.Path), RelativePath(f.ConInfo, path), StringComparison.OrdinalIgnoreCase));
         }
 
         private FileInfo_ FindFile(string path)
@@ -545,9 +619,19 @@ namespace Evvinor.Interface.Device
             return FindFile(null, path);
         }
 
+        /// <summary>
+        /// Tells the listeners of a file that was made, deleted or changed: through the host's
+        /// direct events for an MTP phone whose model property useAddMTPEvent is "true", through
+        /// FileEvent otherwise.
+        /// </summary>
         private void RaiseFileEvent(EventMode mode, FileInfo_ file)
         {
-            if (FileEvent != null)
+            if (DeviceCenter != null && file.ConInfo.ConnectionMode == ConnectionMode.MTP
+                && string.Equals(Device.GetModelDBProperty("useAddMTPEvent"), "true", StringComparison.OrdinalIgnoreCase))
+            {
+                DeviceCenter.RaiseDirect(mode, file);
+            }
+            else if (FileEvent != null)
             {
                 FileEvent(this, new FileServiceEventArgs { EventMode = mode, FileInfo = file });
             }
@@ -577,14 +661,15 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// Deletes one file and reports DELETE, or FILE_NOT_FOUND; then RESULT.
+        /// Deletes one file and reports DELETE, then RESULT; both carry FILE_NOT_FOUND where the
+        /// file is not there and ACCESS_DENIED where the phone refuses to delete it.
         /// </summary>
         public void Delete(IDeviceConnectionInfo conInfo, string path, ExecCallback callback)
         {
             Run(() =>
             {
-                FileInfo_ file = RemoveFile(conInfo, path);
-                CallError error = file == null ? CallError.FILE_NOT_FOUND : CallError.NONE;
+                FileInfo_ file;
+                CallError error = RemoveFile(conInfo, path, out file);
                 FileInfo_ reported = file ?? new FileInfo_ { ConInfo = conInfo, Path = path };
                 callback(new CallbackInfo(error, CallStatus.DELETE, string.Empty, 1, 1, reported));
                 callback(new CallbackInfo(error, CallStatus.RESULT, string.Empty, 1, 1, reported));
@@ -593,54 +678,74 @@ namespace Evvinor.Interface.Device
 
         /// <summary>
         /// Deletes one file and reports Succeeded; then Complete, with SomeItemsNotExist where the
-        /// file was not there, carrying the task.
+        /// file was not there or ACCESS_DENIED where the phone refuses to delete it, carrying the
+        /// task.
         /// </summary>
         public void Delete(IDeviceConnectionInfo conInfo, string path, ITaskProvider provider, ExecCallback callback)
         {
             Run(() =>
             {
-                FileInfo_ file = RemoveFile(conInfo, path);
-                if (file != null)
+                FileInfo_ file;
+                CallError error = RemoveFile(conInfo, path, out file);
+                if (error == CallError.Success)
                 {
                     callback(new CallbackInfo(CallError.Success, CallStatus.Succeeded, string.Empty, 1, 1, file) { Provider = provider });
                 }
-                CallError error = file == null ? CallError.SomeItemsNotExist : CallError.Success;
+                else if (error == CallError.FILE_NOT_FOUND)
+                {
+                    error = CallError.SomeItemsNotExist;
+                }
                 FileInfo_ reported = file ?? new FileInfo_ { ConInfo = conInfo, Path = path };
                 callback(new CallbackInfo(error, CallStatus.Complete, string.Empty, 1, 1, reported) { Provider = provider });
             });
         }
 
-        private FileInfo_ RemoveFile(IDeviceConnectionInfo conInfo, string path)
+        /// <summary>
+        /// Removes the file from the device and from its playlists, unless the phone refuses to
+        /// delete it.
+        /// </summary>
+        private CallError RemoveFile(IDeviceConnectionInfo conInfo, string path, out FileInfo_ file)
         {
-            FileInfo_ file = FindFile(conInfo, path);
-            if (file != null)
+            file = FindFile(conInfo, path);
+            if (file == null)
             {
-                _files.Remove(file);
-                foreach (List<string> items in _playlists.Values)
-                {
-                    items.RemoveAll(item => string.Equals(item, file.Path, StringComparison.OrdinalIgnoreCase));
-                }
-                RaiseFileEvent(EventMode.OnDelObject, file);
+                return CallError.FILE_NOT_FOUND;
             }
-            return file;
+            if (LockedFiles.Contains(file))
+            {
+                return CallError.ACCESS_DENIED;
+            }
+            _files.Remove(file);
+            string itemPath = RelativePath(file.ConInfo, file.Path);
+            foreach (List<string> items in _playlists.Values)
+            {
+                items.RemoveAll(item => string.Equals(item, itemPath, StringComparison.OrdinalIgnoreCase));
+            }
+            RaiseFileEvent(EventMode.OnDelObject, file);
+            return CallError.None;
         }
 
+        /// <summary>
+        /// Renames a file, or a playlist given by its playlist path; reports Rename (and
+        /// PlayListChanged for a playlist). A name that another playlist has is refused.
+        /// </summary>
         public void RenameDeviceFile(IDeviceConnectionInfo conInfo, string path, string newName, ExecCallback callback)
         {
             Run(() =>
             {
-                string newPath = Path.Combine(Path.GetDirectoryName(path) ?? string.Empty, newName);
                 string oldName = Path.GetFileNameWithoutExtension(path);
                 List<string> items;
-                if (_playlists.TryGetValue(oldName, out items))
+                if (_playlists.TryGetValue(oldName, out items) && string.Equals(path, PlaylistPath(oldName), StringComparison.OrdinalIgnoreCase))
                 {
-                    if (string.IsNullOrEmpty(Path.GetExtension(newPath)))
+                    string name = Path.GetExtension(newName) == Path.GetExtension(path) ? Path.GetFileNameWithoutExtension(newName) : newName;
+                    if (_playlists.ContainsKey(name) && !string.Equals(name, oldName, StringComparison.OrdinalIgnoreCase))
                     {
-                        newPath += Path.GetExtension(path);
+                        callback(new CallbackInfo(CallError.ALREADY_EXISTS, CallStatus.Rename, name, 0, 1, new FileInfo_ { ConInfo = conInfo, Path = path }));
+                        return;
                     }
                     _playlists.Remove(oldName);
-                    _playlists[Path.GetFileNameWithoutExtension(newPath)] = items;
-                    callback(new CallbackInfo(CallError.None, CallStatus.Rename, string.Empty, 1, 1, new FileInfo_ { ConInfo = conInfo, Path = newPath }));
+                    _playlists[name] = items;
+                    callback(new CallbackInfo(CallError.None, CallStatus.Rename, string.Empty, 1, 1, new FileInfo_ { ConInfo = conInfo, Path = PlaylistPath(name) }));
                     callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, string.Empty, 1, 1, null));
                     return;
                 }
@@ -650,7 +755,7 @@ namespace Evvinor.Interface.Device
                     callback(new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.Rename, string.Empty, 0, 0, new FileInfo_ { ConInfo = conInfo, Path = path }));
                     return;
                 }
-                file.Path = newPath;
+                file.Path = Path.Combine(Path.GetDirectoryName(file.Path) ?? string.Empty, newName);
                 file.ModifiedTime = DateTime.Now;
                 RaiseFileEvent(EventMode.OnFileChanged, file);
                 callback(new CallbackInfo(CallError.None, CallStatus.Rename, string.Empty, 1, 1, file));
@@ -703,31 +808,18 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// Copies a PC file onto the device; null where the PC file is missing or the memory is full.
+        /// Puts a copy of a file into a folder of the connection, in place of a file already at
+        /// that path.
         /// </summary>
-        private FileInfo_ ReceiveFile(IDeviceConnectionInfo conInfo, string pcPath, string folder, out CallError error)
+        private FileInfo_ StoreFile(IDeviceConnectionInfo conInfo, string folder, string name, ulong size, string sourcePath)
         {
-            error = CallError.SUCCESS;
-            if (!File.Exists(pcPath))
-            {
-                error = CallError.FILE_NOT_FOUND;
-                return null;
-            }
-            long free = 0, total = 0;
-            GetMemorySize(conInfo, ref free, ref total);
-            long size = new FileInfo(pcPath).Length;
-            if (size > free)
-            {
-                error = CallError.OUTOFSPACE;
-                return null;
-            }
             FileInfo_ file = new FileInfo_
             {
                 ConInfo = conInfo,
-                Path = Path.Combine(DeviceFolder(folder), Path.GetFileName(pcPath)),
-                Size = (ulong)size,
+                Path = DevicePath(conInfo, Path.Combine(DeviceFolder(folder), name)),
+                Size = size,
                 PUOID = (_nextPuoid++).ToString(),
-                SourcePath = pcPath,
+                SourcePath = sourcePath,
                 CreatedTime = DateTime.Now,
                 ModifiedTime = DateTime.Now
             };
@@ -738,22 +830,71 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// Sends PC files to the device: reports each file (itemStatus, or OUTOFSPACE /
-        /// FILE_NOT_FOUND), adds it to the playlist where one is named, then reports endStatus.
+        /// Copies a PC file onto the device; null where the PC file is missing, DRM-protected, or
+        /// larger than the free memory.
+        /// </summary>
+        private FileInfo_ ReceiveFile(IDeviceConnectionInfo conInfo, string pcPath, out CallError error)
+        {
+            error = CallError.SUCCESS;
+            if (!File.Exists(pcPath))
+            {
+                error = CallError.FILE_NOT_FOUND;
+                return null;
+            }
+            if (ProtectedFiles.Contains(pcPath))
+            {
+                error = CallError.DRMFILE;
+                return null;
+            }
+            long free = 0, total = 0;
+            GetMemorySize(conInfo, ref free, ref total);
+            long size = new FileInfo(pcPath).Length;
+            if (size > free)
+            {
+                error = CallError.OUTOFSPACE;
+                return null;
+            }
+            return StoreFile(conInfo, null, Path.GetFileName(pcPath), (ulong)size, pcPath);
+        }
+
+        /// <summary>
+        /// Reports what transferItem gives for each file of a transfer, then endStatus with the
+        /// error of the last file that failed and that file's path, or SUCCESS.
+        /// </summary>
+        private static void Transfer(int count, Func<int, CallbackInfo> transferItem, CallStatus endStatus, ExecCallback callback)
+        {
+            CallbackInfo failed = null;
+            for (int i = 0; i < count; i++)
+            {
+                CallbackInfo item = transferItem(i);
+                item.Current = i + 1;
+                item.Total = count;
+                if (item.Error != CallError.SUCCESS)
+                {
+                    failed = item;
+                }
+                callback(item);
+            }
+            callback(new CallbackInfo(failed == null ? CallError.SUCCESS : failed.Error, endStatus, string.Empty, count, count, failed == null ? null : failed.FileInfo));
+        }
+
+        /// <summary>
+        /// Sends PC files to the device: reports each file (itemStatus, or DRMFILE, OUTOFSPACE or
+        /// FILE_NOT_FOUND with the PC path), adds it to the playlist where one is named, then
+        /// reports endStatus.
         /// </summary>
         private void SendFiles(IDeviceConnectionInfo conInfo, string[] pcPaths, string playlistName, CallStatus itemStatus, CallStatus endStatus, ExecCallback callback)
         {
-            for (int i = 0; i < pcPaths.Length; i++)
+            Transfer(pcPaths.Length, i =>
             {
                 CallError error;
-                FileInfo_ file = ReceiveFile(conInfo, pcPaths[i], null, out error);
+                FileInfo_ file = ReceiveFile(conInfo, pcPaths[i], out error);
                 if (file != null && !string.IsNullOrEmpty(playlistName))
                 {
-                    AddToPlaylist(playlistName, file.Path);
+                    AddToPlaylist(playlistName, RelativePath(conInfo, file.Path));
                 }
-                callback(new CallbackInfo(error, itemStatus, string.Empty, i + 1, pcPaths.Length, file ?? new FileInfo_ { ConInfo = conInfo, Path = pcPaths[i] }));
-            }
-            callback(new CallbackInfo(CallError.SUCCESS, endStatus, string.Empty, pcPaths.Length, pcPaths.Length, null));
+                return new CallbackInfo(error, itemStatus, string.Empty, 0, 0, file ?? new FileInfo_ { ConInfo = conInfo, Path = pcPaths[i] });
+            }, endStatus, callback);
         }
 
         public void TransferToDevice(IDeviceConnectionInfo conInfo, string[] pcPaths, ExecCallback callback, bool showProgress)
@@ -789,46 +930,40 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// Copies device files from one connection into a folder of another.
+        /// Copies device files from one connection, of this phone or another, into a folder of
+        /// this phone's connection.
         /// </summary>
         public void TransferDeviceToDevice(IDeviceConnectionInfo source, string[] paths, IDeviceConnectionInfo target, string folder, ExecCallback callback, bool showProgress)
         {
             Run(() =>
             {
-                for (int i = 0; i < paths.Length; i++)
+                Transfer(paths.Length, i =>
                 {
-                    FileInfo_ original = FindFile(source, paths[i]);
-                    CallError error = CallError.FILE_NOT_FOUND;
-                    FileInfo_ copy = null;
-                    if (original != null)
+                    FileInfo_ original = source.Parent.Service.FindFile(source, paths[i]);
+                    if (original == null)
                     {
-                        copy = new FileInfo_
-                        {
-                            ConInfo = target,
-                            Path = Path.Combine(DeviceFolder(folder), Path.GetFileName(original.Path)),
-                            Size = original.Size,
-                            PUOID = (_nextPuoid++).ToString(),
-                            SourcePath = original.SourcePath,
-                            CreatedTime = DateTime.Now,
-                            ModifiedTime = DateTime.Now
-                        };
-                        _files.Add(copy);
-                        RaiseFileEvent(EventMode.OnNewObject, copy);
-                        error = CallError.SUCCESS;
+                        return new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.AddedItem, string.Empty, 0, 0, new FileInfo_ { ConInfo = source, Path = paths[i] });
                     }
-                    callback(new CallbackInfo(error, CallStatus.AddedItem, string.Empty, i + 1, paths.Length, copy ?? new FileInfo_ { ConInfo = source, Path = paths[i] }));
-                }
-                callback(new CallbackInfo(CallError.SUCCESS, CallStatus.COMPLETED, string.Empty, paths.Length, paths.Length, null));
+                    FileInfo_ copy = StoreFile(target, folder, Path.GetFileName(original.Path), original.Size, original.SourcePath);
+                    return new CallbackInfo(CallError.SUCCESS, CallStatus.AddedItem, string.Empty, 0, 0, copy);
+                }, CallStatus.COMPLETED, callback);
             });
         }
 
         /// <summary>
         /// Writes a device file into a PC folder: a copy of its source where that is on the PC,
-        /// otherwise an empty file. The report's FileInfo is the PC file, with the device path as
-        /// its SourcePath.
+        /// otherwise a file of its size; a playlist path gives its entries as "name.m3u". The
+        /// report's FileInfo is the PC file, with the device path as its SourcePath.
         /// </summary>
         private FileInfo_ SaveFile(IDeviceConnectionInfo conInfo, string devicePath, string pcPath)
         {
+            string name = Path.GetFileNameWithoutExtension(devicePath);
+            if (_playlists.ContainsKey(name) && string.Equals(devicePath, PlaylistPath(name), StringComparison.OrdinalIgnoreCase))
+            {
+                pcPath = Path.Combine(pcPath, name + ".m3u");
+                File.WriteAllLines(pcPath, _playlists[name]);
+                return new FileInfo_ { ConInfo = conInfo, Path = pcPath, Size = (ulong)new FileInfo(pcPath).Length, SourcePath = devicePath };
+            }
             FileInfo_ file = FindFile(conInfo, devicePath);
             if (file == null)
             {
@@ -844,21 +979,22 @@ namespace Evvinor.Interface.Device
             }
             else
             {
-                File.WriteAllBytes(pcPath, new byte[0]);
+                using (FileStream stream = File.Create(pcPath))
+                {
+                    stream.SetLength((long)file.Size);
+                }
             }
             return new FileInfo_ { ConInfo = conInfo, Path = pcPath, Size = file.Size, PUOID = file.PUOID, SourcePath = file.Path };
         }
 
         private void SaveFiles(DevFileInfo[] files, string folder, CallStatus itemStatus, CallStatus endStatus, ExecCallback callback)
         {
-            for (int i = 0; i < files.Length; i++)
+            Transfer(files.Length, i =>
             {
                 FileInfo_ saved = SaveFile(files[i].conInfo, files[i].devicePath, folder);
                 CallError error = saved == null ? CallError.FILE_NOT_FOUND : CallError.SUCCESS;
-                CallbackInfo info = new CallbackInfo(error, itemStatus, string.Empty, i + 1, files.Length, saved ?? new FileInfo_ { ConInfo = files[i].conInfo, Path = files[i].devicePath });
-                callback(info);
-            }
-            callback(new CallbackInfo(CallError.SUCCESS, endStatus, string.Empty, files.Length, files.Length, null));
+                return new CallbackInfo(error, itemStatus, string.Empty, 0, 0, saved ?? new FileInfo_ { ConInfo = files[i].conInfo, Path = files[i].devicePath });
+            }, endStatus, callback);
         }
 
         private static DevFileInfo[] ToDevFiles(IDeviceConnectionInfo conInfo, string[] paths)
@@ -891,16 +1027,22 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// Saves one device file to a PC path, reporting TransferBegin and then TransferEnd.
+        /// Saves one device file into a PC folder, which it makes where it is missing, reporting
+        /// TransferBegin and then TransferEnd.
         /// </summary>
-        public void TransferFileToPCAuto(string devicePath, string pcPath, EContentsType contentsType, CallbackDelegate callback)
+        public void TransferFileToPCAuto(string devicePath, string pcFolder, EContentsType contentsType, CallbackDelegate callback)
         {
             Run(() =>
             {
                 FileInfo_ file = FindFile(devicePath);
                 IDeviceConnectionInfo conInfo = file == null ? null : file.ConInfo;
                 callback(new CallbackInfo(CallError.PhoneSuccess, CallStatus.TransferBegin, string.Empty, 0, 1, file));
-                FileInfo_ saved = file == null ? null : SaveFile(conInfo, devicePath, pcPath);
+                FileInfo_ saved = null;
+                if (file != null)
+                {
+                    Directory.CreateDirectory(pcFolder);
+                    saved = SaveFile(conInfo, devicePath, pcFolder);
+                }
                 CallError error = saved == null ? CallError.FILE_NOT_FOUND : CallError.PhoneSuccess;
                 callback(new CallbackInfo(error, CallStatus.TransferEnd, string.Empty, 1, 1, saved ?? new FileInfo_ { Path = devicePath }) { ConInfo = conInfo });
             });
@@ -918,6 +1060,16 @@ namespace Evvinor.Interface.Device
         private FileInfo_ PlaylistFile(string name)
         {
             return new FileInfo_ { ConInfo = Device.DeviceConnectionList.FirstOrDefault(), Path = PlaylistPath(name) };
+        }
+
+        /// <summary>
+        /// A playlist item as the phone reports it: its path without the drive, with the file's
+        /// connection, object ID and size where the file is there.
+        /// </summary>
+        private FileInfo_ PlaylistItem(string itemPath)
+        {
+            FileInfo_ file = FindFile(itemPath) ?? new FileInfo_();
+            return new FileInfo_ { ConInfo = file.ConInfo, Path = itemPath, PUOID = file.PUOID, Size = file.Size };
         }
 
         private void AddToPlaylist(string name, string itemPath)
@@ -941,15 +1093,20 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// Makes an empty playlist; reports Create, then PlayListChanged.
+        /// Makes an empty playlist; reports Create, then PlayListChanged; a taken or empty name
+        /// ends with the error.
         /// </summary>
         public void CreatePlaylist(EContentsType contentsType, string name, ExecCallback callback)
         {
             Run(() =>
             {
-                bool created = AddPlaylist(name);
-                callback(new CallbackInfo(created ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.Create, name, 1, 1, PlaylistFile(name)));
-                if (created && CreatePlayListEvent != null)
+                CallError error = AddPlaylist(name);
+                callback(new CallbackInfo(error, CallStatus.Create, name, 1, 1, PlaylistFile(name)));
+                if (error != CallError.None)
+                {
+                    return;
+                }
+                if (CreatePlayListEvent != null)
                 {
                     CreatePlayListEvent(this, new PlayListEventArgs { PlaylistName = name, PlaylistPath = PlaylistPath(name) });
                 }
@@ -958,30 +1115,39 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// Makes an empty playlist of one media type; reports InProgress, then Completed.
+        /// Makes an empty playlist of one media type; reports InProgress, then Completed; a taken
+        /// or empty name ends with the error.
         /// </summary>
         public void CreatePlaylist(EContentsType contentsType, string name, EMediaType mediaType, ExecCallback callback)
         {
             Run(() =>
             {
-                bool created = AddPlaylist(name);
-                callback(new CallbackInfo(created ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.InProgress, name, 1, 1, PlaylistFile(name)));
-                callback(new CallbackInfo(CallError.None, CallStatus.Completed, name, 1, 1, PlaylistFile(name)));
+                CallError error = AddPlaylist(name);
+                callback(new CallbackInfo(error, CallStatus.InProgress, name, 1, 1, PlaylistFile(name)));
+                if (error == CallError.None)
+                {
+                    callback(new CallbackInfo(CallError.None, CallStatus.Completed, name, 1, 1, PlaylistFile(name)));
+                }
             });
         }
 
-        private bool AddPlaylist(string name)
+        private CallError AddPlaylist(string name)
         {
-            if (string.IsNullOrEmpty(name) || _playlists.ContainsKey(name))
+            if (string.IsNullOrEmpty(name))
             {
-                return false;
+                return CallError.FILE_NOT_FOUND;
+            }
+            if (_playlists.ContainsKey(name))
+            {
+                return CallError.ALREADY_EXISTS;
             }
             _playlists.Add(name, new List<string>());
-            return true;
+            return CallError.None;
         }
 
         /// <summary>
-        /// Deletes a playlist (not its files); reports Delete, then PlayListChanged.
+        /// Deletes a playlist (not its files); reports Delete, then PlayListChanged; a missing
+        /// playlist ends with FILE_NOT_FOUND.
         /// </summary>
         public void DeletePlaylist(EContentsType contentsType, string name, ExecCallback callback)
         {
@@ -989,7 +1155,10 @@ namespace Evvinor.Interface.Device
             {
                 CallError error = _playlists.Remove(name) ? CallError.None : CallError.FILE_NOT_FOUND;
                 callback(new CallbackInfo(error, CallStatus.Delete, name, 1, 1, PlaylistFile(name)));
-                callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, name, 1, 1, PlaylistFile(name)));
+                if (error == CallError.None)
+                {
+                    callback(new CallbackInfo(CallError.None, CallStatus.PlayListChanged, name, 1, 1, PlaylistFile(name)));
+                }
             });
         }
 
@@ -1020,15 +1189,15 @@ namespace Evvinor.Interface.Device
                 List<string> items = GetPlaylistItems(name).ToList();
                 for (int i = 0; i < items.Count; i++)
                 {
-                    FileInfo_ file = FindFile(items[i]) ?? new FileInfo_ { Path = items[i] };
-                    callback(new CallbackInfo(CallError.None, CallStatus.Progress, name, i + 1, items.Count, file));
+                    callback(new CallbackInfo(CallError.None, CallStatus.Progress, name, i + 1, items.Count, PlaylistItem(items[i])));
                 }
                 callback(new CallbackInfo(CallError.None, CallStatus.End, name, items.Count, items.Count, null));
             });
         }
 
         /// <summary>
-        /// Adds a device file to a playlist; reports Start, Progress, then End.
+        /// Adds a device file to a playlist; reports Start, Progress, then End; a missing file or
+        /// playlist ends with FILE_NOT_FOUND.
         /// </summary>
         public void InsertPlaylistItem(EContentsType contentsType, string name, string path, ExecCallback callback)
         {
@@ -1041,26 +1210,30 @@ namespace Evvinor.Interface.Device
                     callback(new CallbackInfo(CallError.FILE_NOT_FOUND, CallStatus.End, name, 0, 1, null));
                     return;
                 }
-                AddToPlaylist(name, file.Path);
-                callback(new CallbackInfo(CallError.None, CallStatus.Progress, name, 1, 1, file));
+                string itemPath = RelativePath(file.ConInfo, file.Path);
+                AddToPlaylist(name, itemPath);
+                callback(new CallbackInfo(CallError.None, CallStatus.Progress, name, 1, 1, PlaylistItem(itemPath)));
                 callback(new CallbackInfo(CallError.None, CallStatus.End, name, 1, 1, null));
             });
         }
 
         /// <summary>
-        /// Takes a file out of a playlist; reports DeleteItem with the task, then End.
+        /// Takes a file out of a playlist; reports DeleteItem with the task, then End; an item that
+        /// is not in the playlist ends with FILE_NOT_FOUND.
         /// </summary>
         public void DeletePlaylistItem(EContentsType contentsType, string name, string path, ITaskProvider provider, ExecCallback callback)
         {
             Run(() =>
             {
                 FileInfo_ file = FindFile(path);
-                string itemPath = file == null ? path : file.Path;
+                string itemPath = file == null ? path : RelativePath(file.ConInfo, file.Path);
                 List<string> items;
                 bool removed = _playlists.TryGetValue(name, out items) && items.RemoveAll(i => string.Equals(i, itemPath, StringComparison.OrdinalIgnoreCase)) > 0;
-                FileInfo_ reported = FindFile(itemPath) ?? new FileInfo_ { Path = itemPath };
-                callback(new CallbackInfo(removed ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.DeleteItem, name, 1, 1, reported) { Provider = provider });
-                callback(new CallbackInfo(CallError.None, CallStatus.End, name, 1, 1, null) { Provider = provider });
+                callback(new CallbackInfo(removed ? CallError.None : CallError.FILE_NOT_FOUND, CallStatus.DeleteItem, name, 1, 1, PlaylistItem(itemPath)) { Provider = provider });
+                if (removed)
+                {
+                    callback(new CallbackInfo(CallError.None, CallStatus.End, name, 1, 1, null) { Provider = provider });
+                }
             });
         }
 

@@ -23,9 +23,13 @@ using GongSolutions.Wpf.DragDrop;
 
 namespace Evvinor.Interface.Framework
 {
+    /// <summary>
+    /// A service of the device; AudioPlaylist, Playlist and TESTSERVICE are all the music
+    /// playlists.
+    /// </summary>
     public enum DeviceServiceEnum
     {
-        Video, Photo, Music, Ebook, Contacts, AudioPlaylist, EBookService, PHONEBOOK, PODCAST, Playlist, Podcast, TESTSERVICE
+        Video, Photo, Music, Ebook, Contacts, AudioPlaylist, Playlist = AudioPlaylist, TESTSERVICE = AudioPlaylist, EBookService, PHONEBOOK, PODCAST, Podcast
     }
 
     public enum CRM_Category { CRM_CATEGORY_EBOOK_LOCATION, DMUSIC, Music, Ebook }
@@ -127,7 +131,7 @@ namespace Evvinor.Interface.Framework
             DeviceHelper = deviceHelper;
             PluginName = deviceHelper.DeviceName;
             DevicePluginList = new List<IDevicePlugin>();
-            ItemTable = new DataTable[] { new DataTable(), new DataTable(), new DataTable(), new DataTable() };
+            ItemTable = new DataTable[] { new DataTable("DataTable1"), new DataTable("DataTable1"), new DataTable("DataTable1"), new DataTable("DataTable1") };
             MultimediaSync = new MultimediaSync();
             DefaultFolders = new Dictionary<EMediaType, string>();
             SupportMusic = "*.mp3;*.m4a;*.aac;*.amr;*.ogg;*.wav";
@@ -149,7 +153,7 @@ namespace Evvinor.Interface.Framework
         public bool IsShowingLoadingAnimation { get; private set; }
         public bool IsListed { get; private set; }
         /// <summary>
-        /// The device folder of each media type; "\" where none is set.
+        /// The device folder of each media type; empty where none is set.
         /// </summary>
         public Dictionary<EMediaType, string> DefaultFolders { get; private set; }
         /// <summary>
@@ -171,7 +175,7 @@ namespace Evvinor.Interface.Framework
         public string GetDefaultFolder(IDeviceConnectionInfo conInfo, EMediaType mediaType, bool all)
         {
             string folder;
-            return DefaultFolders.TryGetValue(mediaType, out folder) ? folder : "\\";
+            return DefaultFolders.TryGetValue(mediaType, out folder) ? folder : string.Empty;
         }
 
         /// <summary>
@@ -429,7 +433,7 @@ namespace Evvinor.Interface.Framework
     {
         private static readonly Dictionary<string, EMediaType> Types = new Dictionary<string, EMediaType>(StringComparer.OrdinalIgnoreCase)
         {
-            { ".mp3", EMediaType.MP3 }, { ".m4a", EMediaType.M4A }, { ".aac", EMediaType.AAC }, { ".amr", EMediaType.AMR },
+            { ".mp3", EMediaType.MUSIC_MP3 }, { ".m4a", EMediaType.Audio }, { ".aac", EMediaType.MUSIC_AAC }, { ".amr", EMediaType.Audio },
             { ".ogg", EMediaType.MUSIC_OGG }, { ".wav", EMediaType.Audio }, { ".wma", EMediaType.Audio },
             { ".m3u", EMediaType.Audio_Playlist }, { ".zpl", EMediaType.Audio_Playlist_Zune }, { ".pla", EMediaType.Audio_Playlist_Dap },
             { ".jpg", EMediaType.Image }, { ".jpeg", EMediaType.Image }, { ".png", EMediaType.Image }, { ".gif", EMediaType.Image },
@@ -919,6 +923,7 @@ namespace Evvinor.Interface.Framework
         public void Register(DeviceHelper helper)
         {
             _helpers[helper.Device] = helper;
+            helper.DeviceCenter = this;
         }
 
         public DeviceHelper GetDeviceHelper(PhoneDevice device)

@@ -9,8 +9,8 @@ namespace Evvinor.Interface.Multimedia
 {
     /// <summary>
     /// A file's media type, as flags: one bit for each kind (audio, image, video, e-book), and a
-    /// format such as MP3 is its kind's bit plus one of its own. Spellings of one kind share one
-    /// value (AUDIO, Audio, Music, MUSIC and the audio mask are the audio bit).
+    /// format such as MUSIC_MP3 is its kind's bit plus one of its own. Spellings of one kind share
+    /// one value (AUDIO, Audio, Music, MUSIC and the audio mask are the audio bit).
     /// </summary>
     [System.Flags]
     public enum EMediaType
@@ -41,11 +41,11 @@ namespace Evvinor.Interface.Multimedia
         OBB = 0x80,
         ALL = Audio | Image | Video | Ebook | REC | VIDEO_OTHER,
         MP3 = Audio | 0x100,
-        MUSIC_MP3 = MP3,
         M4A = Audio | 0x200,
         AAC = Audio | 0x400,
-        MUSIC_AAC = AAC,
         AMR = Audio | 0x800,
+        MUSIC_MP3 = Audio | 0x400000,
+        MUSIC_AAC = Audio | 0x800000,
         MUSIC_OGG = Audio | 0x1000,
         MUSIC_QCHD = Audio | 0x2000,
         Audio_Playlist = Audio | 0x4000,
@@ -62,7 +62,8 @@ namespace Evvinor.Interface.Multimedia
     }
 
     /// <summary>
-    /// The kind of content a screen shows; spellings of one kind share one value.
+    /// The kind of content a screen shows; spellings of one kind share one value (Camera is the
+    /// music screen's).
     /// </summary>
     public enum EContentsType
     {
@@ -90,13 +91,13 @@ namespace Evvinor.Interface.Multimedia
         RINGTONE = Ringtone,
         Firmware,
         Apps,
-        Camera,
         Sounds,
         RingtonePreviewBuiltinSound,
         CONTENTS_WALLPAPER,
         CONTENTS_PLAYLIST,
         PLAYLIST_AUDIO,
-        PLD
+        PLD,
+        Camera = Music
     }
 
     /// <summary>
@@ -114,7 +115,7 @@ namespace Evvinor.Interface.Multimedia
 
     public enum PlayStates { Unknown }
 
-    public enum EPlayState { Unknown, PLAY, RESUME }
+    public enum EPlayState { PLAY, RESUME, Unknown }
 
     public enum DragFromType { Device }
 
@@ -256,7 +257,7 @@ namespace Evvinor.Interface.Multimedia.Metadata
         public int Width { get; set; }
         public int Height { get; set; }
         public byte[] Thumbnail { get; set; }
-        public string DateTaken { get; set; }
+        public System.DateTime DateTaken { get; set; }
     }
 
     public class EBookMetadata : MetadataBase
@@ -270,7 +271,16 @@ namespace Evvinor.Interface.Multimedia.Metadata
         public string ISBN { get; set; }
         public byte[] BookCover { get; set; }
         public string PublishedDate { get; set; }
-        public string DRMProperty { get; set; }
+        public EBookDRM DRMProperty { get; set; }
+    }
+
+    /// <summary>
+    /// Whether an e-book is DRM-protected.
+    /// </summary>
+    public enum EBookDRM
+    {
+        MP_DRM_NONE,
+        MP_DRM_PROTECTED
     }
 
     /// <summary>
