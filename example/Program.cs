@@ -52,6 +52,11 @@ namespace Evvinor.Plugin.DeviceCommonLib.Example
         public IPluginPlaylist SelectedPlaylist { get; set; }
         public ObservableCollection<IPluginPlaylist> PlaylistList { get; private set; }
 
+        public void OnPlaylistSelected(IPluginPlaylist playlist, bool isSelected)
+        {
+            ViewModel.OnPlaylistSelected(playlist, isSelected);
+        }
+
         public override void DragOver(DropInfo dropInfo)
         {
             ViewModel.DragOver(dropInfo);

@@ -536,7 +536,7 @@ namespace Evvinor.Interface.Device
         /// goes on while the callback comes later, on the caller's SynchronizationContext (the UI
         /// thread) where it has one, otherwise on the device's own thread.
         /// </summary>
-        private void Run(Action request)
+        internal void Run(Action request)
         {
             SynchronizationContext context = SynchronizationContext.Current;
             if (context != null)

@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -14,6 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Evvinor.Common.Util;
 using Evvinor.Interface.Device;
+using Evvinor.Interface.DeviceDataService;
 using Evvinor.Interface.MainUI;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Multimedia.DRM;
@@ -50,12 +52,13 @@ namespace Evvinor.Interface.Framework
     }
 
     /// <summary>
-    /// A plugin that has playlists.
+    /// A plugin that has playlists; the host tells it of a playlist selected in its tree.
     /// </summary>
     public interface IPlaylistFramework
     {
         IPluginPlaylist SelectedPlaylist { get; set; }
         ObservableCollection<IPluginPlaylist> PlaylistList { get; }
+        void OnPlaylistSelected(IPluginPlaylist playlist, bool isSelected);
     }
 
     /// <summary>
@@ -320,15 +323,21 @@ namespace Evvinor.Interface.Framework
 
         /// <summary>
         /// Sets up a device plugin as the host does when a device connects: the plugin gets this
-        /// host, the device's service and a device host for it.
+        /// host, the device's service (with its e-book data service where the device has one) and a
+        /// device host for it, and becomes the tree's current plugin.
         /// </summary>
         public void LoadPlugin(DevicePluginBase plugin, DeviceHelper deviceHelper)
         {
             DeviceCenter.Register(deviceHelper);
+            if (deviceHelper.CheckSupportApp(DeviceServiceEnum.EBookService) && deviceHelper.GetDataService<IEBook>() == null)
+            {
+                deviceHelper.SetDataService<IEBook>(new EBookService(deviceHelper));
+            }
             plugin.PluginHost = this;
             plugin.DeviceHelper = deviceHelper;
             plugin.DeviceHost = new DeviceHost(deviceHelper);
             plugin.DeviceHost.DevicePluginList.Add(plugin);
+            PluginTree.CurrentPlugin = plugin;
         }
 
         public void SendBATResult(ActionResponse response)
@@ -526,28 +535,53 @@ namespace Evvinor.Interface.Framework
     /// </summary>
     public class PluginTree
     {
-        private readonly Dictionary<string, PluginTreeItem> _playlists = new Dictionary<string, PluginTreeItem>();
+        private readonly Dictionary<IPluginPlaylist, PluginTreeItem> _playlists = new Dictionary<IPluginPlaylist, PluginTreeItem>();
 
         public IPlugin CurrentPlugin { get; set; }
         public string SelectedPlaylist { get; private set; }
         public DeviceHost CurrentDeviceHost { get; private set; }
 
+        private static IPluginPlaylist FindPlaylist(IPlugin plugin, string name)
+        {
+            IPlaylistFramework playlists = plugin as IPlaylistFramework;
+            return playlists == null ? null : playlists.PlaylistList.FirstOrDefault(p => p.Name == name);
+        }
+
+        /// <summary>
+        /// Selects the plugin's playlist of that name, as a click in the tree does: the plugin's
+        /// SelectedPlaylist becomes it and the plugin is told. A name that no playlist has selects
+        /// the plugin itself, leaving its playlist.
+        /// </summary>
         public void SelectPlaylist(IPlugin plugin, string name)
         {
             CurrentPlugin = plugin;
-            SelectedPlaylist = name;
+            IPlaylistFramework playlists = plugin as IPlaylistFramework;
+            IPluginPlaylist playlist = FindPlaylist(plugin, name);
+            SelectedPlaylist = playlist == null ? null : name;
+            if (playlists == null || playlists.SelectedPlaylist == playlist)
+            {
+                return;
+            }
+            IPluginPlaylist previous = playlists.SelectedPlaylist;
+            playlists.SelectedPlaylist = playlist;
+            playlists.OnPlaylistSelected(playlist ?? previous, playlist != null);
         }
 
+        /// <summary>
+        /// The tree item of the plugin's playlist of that name now; one item a playlist.
+        /// </summary>
         public IPluginTreeItem GetPluginPlaylistVM(IPlugin plugin, string name)
         {
-            string key = plugin.PluginName + "/" + name;
-            PluginTreeItem item;
-            if (!_playlists.TryGetValue(key, out item))
+            IPluginPlaylist playlist = FindPlaylist(plugin, name);
+            if (playlist == null)
             {
-                IPlaylistFramework playlists = plugin as IPlaylistFramework;
-                IPluginPlaylist playlist = playlists == null ? null : playlists.PlaylistList.FirstOrDefault(p => p.Name == name);
+                return null;
+            }
+            PluginTreeItem item;
+            if (!_playlists.TryGetValue(playlist, out item))
+            {
                 item = new PluginTreeItem { DataContext = playlist };
-                _playlists.Add(key, item);
+                _playlists.Add(playlist, item);
             }
             return item;
         }
@@ -558,10 +592,29 @@ namespace Evvinor.Interface.Framework
         }
     }
 
-    public class PluginTreeItem : IPluginTreeItem
+    /// <summary>
+    /// An item of the tree; its view shows IsInEditMode.
+    /// </summary>
+    public class PluginTreeItem : IPluginTreeItem, INotifyPropertyChanged
     {
+        private bool _isInEditMode;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public object DataContext { get; set; }
-        public bool IsInEditMode { get; set; }
+
+        public bool IsInEditMode
+        {
+            get { return _isInEditMode; }
+            set
+            {
+                _isInEditMode = value;
+                if (PropertyChanged != null)
+                {
+                    PropertyChanged(this, new PropertyChangedEventArgs("IsInEditMode"));
+                }
+            }
+        }
     }
 
     /// <summary>
@@ -704,7 +757,29 @@ namespace Evvinor.Interface.Framework
         public IDeviceConnectionInfo DevInfo_Internal_3 { get; set; }
         public IDeviceConnectionInfo DevInfo_External { get; set; }
         public List<DataRowView> SelectedItems { get; set; }
-        public bool IsDeviceMTPCopy { get; set; }
+
+        /// <summary>
+        /// Whether the manager holds the rows of a device copy and the system clipboard still holds
+        /// the text that the copy wrote, whose first line is "Evvinor20_MTP".
+        /// </summary>
+        public bool IsDeviceMTPCopy
+        {
+            get
+            {
+                if (SelectedItems == null || SelectedItems.Count == 0)
+                {
+                    return false;
+                }
+                try
+                {
+                    return Clipboard.ContainsText() && Clipboard.GetText().StartsWith("Evvinor20_MTP\r\n", StringComparison.Ordinal);
+                }
+                catch (System.Runtime.InteropServices.ExternalException)
+                {
+                    return false;
+                }
+            }
+        }
 
         /// <summary>
         /// Keeps the selected rows (with their FilePath and Position columns) as the device files on

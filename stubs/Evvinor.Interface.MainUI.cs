@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
+using System.Windows.Media;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.Multimedia;
 using GongSolutions.Wpf.DragDrop;
@@ -34,10 +35,20 @@ namespace Evvinor.Interface.MainUI
     }
 
     /// <summary>
-    /// A drop source that takes back the files a drop made; also the data format key of it.
+    /// A drag source whose files are saved to the PC when the drop lands outside the program; also
+    /// the data format key of it.
     /// </summary>
     public interface IDropCallBackObject
     {
+        /// <summary>
+        /// Called with the PC files that DoDrop saved.
+        /// </summary>
+        Action<IEnumerable<string>> FileRegisterCallback { get; set; }
+
+        /// <summary>
+        /// Saves the dragged files to the PC.
+        /// </summary>
+        bool DoDrop();
     }
 
     /// <summary>
@@ -45,6 +56,10 @@ namespace Evvinor.Interface.MainUI
     /// </summary>
     public interface IDragInfoObject
     {
+        /// <summary>
+        /// Puts this source into the data as the drag of a whole playlist.
+        /// </summary>
+        void SetDropSource(DataObject dobj, PlaylistProperty property);
     }
 
     /// <summary>
@@ -121,10 +136,21 @@ namespace Evvinor.Interface.MainUI
 
     /// <summary>
     /// The host's drag-and-drop helper: accepts dropped media files and drags files out with the
-    /// system's drag and drop.
+    /// system's drag and drop. A drag released where no drop target of the program is takes no
+    /// system drop: a file drag then has its source save the files to the PC.
     /// </summary>
     public class DragDropHelper : IDragDropHelper
     {
+        public DragDropHelper()
+        {
+            SavedFiles = new List<string>();
+        }
+
+        /// <summary>
+        /// The PC files that the last drag out of the program saved.
+        /// </summary>
+        public List<string> SavedFiles { get; private set; }
+
         /// <summary>
         /// Whether the last press was on an item that can be dragged.
         /// </summary>
@@ -144,10 +170,15 @@ namespace Evvinor.Interface.MainUI
             return (string[])data.GetData(DataFormats.FileDrop) ?? Enumerable.Empty<string>();
         }
 
+        /// <summary>
+        /// Copy where a dropped file is media or a folder (a move where Shift is held and the
+        /// source allows it), None otherwise.
+        /// </summary>
         public void OnFileDragOver(DropInfo dropInfo, FileFormatManager fileFormatManager)
         {
             bool any = DroppedFiles(dropInfo).Any(f => fileFormatManager.RetrieveFileMediaType(f) != EMediaType.None || System.IO.Directory.Exists(f));
-            dropInfo.Effects = any ? DragDropEffects.Copy : DragDropEffects.None;
+            bool move = (dropInfo.KeyStates & DragDropKeyStates.ShiftKey) != 0 && (dropInfo.AllowedEffects & DragDropEffects.Move) != 0;
+            dropInfo.Effects = !any ? DragDropEffects.None : move ? DragDropEffects.Move : DragDropEffects.Copy;
         }
 
         public void OnFileDragOver(DropInfo dropInfo, FileFormatManager fileFormatManager, EContentsType contentsType)
@@ -164,22 +195,83 @@ namespace Evvinor.Interface.MainUI
             return data;
         }
 
+        /// <summary>
+        /// Runs the system's drag; a release where no drop target of the program is cancels it.
+        /// Returns whether the drag was released there.
+        /// </summary>
+        private static bool DoDragDrop(DragInfo dragInfo, DataObject data, DragDropEffects allowed)
+        {
+            bool releasedOutside = false;
+            QueryContinueDragEventHandler query = (sender, e) =>
+            {
+                if (e.EscapePressed)
+                {
+                    e.Action = DragAction.Cancel;
+                }
+                else if ((e.KeyStates & DragDropKeyStates.LeftMouseButton) != 0)
+                {
+                    e.Action = DragAction.Continue;
+                }
+                else
+                {
+                    releasedOutside = !GongSolutions.Wpf.DragDrop.DragDrop.IsOverDropTarget;
+                    e.Action = releasedOutside ? DragAction.Cancel : DragAction.Drop;
+                }
+                e.Handled = true;
+            };
+            dragInfo.VisualSource.QueryContinueDrag += query;
+            try
+            {
+                dragInfo.Effects = System.Windows.DragDrop.DoDragDrop(dragInfo.VisualSource, data, allowed);
+            }
+            finally
+            {
+                dragInfo.VisualSource.QueryContinueDrag -= query;
+            }
+            return releasedOutside;
+        }
+
+        /// <summary>
+        /// Drags a playlist's files; the view model of the view where the drag began puts itself
+        /// into the data as a playlist drag. A move runs afterDrop.
+        /// </summary>
         public void OnStarPlaylistDrag<T>(DragInfo dragInfo, PlaylistProperty playlist, IEnumerable items, Func<object, string> getPath, Func<T, byte[]> getThumbnail, Action<DataObject, object> afterDrop)
         {
             DataObject data = FileData(items.Cast<object>().Select(getPath));
             data.SetData(typeof(PlaylistProperty), playlist);
-            dragInfo.Effects = DragDrop.DoDragDrop(dragInfo.VisualSource, data, DragDropEffects.Copy | DragDropEffects.Move);
-            if (dragInfo.Effects != DragDropEffects.None)
+            for (DependencyObject element = dragInfo.VisualSource; element != null; element = VisualTreeHelper.GetParent(element))
+            {
+                FrameworkElement view = element as FrameworkElement;
+                if (view != null && view.DataContext is IDragInfoObject)
+                {
+                    ((IDragInfoObject)view.DataContext).SetDropSource(data, playlist);
+                    break;
+                }
+            }
+            DoDragDrop(dragInfo, data, DragDropEffects.Copy | DragDropEffects.Move);
+            if (dragInfo.Effects == DragDropEffects.Move)
             {
                 afterDrop(data, playlist);
             }
         }
 
+        /// <summary>
+        /// Drags files; where the drag is released outside the program's drop targets, the source
+        /// in the data saves them to the PC, and SavedFiles gets what it saved.
+        /// </summary>
         public void OnStarFileDrag<T>(DragInfo dragInfo, IList items, Func<T, string> getPath, Func<T, byte[]> getThumbnail, Action<DataObject> setDropSource)
         {
             DataObject data = FileData(items.OfType<T>().Select(getPath));
             setDropSource(data);
-            dragInfo.Effects = DragDrop.DoDragDrop(dragInfo.VisualSource, data, DragDropEffects.Copy);
+            IDropCallBackObject source = data.GetData(typeof(IDropCallBackObject)) as IDropCallBackObject;
+            if (source != null)
+            {
+                source.FileRegisterCallback = files => SavedFiles = files.ToList();
+            }
+            if (DoDragDrop(dragInfo, data, DragDropEffects.Copy) && source != null)
+            {
+                source.DoDrop();
+            }
         }
 
         /// <summary>

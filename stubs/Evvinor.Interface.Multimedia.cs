@@ -126,15 +126,34 @@ namespace Evvinor.Interface.Multimedia
         EPlaylistType PlaylistType { get; }
     }
 
-    public class PluginPlaylist : IPluginPlaylist
+    /// <summary>
+    /// A playlist of the host's tree; its view shows its Name.
+    /// </summary>
+    public class PluginPlaylist : IPluginPlaylist, System.ComponentModel.INotifyPropertyChanged
     {
+        private string _name;
+
         public PluginPlaylist(string name, EPlaylistType playlistType)
         {
             Name = name;
             PlaylistType = playlistType;
         }
 
-        public string Name { get; set; }
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        public string Name
+        {
+            get { return _name; }
+            set
+            {
+                _name = value;
+                if (PropertyChanged != null)
+                {
+                    PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("Name"));
+                }
+            }
+        }
+
         public string FullPath { get; set; }
         public EPlaylistType PlaylistType { get; set; }
         public ContextMenu ContextMenu { get; set; }
