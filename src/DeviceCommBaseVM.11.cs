@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Data;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -534,14 +535,23 @@ namespace Evvinor.Plugin.DeviceCommonLib
         }
 
         /// <summary>
-        /// Created lazily and shared by every static playlist.
+        /// Created lazily and shared by every static playlist. It holds rename and delete, each
+        /// item passing itself to its command, which reads the tree item from its DataContext.
         /// </summary>
         public ContextMenu UserPlaylistContextMenu
         {
             get
             {
                 if (_userPlaylistContextMenu == null)
+                {
                     _userPlaylistContextMenu = new ContextMenu();
+                    MenuItem rename = new MenuItem { Header = Res.MNU_Rename, Command = RenamePlaylistCommand };
+                    MenuItem delete = new MenuItem { Header = Res.MNU_Delete, Command = DeletePlaylistCommand };
+                    rename.CommandParameter = rename;
+                    delete.CommandParameter = delete;
+                    _userPlaylistContextMenu.Items.Add(rename);
+                    _userPlaylistContextMenu.Items.Add(delete);
+                }
                 return _userPlaylistContextMenu;
             }
         }
@@ -641,16 +651,19 @@ namespace Evvinor.Plugin.DeviceCommonLib
         }
 
         /// <summary>
-        /// The item manager of the playlist that holds the file at that path (or with that PUOID),
-        /// or null.
+        /// The item manager of the playlist that holds the row's file, or null. Items are kept as
+        /// the playlist listing stored them: by PUOID on WPD, else by path, which on a drive does
+        /// not start with the drive ("X:") that the row's path has.
         /// </summary>
-        private PlayListItemManager FindPlaylistItemMgrContainItem(string path)
+        private PlayListItemManager FindPlaylistItemMgrContainItem(DataRow row)
         {
+            string id = ConMode == ConnectionMode.WPD ? row["PUOID"].ToString() : GetFilePath(row);
+            string idWithoutDrive = id.Length > 1 && id[1] == ':' ? id.Substring(2) : id;
             foreach (PlayListItemManager _pli in PlaylistItemMgr)
             {
                 foreach (PlayListItem item in _pli.iteminPlaylist)
                 {
-                    if (item.ID == path)
+                    if (item.ID == id || item.ID == idWithoutDrive)
                         return _pli;
                 }
             }
@@ -658,17 +671,13 @@ namespace Evvinor.Plugin.DeviceCommonLib
         }
 
         /// <summary>
-        /// Puts the name of the playlist at that path into edit mode in the plugin tree.
+        /// Selects the playlist at that path in the plugin tree, once its rename has finished.
         /// </summary>
         private void EditPlaylist(string path)
         {
             PluginPlaylist playlist = FindPluginPlaylistPath(path);
-            if (playlist == null)
-                return;
-
-            IPluginTreeItem item = Plugin.PluginHost.PluginTree.GetPluginPlaylistVM(Plugin, playlist.Name);
-            if (item != null)
-                item.IsInEditMode = true;
+            if (playlist != null)
+                Plugin.PluginHost.PluginTree.SelectPlaylist(Plugin, playlist.Name);
         }
 
         private PluginPlaylist FindPluginPlaylistPath(string path)

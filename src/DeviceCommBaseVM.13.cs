@@ -462,6 +462,9 @@ namespace Evvinor.Plugin.DeviceCommonLib
             if (ConMode == ConnectionMode.MTP)
                 path = "[PUOID]" + row["PUOID"].ToString() + path;
             Plugin.DeviceHelper.DeletePlaylistItem(EContentsType.PLD, playlistName, path, null, PlayListItemCallBack);
+            // The playlist's items are read again from the device when it is next selected.
+            PlayListItemManager itemmgr = FindPlaylistItemMgr(playlistName);
+            if (itemmgr != null) itemmgr.IsNeedUpdate = true;
         }
 
         public void PlayListDrag(DragInfo dragInfo, IPluginPlaylist playlist)
@@ -495,8 +498,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                                                                            UseViewEMemoryType.ToString(), true);
                                                                                    if (row == null) continue;
                                                                                    PlayListItemManager curPlaylistItemMgr =
-                                                                                       FindPlaylistItemMgrContainItem(
-                                                                                           GetFilePath(row));
+                                                                                       FindPlaylistItemMgrContainItem(row);
                                                                                    if (curPlaylistItemMgr != null)
                                                                                    {
                                                                                        // Items in the all-music and all-video lists are

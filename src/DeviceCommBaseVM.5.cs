@@ -57,8 +57,9 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
                         if (SelectedItems == null) { ShowLoadingAnimation = false; return; }
 
-                        // Records path and connection (plus PUOID when present) for each item so a
-                        // failed delete can be retried later.
+                        // Records path and connection (plus "[PUOID]" and the PUOID, the prefix that the
+                        // delete puts in front of the path, when present) for each item so a failed
+                        // delete can be retried the same way.
                         listForRetryDelete = new List<object[]>();
                         foreach (var item in SelectedItems)
                         {
@@ -70,7 +71,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                             }
                             else
                             {
-                                listForRetryDelete.Add(new object[] { drv.Row["FilePath"].ToString(), this.GetConnectionInfo(drv.Row["Position"].ToString()), drv.Row["PUOID"].ToString() });
+                                listForRetryDelete.Add(new object[] { drv.Row["FilePath"].ToString(), this.GetConnectionInfo(drv.Row["Position"].ToString()), "[PUOID]" + drv.Row["PUOID"].ToString() });
                             }
                         }
 

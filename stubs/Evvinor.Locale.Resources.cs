@@ -38,6 +38,7 @@ namespace Evvinor.Locale.Resources
         public static string MNU_Notice { get { return Key(); } }
         public static string MNU_Notify { get { return Key(); } }
         public static string MNU_Paste { get { return Key(); } }
+        public static string MNU_Rename { get { return Key(); } }
         public static string MNU_Phonebook { get { return Key(); } }
         public static string MNU_Photo { get { return Key(); } }
         public static string MNU_Photoview { get { return Key(); } }
