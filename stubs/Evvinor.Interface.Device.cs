@@ -1093,6 +1093,15 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
+        /// Puts a playlist of those files on the device, as if it were made there.
+        /// </summary>
+        public void AddPlaylist(string name, params FileInfo_[] files)
+        {
+            NewPlaylist(name);
+            _playlists[name].AddRange(files.Select(f => RelativePath(f.ConInfo, f.Path)));
+        }
+
+        /// <summary>
         /// Makes an empty playlist; reports Create, then PlayListChanged; a taken or empty name
         /// ends with the error.
         /// </summary>
@@ -1100,7 +1109,7 @@ namespace Evvinor.Interface.Device
         {
             Run(() =>
             {
-                CallError error = AddPlaylist(name);
+                CallError error = NewPlaylist(name);
                 callback(new CallbackInfo(error, CallStatus.Create, name, 1, 1, PlaylistFile(name)));
                 if (error != CallError.None)
                 {
@@ -1122,7 +1131,7 @@ namespace Evvinor.Interface.Device
         {
             Run(() =>
             {
-                CallError error = AddPlaylist(name);
+                CallError error = NewPlaylist(name);
                 callback(new CallbackInfo(error, CallStatus.InProgress, name, 1, 1, PlaylistFile(name)));
                 if (error == CallError.None)
                 {
@@ -1131,7 +1140,7 @@ namespace Evvinor.Interface.Device
             });
         }
 
-        private CallError AddPlaylist(string name)
+        private CallError NewPlaylist(string name)
         {
             if (string.IsNullOrEmpty(name))
             {

@@ -469,11 +469,22 @@ namespace Evvinor.Interface.Framework
     }
 
     /// <summary>
-    /// The main window's menu: one item for each category and name, made when first asked for.
+    /// The main window's menu: a top item for each category, and under it an item for each name,
+    /// made when first asked for.
     /// </summary>
     public class MainMenu
     {
         private readonly Dictionary<string, MenuItem> _items = new Dictionary<string, MenuItem>();
+
+        public MainMenu()
+        {
+            Menu = new Menu();
+        }
+
+        /// <summary>
+        /// The menu that the main window shows.
+        /// </summary>
+        public Menu Menu { get; private set; }
 
         public MenuItem GetCategorySubMenu(string category, string name)
         {
@@ -483,17 +494,22 @@ namespace Evvinor.Interface.Framework
             {
                 item = new MenuItem { Header = name };
                 _items.Add(key, item);
+                GetSubMenu(category, null).Items.Add(item);
             }
             return item;
         }
 
+        /// <summary>
+        /// The item of that name under the parent (under the menu itself where it is null).
+        /// </summary>
         public MenuItem GetSubMenu(string name, MenuItem parent)
         {
-            MenuItem item = parent.Items.OfType<MenuItem>().FirstOrDefault(i => Equals(i.Header, name));
+            ItemCollection items = parent == null ? Menu.Items : parent.Items;
+            MenuItem item = items.OfType<MenuItem>().FirstOrDefault(i => Equals(i.Header, name));
             if (item == null)
             {
                 item = new MenuItem { Header = name };
-                parent.Items.Add(item);
+                items.Add(item);
             }
             return item;
         }
