@@ -555,7 +555,7 @@ namespace Evvinor.Interface.Device
         /// <summary>
         /// The path without the connection's drive, starting with "\".
         /// </summary>
-        private static string RelativePath(IDeviceConnectionInfo conInfo, string path)
+        internal static string RelativePath(IDeviceConnectionInfo conInfo, string path)
         {
             if (conInfo != null && !string.IsNullOrEmpty(conInfo.Drive) && path.StartsWith(conInfo.Drive, StringComparison.OrdinalIgnoreCase))
             {

@@ -87,11 +87,7 @@ namespace Evvinor.Interface.DeviceDataService
             _library.Clear();
             foreach (FileInfo_ file in _device.Files.Where(f => (formats.RetrieveFileMediaType(f.Path) & EMediaType.Ebook) == EMediaType.Ebook))
             {
-                string path = Path.GetDirectoryName(file.Path);
-                if (!string.IsNullOrEmpty(file.ConInfo.Drive) && path.StartsWith(file.ConInfo.Drive, StringComparison.OrdinalIgnoreCase))
-                {
-                    path = path.Substring(file.ConInfo.Drive.Length);
-                }
+                string path = Path.GetDirectoryName(DeviceHelper.RelativePath(file.ConInfo, file.Path));
                 string memory = file.ConInfo.VolumeInfo == VolumeInfo.FixedVolume ? "internal:/" : "external:/";
                 _library.Add(Tuple.Create(memory + path.Trim('\\').Replace('\\', '/'), Path.GetFileName(file.Path)));
             }
