@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Evvinor.UI.Dialogs;
+using Evvinor.Locale.Resources;
 
 namespace Evvinor.Plugin.DeviceCommonLib
 {
@@ -13,6 +14,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
         {
 
             InitializeComponent();
+            CheckBox.Content = Res.MNU_CheckboxText;
 
         }
 

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Evvinor.UI.Dialogs;
+using Evvinor.Locale.Resources;
 
 namespace Evvinor.Plugin.DeviceCommonLib
 {
@@ -12,6 +13,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
         public DeletePlayListDialog()
         {
             InitializeComponent();
+            CheckBox.Content = Res.MNU_CheckboxText;
         }
 
         /// <summary>

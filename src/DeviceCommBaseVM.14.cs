@@ -357,8 +357,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
                     }
                     else if (dragFromType.HasValue && dragFromType == DragFromType.Device)
                     {
-                        // The device-to-device flag is set here and is cleared only after the
-                        // source file lists have been split below.
+                        // The device-to-device flag is set here and is cleared when the playlist
+                        // drop is refused or after the source file lists have been split below.
                         IsDeviceToDeviceDrop = true;
                         string[] tempDropFile = new string[dragData.GetFileDropList().Count];
                         dragData.GetFileDropList().CopyTo(tempDropFile, 0);
@@ -379,7 +379,10 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                 if (p != null)
                                 {
                                     if (p.PlaylistType != EPlaylistType.Manual)
+                                    {
+                                        IsDeviceToDeviceDrop = false;
                                         return;
+                                    }
 
                                     if (p.ContentsType == EContentsType.Music)
                                     {
@@ -408,6 +411,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                             if (sourceIntDevInfo == DevInfo_Internal && sourceExtDevInfo == DevInfo_External)
                                             {
                                                 _mdListView.UnselectAll();
+                                                IsDeviceToDeviceDrop = false;
                                                 return;
                                             }
                                                 
