@@ -240,8 +240,8 @@ namespace Evvinor.Plugin.DeviceCommonLib.Example
             Application app = new Application();
 
             // The phone: an internal memory and an SD card, with files of each kind in both, a
-            // playlist, one file that it refuses to delete, and one PC file that it refuses as
-            // DRM-protected.
+            // playlist, one file that it refuses to delete, one song that the host knows as
+            // DRM-protected, and one PC file that it refuses as DRM-protected.
             PhoneDevice phone = new PhoneDevice("Phone");
             DeviceConnection memory = phone.AddConnection(VolumeInfo.FixedVolume, "X:\\", mode, 1L << 30);
             DeviceConnection card = phone.AddConnection(VolumeInfo.Volume, "Y:\\", mode, 1L << 30);
@@ -249,7 +249,7 @@ namespace Evvinor.Plugin.DeviceCommonLib.Example
             device.SupportedApps.UnionWith(new[] { DeviceServiceEnum.Music, DeviceServiceEnum.Photo, DeviceServiceEnum.Video,
                 DeviceServiceEnum.Ebook, DeviceServiceEnum.AudioPlaylist, DeviceServiceEnum.EBookService });
             FileInfo_ song = device.AddFile(memory, "\\Music\\First.mp3", 3200000);
-            device.AddFile(memory, "\\Music\\Second.ogg", 4100000);
+            FileInfo_ protectedSong = device.AddFile(memory, "\\Music\\Second.ogg", 4100000);
             device.AddFile(card, "\\Music\\Third.wav", 2700000);
             device.LockedFiles.Add(device.AddFile(card, "\\Music\\Locked.ogg", 1500000));
             device.AddFile(memory, "\\DCIM\\Beach.jpg", 900000);
@@ -264,24 +264,63 @@ namespace Evvinor.Plugin.DeviceCommonLib.Example
             device.ProtectedFiles.Add(protectedFile);
 
             PluginHost host = new PluginHost();
+            ((DRMChecker)host.DRMManager.GetDRMManager()).ProtectedFiles.Add(protectedSong.Path);
             MediaPlugin plugin = new MediaPlugin { PluginName = screen };
             host.LoadPlugin(plugin, device);
             ScreenVM viewModel = screen == "photo" ? new PhotoVM(plugin) : screen == "video" ? new VideoVM(plugin)
                 : screen == "ebook" ? (ScreenVM)new EBookVM(plugin) : new MusicVM(plugin);
             plugin.ViewModel = viewModel;
 
-            // The screen's buttons; the playlist one acts on the tree item of the selected playlist.
+            // The host's sync, which follows the plugin's listing; on it the screen lists its
+            // playlists.
+            Action syncFiles = () =>
+            {
+                plugin.DeviceHost.MultimediaSync.MusicSyncIsCheck = true;
+                plugin.DeviceHost.MultimediaSync.EbookSynIsCheck = true;
+                plugin.DeviceHost.MultimediaSync.RaiseFileSyncCompleted(true, null);
+            };
+
+            // The screen's buttons. Add files opens the memories where the whole view has two, and
+            // adds straight away otherwise; the playlist one acts on the tree item of the selected
+            // playlist.
             Menu buttons = new Menu();
+            MenuItem addFiles = new MenuItem { Header = "Add files", Command = viewModel.AddFilesCommand };
+            addFiles.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("ConnectedMemory"));
+            buttons.Items.Add(addFiles);
             foreach (Tuple<string, System.Windows.Input.ICommand> button in new[]
             {
-                Tuple.Create("Add files", viewModel.AddFilesCommand), Tuple.Create("Add folder", viewModel.AddFolderCommand),
+                Tuple.Create("Add folder", viewModel.AddFolderCommand),
                 Tuple.Create("Save to PC", viewModel.SaveFilesCommand), Tuple.Create("Select not saved", viewModel.SelectFileNotPCSaveCommand),
-                Tuple.Create("Refresh", viewModel.RefreshCommand), Tuple.Create("Properties", viewModel.ViewPropertiesCommand),
-                Tuple.Create("View in Explorer", viewModel.ViewInWindowsExplorerCommand)
+                Tuple.Create("Properties", viewModel.ViewPropertiesCommand), Tuple.Create("View in Explorer", viewModel.ViewInWindowsExplorerCommand)
             })
             {
                 buttons.Items.Add(new MenuItem { Header = button.Item1, Command = button.Item2 });
             }
+            MenuItem refresh = new MenuItem { Header = "Refresh" };
+            refresh.Click += (sender, e) =>
+            {
+                viewModel.RefreshCommand.Execute(null);
+                syncFiles();
+            };
+            buttons.Items.Add(refresh);
+            // The SD card: out, and on the next click back in, a new memory on Y:\ with its files.
+            // A screen that notices the change lists again, so the host syncs as after a refresh.
+            MenuItem sdCard = new MenuItem { Header = "Take out SD card" };
+            sdCard.Click += (sender, e) =>
+            {
+                if (phone.DeviceConnectionList.Contains(card))
+                {
+                    card.Remove();
+                    sdCard.Header = "Put in SD card";
+                }
+                else
+                {
+                    card = phone.AddConnection(VolumeInfo.Volume, "Y:\\", mode, 1L << 30);
+                    sdCard.Header = "Take out SD card";
+                }
+                syncFiles();
+            };
+            buttons.Items.Add(sdCard);
             MenuItem addToPlaylist = new MenuItem { Header = "Add to playlist", Command = viewModel.PlaylistMenuEnable };
             addToPlaylist.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("PlaylistMenuItems"));
             MenuItem savePlaylist = new MenuItem { Header = "Save playlist to PC", Command = viewModel.SaveToPCPlayListCommand };
@@ -317,7 +356,7 @@ namespace Evvinor.Plugin.DeviceCommonLib.Example
                     };
                     name.SetBinding(EditableTextBlock.TextProperty, new Binding("DataContext.Name") { Mode = BindingMode.TwoWay });
                     name.SetBinding(EditableTextBlock.IsInEditModeProperty, new Binding("IsInEditMode") { Mode = BindingMode.TwoWay });
-                    name.MouseLeftButtonUp += (sender, e) =>
+                    name.PreviewMouseLeftButtonDown += (sender, e) =>
                     {
                         host.PluginTree.SelectPlaylist(plugin, playlist.Name);
                         savePlaylist.DataContext = name.DataContext;
@@ -346,14 +385,13 @@ namespace Evvinor.Plugin.DeviceCommonLib.Example
             Window window = new Window { Title = "DeviceCommonLib example", Content = panel, DataContext = viewModel, Width = 1000, Height = 500 };
             window.Loaded += (sender, e) =>
             {
-                // The plugin's start: read the phone's memories, then list its files; the host
-                // then reports its sync, on which the screen lists its playlists.
+                // The plugin's start: read the phone's memories and choose the whole view, as the
+                // memory selector does, then list its files; the host then syncs.
                 viewModel.PluginLoaded = true;
                 viewModel.InitConnectionInfo();
+                viewModel.ReflashData_MemType(EMemoryType.Whole);
                 viewModel.DataLoading(false);
-                plugin.DeviceHost.MultimediaSync.MusicSyncIsCheck = true;
-                plugin.DeviceHost.MultimediaSync.EbookSynIsCheck = true;
-                plugin.DeviceHost.MultimediaSync.RaiseFileSyncCompleted(true, null);
+                syncFiles();
             };
             app.Run(window);
         }

@@ -90,7 +90,11 @@ namespace Evvinor.Interface.Device
         /// <summary>
         /// The name is taken already.
         /// </summary>
-        ALREADY_EXISTS
+        ALREADY_EXISTS,
+        /// <summary>
+        /// The PC refused to write the file.
+        /// </summary>
+        WRITE_FAILED
     }
 
     public enum EMemoryType
@@ -207,8 +211,6 @@ namespace Evvinor.Interface.Device
             Error = error;
             Status = status;
             ErrorMessage = errorMessage;
-            Current = current;
-            Total = total;
             FileInfo = fileInfo;
             ConInfo = fileInfo == null ? null : fileInfo.ConInfo;
         }
@@ -216,8 +218,6 @@ namespace Evvinor.Interface.Device
         public CallError Error { get; set; }
         public CallStatus Status { get; set; }
         public string ErrorMessage { get; set; }
-        public int Current { get; set; }
-        public int Total { get; set; }
         public FileInfo_ FileInfo { get; set; }
         public IDeviceConnectionInfo ConInfo { get; set; }
         public ITaskProvider Provider { get; set; }
@@ -313,8 +313,6 @@ namespace Evvinor.Interface.Device
     /// </summary>
     public class DeviceConnection : IDeviceConnectionInfo
     {
-        private readonly Dictionary<string, string> _dbProperties = new Dictionary<string, string>();
-
         public DeviceConnection(PhoneDevice parent, VolumeInfo volume, string drive, ConnectionMode mode, long totalSize)
         {
             Parent = parent;
@@ -335,19 +333,16 @@ namespace Evvinor.Interface.Device
         public bool CanBeBrowsed { get; set; }
         public VolumeInfo VolumeInfo { get; private set; }
         public string DisplayVolumeName { get; set; }
-        public long TotalSize { get; private set; }
+        internal long TotalSize { get; private set; }
 
         public event EventHandler<DeviceConnectionEventArgs> OpenStateEvent;
 
+        /// <summary>
+        /// A property of the memory's database entry; the stand-in memory has none.
+        /// </summary>
         public string GetDeviceDBProperty(string name)
         {
-            string value;
-            return _dbProperties.TryGetValue(name, out value) ? value : null;
-        }
-
-        public void SetDeviceDBProperty(string name, string value)
-        {
-            _dbProperties[name] = value;
+            return null;
         }
 
         public string GetPathName()
@@ -384,8 +379,6 @@ namespace Evvinor.Interface.Device
     /// </summary>
     public class PhoneDevice
     {
-        private readonly Dictionary<string, string> _modelProperties = new Dictionary<string, string>();
-
         public PhoneDevice(string displayName)
         {
             DisplayName = displayName;
@@ -398,7 +391,6 @@ namespace Evvinor.Interface.Device
             DeviceConnectionList = new List<IDeviceConnectionInfo>();
             PhoneInfoHelper = new PhoneInfoHelper { PhoneInfoElements = new List<object>() };
             VideoInfo = new VideoInfo();
-            WorkingOperations = new HashSet<DeviceOperation>();
         }
 
         public string DisplayName { get; set; }
@@ -415,20 +407,27 @@ namespace Evvinor.Interface.Device
         public PhoneInfoHelper PhoneInfoHelper { get; set; }
         public VideoInfo VideoInfo { get; set; }
         /// <summary>
-        /// The operations under way on the device.
-        /// </summary>
-        public HashSet<DeviceOperation> WorkingOperations { get; private set; }
-        /// <summary>
         /// The device service that keeps this phone's files.
         /// </summary>
         internal DeviceHelper Service { get; set; }
 
         public event EventHandler AddableConnectionEvent;
 
+        /// <summary>
+        /// Puts a memory into the phone and tells the listeners; a memory on the drive of one taken
+        /// out holds that memory's files again.
+        /// </summary>
         public DeviceConnection AddConnection(VolumeInfo volume, string drive, ConnectionMode mode, long totalSize)
         {
             DeviceConnection connection = new DeviceConnection(this, volume, drive, mode, totalSize);
             DeviceConnectionList.Add(connection);
+            if (Service != null)
+            {
+                foreach (FileInfo_ file in Service.Files.Where(f => !DeviceConnectionList.Contains(f.ConInfo) && f.ConInfo.Drive == drive))
+                {
+                    file.ConInfo = connection;
+                }
+            }
             if (AddableConnectionEvent != null)
             {
                 AddableConnectionEvent(this, EventArgs.Empty);
@@ -436,9 +435,13 @@ namespace Evvinor.Interface.Device
             return connection;
         }
 
+        /// <summary>
+        /// Whether an operation is under way on the device; the stand-in phone answers each request
+        /// in turn, so none is.
+        /// </summary>
         public bool CheckWorking(DeviceOperation operation)
         {
-            return WorkingOperations.Contains(operation);
+            return false;
         }
 
         public bool IsUsedPhoneinfo()
@@ -446,15 +449,12 @@ namespace Evvinor.Interface.Device
             return PhoneInfoHelper.PhoneInfoElements.Count > 0;
         }
 
+        /// <summary>
+        /// A property of the model's database entry; the stand-in phone's model has none.
+        /// </summary>
         public string GetModelDBProperty(string name)
         {
-            string value;
-            return _modelProperties.TryGetValue(name, out value) ? value : null;
-        }
-
-        public void SetModelDBProperty(string name, string value)
-        {
-            _modelProperties[name] = value;
+            return null;
         }
 
         public string GetPropertyValueFromProfile(string name, int index)
@@ -505,10 +505,6 @@ namespace Evvinor.Interface.Device
         public bool IsListingProgressed { get; set; }
         public HashSet<DeviceServiceEnum> SupportedApps { get; private set; }
         /// <summary>
-        /// The folder into which files sent to the device go, "\" by default.
-        /// </summary>
-        public string DefaultFolder { get; set; }
-        /// <summary>
         /// The files that the phone refuses to delete.
         /// </summary>
         public HashSet<FileInfo_> LockedFiles { get; private set; }
@@ -516,17 +512,12 @@ namespace Evvinor.Interface.Device
         /// The PC files that the phone refuses to take, as DRM-protected.
         /// </summary>
         public HashSet<string> ProtectedFiles { get; private set; }
-        /// <summary>
-        /// The host's register of devices, which raises the direct events; set when it registers
-        /// this service.
-        /// </summary>
-        internal DeviceCenter DeviceCenter { get; set; }
 
         public event EventHandler<FileServiceEventArgs> FileEvent;
         public event EventHandler<PlayListEventArgs> CreatePlayListEvent;
         public event EventHandler<PlayListItemEventArgs> InsertPlayListItemEvent;
 
-        public IEnumerable<FileInfo_> Files
+        internal IEnumerable<FileInfo_> Files
         {
             get { return _files; }
         }
@@ -620,18 +611,12 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// Tells the listeners of a file that was made, deleted or changed: through the host's
-        /// direct events for an MTP phone whose model property useAddMTPEvent is "true", through
-        /// FileEvent otherwise.
+        /// Tells the listeners of a file that was made, deleted or changed. The stand-in phone's
+        /// model asks for no direct events (useAddMTPEvent), so FileEvent tells them.
         /// </summary>
         private void RaiseFileEvent(EventMode mode, FileInfo_ file)
         {
-            if (DeviceCenter != null && file.ConInfo.ConnectionMode == ConnectionMode.MTP
-                && string.Equals(Device.GetModelDBProperty("useAddMTPEvent"), "true", StringComparison.OrdinalIgnoreCase))
-            {
-                DeviceCenter.RaiseDirect(mode, file);
-            }
-            else if (FileEvent != null)
+            if (FileEvent != null)
             {
                 FileEvent(this, new FileServiceEventArgs { EventMode = mode, FileInfo = file });
             }
@@ -804,7 +789,7 @@ namespace Evvinor.Interface.Device
 
         private string DeviceFolder(string folder)
         {
-            return string.IsNullOrEmpty(folder) ? (DefaultFolder ?? "\\") : folder;
+            return string.IsNullOrEmpty(folder) ? "\\" : folder;
         }
 
         /// <summary>
@@ -867,8 +852,6 @@ namespace Evvinor.Interface.Device
             for (int i = 0; i < count; i++)
             {
                 CallbackInfo item = transferItem(i);
-                item.Current = i + 1;
-                item.Total = count;
                 if (item.Error != CallError.SUCCESS)
                 {
                     failed = item;
@@ -951,48 +934,62 @@ namespace Evvinor.Interface.Device
         }
 
         /// <summary>
-        /// Writes a device file into a PC folder: a copy of its source where that is on the PC,
-        /// otherwise a file of its size; a playlist path gives its entries as "name.m3u". The
-        /// report's FileInfo is the PC file, with the device path as its SourcePath.
+        /// Writes a device file into a PC folder: a copy of its source where that is on the PC and
+        /// is not the target itself, otherwise a file of its size; a playlist path gives its entries
+        /// as "name.m3u". The report's FileInfo is the PC file, with the device path as its
+        /// SourcePath; null, with FILE_NOT_FOUND or WRITE_FAILED, where it is not written.
         /// </summary>
-        private FileInfo_ SaveFile(IDeviceConnectionInfo conInfo, string devicePath, string pcPath)
+        private FileInfo_ SaveFile(IDeviceConnectionInfo conInfo, string devicePath, string pcPath, out CallError error)
         {
-            string name = Path.GetFileNameWithoutExtension(devicePath);
-            if (_playlists.ContainsKey(name) && string.Equals(devicePath, PlaylistPath(name), StringComparison.OrdinalIgnoreCase))
+            error = CallError.SUCCESS;
+            try
             {
-                pcPath = Path.Combine(pcPath, name + ".m3u");
-                File.WriteAllLines(pcPath, _playlists[name]);
-                return new FileInfo_ { ConInfo = conInfo, Path = pcPath, Size = (ulong)new FileInfo(pcPath).Length, SourcePath = devicePath };
+                string name = Path.GetFileNameWithoutExtension(devicePath);
+                if (_playlists.ContainsKey(name) && string.Equals(devicePath, PlaylistPath(name), StringComparison.OrdinalIgnoreCase))
+                {
+                    pcPath = Path.Combine(pcPath, name + ".m3u");
+                    File.WriteAllLines(pcPath, _playlists[name]);
+                    return new FileInfo_ { ConInfo = conInfo, Path = pcPath, Size = (ulong)new FileInfo(pcPath).Length, SourcePath = devicePath };
+                }
+                FileInfo_ file = FindFile(conInfo, devicePath);
+                if (file == null)
+                {
+                    error = CallError.FILE_NOT_FOUND;
+                    return null;
+                }
+                if (Directory.Exists(pcPath))
+                {
+                    pcPath = Path.Combine(pcPath, Path.GetFileName(file.Path));
+                }
+                if (!string.IsNullOrEmpty(file.SourcePath) && File.Exists(file.SourcePath))
+                {
+                    if (!string.Equals(Path.GetFullPath(file.SourcePath), Path.GetFullPath(pcPath), StringComparison.OrdinalIgnoreCase))
+                    {
+                        File.Copy(file.SourcePath, pcPath, true);
+                    }
+                }
+                else
+                {
+                    using (FileStream stream = File.Create(pcPath))
+                    {
+                        stream.SetLength((long)file.Size);
+                    }
+                }
+                return new FileInfo_ { ConInfo = conInfo, Path = pcPath, Size = file.Size, PUOID = file.PUOID, SourcePath = file.Path };
             }
-            FileInfo_ file = FindFile(conInfo, devicePath);
-            if (file == null)
+            catch (IOException)
             {
+                error = CallError.WRITE_FAILED;
                 return null;
             }
-            if (Directory.Exists(pcPath))
-            {
-                pcPath = Path.Combine(pcPath, Path.GetFileName(file.Path));
-            }
-            if (!string.IsNullOrEmpty(file.SourcePath) && File.Exists(file.SourcePath))
-            {
-                File.Copy(file.SourcePath, pcPath, true);
-            }
-            else
-            {
-                using (FileStream stream = File.Create(pcPath))
-                {
-                    stream.SetLength((long)file.Size);
-                }
-            }
-            return new FileInfo_ { ConInfo = conInfo, Path = pcPath, Size = file.Size, PUOID = file.PUOID, SourcePath = file.Path };
         }
 
         private void SaveFiles(DevFileInfo[] files, string folder, CallStatus itemStatus, CallStatus endStatus, ExecCallback callback)
         {
             Transfer(files.Length, i =>
             {
-                FileInfo_ saved = SaveFile(files[i].conInfo, files[i].devicePath, folder);
-                CallError error = saved == null ? CallError.FILE_NOT_FOUND : CallError.SUCCESS;
+                CallError error;
+                FileInfo_ saved = SaveFile(files[i].conInfo, files[i].devicePath, folder, out error);
                 return new CallbackInfo(error, itemStatus, string.Empty, 0, 0, saved ?? new FileInfo_ { ConInfo = files[i].conInfo, Path = files[i].devicePath });
             }, endStatus, callback);
         }
@@ -1038,12 +1035,12 @@ namespace Evvinor.Interface.Device
                 IDeviceConnectionInfo conInfo = file == null ? null : file.ConInfo;
                 callback(new CallbackInfo(CallError.PhoneSuccess, CallStatus.TransferBegin, string.Empty, 0, 1, file));
                 FileInfo_ saved = null;
+                CallError error = CallError.FILE_NOT_FOUND;
                 if (file != null)
                 {
                     Directory.CreateDirectory(pcFolder);
-                    saved = SaveFile(conInfo, devicePath, pcFolder);
+                    saved = SaveFile(conInfo, devicePath, pcFolder, out error);
                 }
-                CallError error = saved == null ? CallError.FILE_NOT_FOUND : CallError.PhoneSuccess;
                 callback(new CallbackInfo(error, CallStatus.TransferEnd, string.Empty, 1, 1, saved ?? new FileInfo_ { Path = devicePath }) { ConInfo = conInfo });
             });
         }
@@ -1086,7 +1083,7 @@ namespace Evvinor.Interface.Device
             }
         }
 
-        public IEnumerable<string> GetPlaylistItems(string name)
+        private IEnumerable<string> GetPlaylistItems(string name)
         {
             List<string> items;
             return _playlists.TryGetValue(name, out items) ? items : Enumerable.Empty<string>();
@@ -1258,7 +1255,7 @@ namespace Evvinor.Interface.Device
         /// <summary>
         /// Registers the data service that GetDataService hands out for its type.
         /// </summary>
-        public void SetDataService<T>(T service)
+        internal void SetDataService<T>(T service)
         {
             _dataServices[typeof(T)] = service;
         }

@@ -53,8 +53,8 @@ namespace Evvinor.Interface.DeviceDataService
         }
 
         /// <summary>
-        /// Answers the whole library at once (0), as MediaItem elements with their Path, Filename
-        /// and Title.
+        /// Answers the whole library at once (0), as MediaItem elements with their Path and
+        /// Filename; the stand-in keeps no other metadata.
         /// </summary>
         public void Load(Action<long, byte[]> callback)
         {
@@ -63,8 +63,7 @@ namespace Evvinor.Interface.DeviceDataService
                 XElement root = new XElement("MedialLibrary", _library.Select(book => new XElement("MediaItem",
                     new XAttribute("Type", "Ebook"),
                     new XElement("Path", book.Item1),
-                    new XElement("Filename", book.Item2),
-                    new XElement("Title", Path.GetFileNameWithoutExtension(book.Item2)))));
+                    new XElement("Filename", book.Item2))));
                 callback(0L, Encoding.UTF8.GetBytes(root.ToString()));
             });
         }

@@ -136,12 +136,6 @@ namespace Evvinor.Interface.Framework
             DevicePluginList = new List<IDevicePlugin>();
             ItemTable = new DataTable[] { new DataTable("DataTable1"), new DataTable("DataTable1"), new DataTable("DataTable1"), new DataTable("DataTable1") };
             MultimediaSync = new MultimediaSync();
-            DefaultFolders = new Dictionary<EMediaType, string>();
-            SupportMusic = "*.mp3;*.m4a;*.aac;*.amr;*.ogg;*.wav";
-            SupportPhoto = "*.jpg;*.jpeg;*.png;*.gif;*.bmp";
-            SupportVideo = "*.mp4;*.3gp;*.avi;*.wmv";
-            AllVideo = "*.mp4;*.3gp;*.avi;*.wmv;*.mkv;*.mov";
-            PodcastPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         }
 
         public DeviceHelper DeviceHelper { get; set; }
@@ -153,20 +147,6 @@ namespace Evvinor.Interface.Framework
         public bool IsListingFromRoot { get; set; }
         public bool IsModemListing { get; set; }
         public bool IsPrivacyLockCanceled { get; set; }
-        public bool IsShowingLoadingAnimation { get; private set; }
-        public bool IsListed { get; private set; }
-        /// <summary>
-        /// The device folder of each media type; empty where none is set.
-        /// </summary>
-        public Dictionary<EMediaType, string> DefaultFolders { get; private set; }
-        /// <summary>
-        /// Device paths of the podcast files, which media lists leave out.
-        /// </summary>
-        public HashSet<string> PodcastPaths { get; private set; }
-        public string SupportMusic { get; set; }
-        public string SupportPhoto { get; set; }
-        public string SupportVideo { get; set; }
-        public string AllVideo { get; set; }
 
         /// <summary>
         /// The host reloads the device's plugins; the stand-in has none to reload.
@@ -175,10 +155,12 @@ namespace Evvinor.Interface.Framework
         {
         }
 
+        /// <summary>
+        /// The device folder of a media type; the stand-in host has no default folders set.
+        /// </summary>
         public string GetDefaultFolder(IDeviceConnectionInfo conInfo, EMediaType mediaType, bool all)
         {
-            string folder;
-            return DefaultFolders.TryGetValue(mediaType, out folder) ? folder : string.Empty;
+            return string.Empty;
         }
 
         /// <summary>
@@ -196,9 +178,11 @@ namespace Evvinor.Interface.Framework
             return path;
         }
 
+        /// <summary>
+        /// The host shows the device's loading animation; the stand-in host has none.
+        /// </summary>
         public void ShowLoadingAnimationofDevicePlugin(bool show)
         {
-            IsShowingLoadingAnimation = show;
         }
 
         /// <summary>
@@ -209,9 +193,13 @@ namespace Evvinor.Interface.Framework
             return LockResponseInfo.Ok;
         }
 
+        /// <summary>
+        /// Whether the file is a podcast, which media lists leave out; the stand-in host has no
+        /// podcasts.
+        /// </summary>
         public bool CheckPodCastData(FileInfo_ fileInfo)
         {
-            return fileInfo != null && PodcastPaths.Contains(fileInfo.Path);
+            return false;
         }
 
         /// <summary>
@@ -223,27 +211,29 @@ namespace Evvinor.Interface.Framework
 
         public string GetSupportMusicFromDevice()
         {
-            return SupportMusic;
+            return "*.mp3;*.m4a;*.aac;*.amr;*.ogg;*.wav";
         }
 
         public string GetSupportPhotoFromDevice()
         {
-            return SupportPhoto;
+            return "*.jpg;*.jpeg;*.png;*.gif;*.bmp";
         }
 
         public string GetSupportVideoFromDevice()
         {
-            return SupportVideo;
+            return "*.mp4;*.3gp;*.avi;*.wmv";
         }
 
         public string GetAllVideoFormat()
         {
-            return AllVideo;
+            return "*.mp4;*.3gp;*.avi;*.wmv;*.mkv;*.mov";
         }
 
+        /// <summary>
+        /// The host notes that the device's plugin has listed; the stand-in host notes nothing.
+        /// </summary>
         public void SetListedStatusofDevicePlugin()
         {
-            IsListed = true;
         }
     }
 
@@ -293,7 +283,6 @@ namespace Evvinor.Interface.Framework
             Player = new Player();
             DRMManager = new DRMService();
             DeviceCenter = new DeviceCenter();
-            BATResults = new List<ActionResponse>();
         }
 
         public MetadataManager MetadataManager { get; set; }
@@ -316,15 +305,11 @@ namespace Evvinor.Interface.Framework
         public Player Player { get; set; }
         public DRMService DRMManager { get; set; }
         public DeviceCenter DeviceCenter { get; set; }
-        /// <summary>
-        /// The test results the plugins sent back, in order.
-        /// </summary>
-        public List<ActionResponse> BATResults { get; private set; }
 
         /// <summary>
         /// Sets up a device plugin as the host does when a device connects: the plugin gets this
         /// host, the device's service (with its e-book data service where the device has one) and a
-        /// device host for it, and becomes the tree's current plugin.
+        /// device host for it, and the tree shows it.
         /// </summary>
         public void LoadPlugin(DevicePluginBase plugin, DeviceHelper deviceHelper)
         {
@@ -337,12 +322,14 @@ namespace Evvinor.Interface.Framework
             plugin.DeviceHelper = deviceHelper;
             plugin.DeviceHost = new DeviceHost(deviceHelper);
             plugin.DeviceHost.DevicePluginList.Add(plugin);
-            PluginTree.CurrentPlugin = plugin;
+            PluginTree.AddPlugin(plugin);
         }
 
+        /// <summary>
+        /// The host's test runner takes a plugin's test result; the stand-in host runs no tests.
+        /// </summary>
         public void SendBATResult(ActionResponse response)
         {
-            BATResults.Add(response);
         }
 
         /// <summary>
@@ -397,18 +384,9 @@ namespace Evvinor.Interface.Framework
             _metadata[path] = metadata;
         }
 
-        public void SetMetadata(string path, MetadataBase metadata)
-        {
-            _metadata[path] = metadata;
-        }
-
         public void GetAudioMetadata(string path, out AudioMetadata metadata)
         {
             metadata = Get<AudioMetadata>(path);
-            if (metadata != null && metadata.Title == null)
-            {
-                metadata.Title = Path.GetFileNameWithoutExtension(path);
-            }
         }
 
         public void GetImageMetadata(string path, out ImageMetadata metadata)
@@ -554,8 +532,6 @@ namespace Evvinor.Interface.Framework
         private readonly Dictionary<IPluginPlaylist, PluginTreeItem> _playlists = new Dictionary<IPluginPlaylist, PluginTreeItem>();
 
         public IPlugin CurrentPlugin { get; set; }
-        public string SelectedPlaylist { get; private set; }
-        public DeviceHost CurrentDeviceHost { get; private set; }
 
         private static IPluginPlaylist FindPlaylist(IPlugin plugin, string name)
         {
@@ -573,7 +549,6 @@ namespace Evvinor.Interface.Framework
             CurrentPlugin = plugin;
             IPlaylistFramework playlists = plugin as IPlaylistFramework;
             IPluginPlaylist playlist = FindPlaylist(plugin, name);
-            SelectedPlaylist = playlist == null ? null : name;
             if (playlists == null || playlists.SelectedPlaylist == playlist)
             {
                 return;
@@ -602,9 +577,31 @@ namespace Evvinor.Interface.Framework
             return item;
         }
 
+        /// <summary>
+        /// Shows a loaded plugin: it becomes the current one, and when its selected playlist leaves
+        /// its playlists, the plugin itself is selected.
+        /// </summary>
+        public void AddPlugin(IPlugin plugin)
+        {
+            CurrentPlugin = plugin;
+            IPlaylistFramework playlists = plugin as IPlaylistFramework;
+            if (playlists != null)
+            {
+                playlists.PlaylistList.CollectionChanged += (sender, e) =>
+                {
+                    if (playlists.SelectedPlaylist != null && !playlists.PlaylistList.Contains(playlists.SelectedPlaylist))
+                    {
+                        SelectPlaylist(plugin, null);
+                    }
+                };
+            }
+        }
+
+        /// <summary>
+        /// The host's tree goes to the device's plugins; the stand-in tree shows one plugin.
+        /// </summary>
         public void GotoPlugin(DeviceHost deviceHost)
         {
-            CurrentDeviceHost = deviceHost;
         }
     }
 
@@ -634,30 +631,20 @@ namespace Evvinor.Interface.Framework
     }
 
     /// <summary>
-    /// Counts the user's actions for the usage statistics.
+    /// The host counts the user's actions for the usage statistics; the stand-in host sends none.
     /// </summary>
     public class CRMManager
     {
-        public CRMManager()
-        {
-            Actions = new List<string>();
-        }
-
-        public List<string> Actions { get; private set; }
-
         public void AddAction(CRM_Category category, DMusicAction action, bool value)
         {
-            Actions.Add(category + "/" + action);
         }
 
         public void AddAction(CRM_Category category, DEbookAction action, bool value)
         {
-            Actions.Add(category + "/" + action);
         }
 
         public void AddAction(CRM_Category category, DEbookAction action, string detail, bool value)
         {
-            Actions.Add(category + "/" + action + "/" + detail);
         }
     }
 
@@ -736,28 +723,16 @@ namespace Evvinor.Interface.Framework
     }
 
     /// <summary>
-    /// The host's list of running tasks.
+    /// The host shows the running tasks in its progress list; the stand-in host shows none.
     /// </summary>
     public class ProgressManager
     {
-        public ProgressManager()
-        {
-            Tasks = new ObservableCollection<ITaskProvider>();
-        }
-
-        public ObservableCollection<ITaskProvider> Tasks { get; private set; }
-
         public void RegisterTask(ITaskProvider task)
         {
-            if (!Tasks.Contains(task))
-            {
-                Tasks.Add(task);
-            }
         }
 
         public void DeRegisterTask(ITaskProvider task)
         {
-            Tasks.Remove(task);
         }
     }
 
@@ -960,15 +935,12 @@ namespace Evvinor.Interface.Framework
     }
 
     /// <summary>
-    /// The host's media player.
+    /// The host's media player; the stand-in host plays nothing, so there is nothing to close.
     /// </summary>
     public class Player
     {
-        public bool IsOpen { get; set; }
-
         public void CloseHandle()
         {
-            IsOpen = false;
         }
     }
 
@@ -1007,6 +979,10 @@ namespace Evvinor.Interface.Framework
     {
         private readonly Dictionary<PhoneDevice, DeviceHelper> _helpers = new Dictionary<PhoneDevice, DeviceHelper>();
 
+        /// <summary>
+        /// The host raises these for a model that asks for direct events (useAddMTPEvent); the
+        /// stand-in phone's model does not.
+        /// </summary>
         public event EventHandler<FileServiceEventArgs> OnDirectCreated;
         public event EventHandler<FileServiceEventArgs> OnDirectDeleted;
         public event EventHandler<FileServiceEventArgs> OnDirectUpdated;
@@ -1014,7 +990,6 @@ namespace Evvinor.Interface.Framework
         public void Register(DeviceHelper helper)
         {
             _helpers[helper.Device] = helper;
-            helper.DeviceCenter = this;
         }
 
         public DeviceHelper GetDeviceHelper(PhoneDevice device)
@@ -1034,20 +1009,6 @@ namespace Evvinor.Interface.Framework
                 items.Add(new MenuItem { Header = conInfo.DisplayVolumeName, Command = command, CommandParameter = conInfo });
             }
             return items;
-        }
-
-        /// <summary>
-        /// Tells the listeners that a file was made, deleted or changed directly on a device.
-        /// </summary>
-        public void RaiseDirect(EventMode mode, FileInfo_ fileInfo)
-        {
-            FileServiceEventArgs args = new FileServiceEventArgs { EventMode = mode, FileInfo = fileInfo };
-            EventHandler<FileServiceEventArgs> handler = mode == EventMode.OnNewObject ? OnDirectCreated
-                : mode == EventMode.OnDelObject ? OnDirectDeleted : OnDirectUpdated;
-            if (handler != null)
-            {
-                handler(this, args);
-            }
         }
     }
 }

@@ -5,8 +5,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows;
+using System.Windows.Interop;
 using System.Windows.Media;
+using Evvinor.Common.Util;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.Multimedia;
 using GongSolutions.Wpf.DragDrop;
@@ -91,7 +94,6 @@ namespace Evvinor.Interface.MainUI
         public bool IsShowAbortButton { get; set; }
         public string UnitFormat { get; set; }
         public string Title { get; set; }
-        public bool IsAborted { get; private set; }
 
         public event Action<ITaskProvider> Aborted;
 
@@ -102,7 +104,6 @@ namespace Evvinor.Interface.MainUI
 
         public void Abort()
         {
-            IsAborted = true;
             if (Aborted != null)
             {
                 Aborted(this);
@@ -136,29 +137,37 @@ namespace Evvinor.Interface.MainUI
 
     /// <summary>
     /// The host's drag-and-drop helper: accepts dropped media files and drags files out with the
-    /// system's drag and drop. A drag released where no drop target of the program is takes no
-    /// system drop: a file drag then has its source save the files to the PC.
+    /// system's drag and drop. A drag released off the program's drop targets takes no system
+    /// drop; released outside the program's windows, a file drag has its source save the files to
+    /// the PC.
     /// </summary>
     public class DragDropHelper : IDragDropHelper
     {
-        public DragDropHelper()
+        [StructLayout(LayoutKind.Sequential)]
+        private struct ScreenPoint
         {
-            SavedFiles = new List<string>();
+            public int X;
+            public int Y;
         }
 
-        /// <summary>
-        /// The PC files that the last drag out of the program saved.
-        /// </summary>
-        public List<string> SavedFiles { get; private set; }
+        [DllImport("user32.dll")]
+        private static extern bool GetCursorPos(out ScreenPoint point);
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr WindowFromPoint(ScreenPoint point);
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetAncestor(IntPtr window, uint flags);
 
         /// <summary>
-        /// Whether the last press was on an item that can be dragged.
+        /// Whether the pointer is over a window of this program (a WPF window of this process).
         /// </summary>
-        public bool IsOnDraggableControl { get; private set; }
-        /// <summary>
-        /// Whether the last press was on one of the selected items.
-        /// </summary>
-        public bool IsPointInSelectedItems { get; private set; }
+        private static bool IsOverProgram()
+        {
+            const uint RootWindow = 2;
+            ScreenPoint point;
+            return GetCursorPos(out point) && HwndSource.FromHwnd(GetAncestor(WindowFromPoint(point), RootWindow)) != null;
+        }
 
         private static IEnumerable<string> DroppedFiles(DropInfo dropInfo)
         {
@@ -196,8 +205,8 @@ namespace Evvinor.Interface.MainUI
         }
 
         /// <summary>
-        /// Runs the system's drag; a release where no drop target of the program is cancels it.
-        /// Returns whether the drag was released there.
+        /// Runs the system's drag; a release off the program's drop targets cancels it. Returns
+        /// whether the drag was released outside the program's windows.
         /// </summary>
         private static bool DoDragDrop(DragInfo dragInfo, DataObject data, DragDropEffects allowed)
         {
@@ -214,8 +223,9 @@ namespace Evvinor.Interface.MainUI
                 }
                 else
                 {
-                    releasedOutside = !GongSolutions.Wpf.DragDrop.DragDrop.IsOverDropTarget;
-                    e.Action = releasedOutside ? DragAction.Cancel : DragAction.Drop;
+                    bool overDropTarget = GongSolutions.Wpf.DragDrop.DragDrop.IsOverDropTarget;
+                    releasedOutside = !overDropTarget && !IsOverProgram();
+                    e.Action = overDropTarget ? DragAction.Drop : DragAction.Cancel;
                 }
                 e.Handled = true;
             };
@@ -256,8 +266,8 @@ namespace Evvinor.Interface.MainUI
         }
 
         /// <summary>
-        /// Drags files; where the drag is released outside the program's drop targets, the source
-        /// in the data saves them to the PC, and SavedFiles gets what it saved.
+        /// Drags files; where the drag is released outside the program's windows, the source in the
+        /// data saves them to the PC, and the host logs what it saved.
         /// </summary>
         public void OnStarFileDrag<T>(DragInfo dragInfo, IList items, Func<T, string> getPath, Func<T, byte[]> getThumbnail, Action<DataObject> setDropSource)
         {
@@ -266,7 +276,7 @@ namespace Evvinor.Interface.MainUI
             IDropCallBackObject source = data.GetData(typeof(IDropCallBackObject)) as IDropCallBackObject;
             if (source != null)
             {
-                source.FileRegisterCallback = files => SavedFiles = files.ToList();
+                source.FileRegisterCallback = files => THNRLogger.Log("Saved to the PC: " + string.Join(", ", files));
             }
             if (DoDragDrop(dragInfo, data, DragDropEffects.Copy) && source != null)
             {
@@ -287,14 +297,19 @@ namespace Evvinor.Interface.MainUI
             return null;
         }
 
+        /// <summary>
+        /// The host notes whether a press was on a draggable item; the stand-in drag-and-drop
+        /// library tells that itself when the drag starts.
+        /// </summary>
         public void CheckIsOnDraggableControl(FrameworkElement element)
         {
-            IsOnDraggableControl = element != null && element.DataContext != null;
         }
 
+        /// <summary>
+        /// The host notes whether a press was on a selected item; the stand-in notes nothing.
+        /// </summary>
         public void CheckPointIsInSelecteItems(FrameworkElement element, IList selectedItems)
         {
-            IsPointInSelectedItems = element != null && selectedItems != null && selectedItems.Contains(element.DataContext);
         }
     }
 }

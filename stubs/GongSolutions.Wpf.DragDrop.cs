@@ -5,6 +5,7 @@
 // here.
 using System;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace GongSolutions.Wpf.DragDrop
@@ -83,11 +84,6 @@ namespace GongSolutions.Wpf.DragDrop
         /// </summary>
         public static bool IsOverDropTarget { get; private set; }
 
-        public static bool GetIsDropTarget(UIElement element)
-        {
-            return (bool)element.GetValue(IsDropTargetProperty);
-        }
-
         public static void SetIsDropTarget(UIElement element, bool value)
         {
             element.SetValue(IsDropTargetProperty, value);
@@ -101,11 +97,6 @@ namespace GongSolutions.Wpf.DragDrop
         public static void SetDropHandler(UIElement element, IDropTarget value)
         {
             element.SetValue(DropHandlerProperty, value);
-        }
-
-        public static bool GetIsDragSource(UIElement element)
-        {
-            return (bool)element.GetValue(IsDragSourceProperty);
         }
 
         public static void SetIsDragSource(UIElement element, bool value)
@@ -206,8 +197,19 @@ namespace GongSolutions.Wpf.DragDrop
             e.Handled = true;
         }
 
+        /// <summary>
+        /// Notes a press from which a drag may start: on a list, only a press on one of its items
+        /// (not on its scroll bar or a column header).
+        /// </summary>
         private static void OnMouseDown(object sender, MouseButtonEventArgs e)
         {
+            ItemsControl items = sender as ItemsControl;
+            DependencyObject pressed = e.OriginalSource as DependencyObject;
+            if (items != null && (pressed == null || ItemsControl.ContainerFromElement(items, pressed) == null))
+            {
+                _pressedSource = null;
+                return;
+            }
             _pressedSource = (UIElement)sender;
             _pressedAt = e.GetPosition(_pressedSource);
         }
@@ -243,21 +245,15 @@ namespace GongSolutions.Wpf.DragDrop
     }
 
     /// <summary>
-    /// A named format of dragged data.
+    /// A format of dragged data.
     /// </summary>
     public class DataFormat
     {
-        public DataFormat(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; private set; }
     }
 
     public static class MultiDataObjectFormat
     {
-        public static readonly DataFormat FileListDataFormat = new DataFormat(DataFormats.FileDrop);
+        public static readonly DataFormat FileListDataFormat = new DataFormat();
     }
 
     public static class DragDropOptions
