@@ -684,10 +684,10 @@ namespace Evvinor.Plugin.DeviceCommonLib
 					}
 					else
 					{
-						// For selection events from other controls, the sender itself is cast. A
-						// SelectionChangedEventArgs is not an IList, so SelectedItems becomes null
-						// here.
-						SelectedItems = sender as IList;
+						// For selection events from other controls, the selection of the control
+						// that raised the event is taken; a control without one gives null.
+						SelectedItems = (selectionChangeEvent.OriginalSource as System.Windows.Controls.ListBox)?.SelectedItems
+							?? (selectionChangeEvent.OriginalSource as System.Windows.Controls.Primitives.MultiSelector)?.SelectedItems;
 					}
 				}
 			}

@@ -324,7 +324,11 @@ namespace Evvinor.Plugin.DeviceCommonLib
             set {
                 try
                 {
-                    if (Plugin.IsDispose) _statusBarMessage = string.Empty;
+                    if (Plugin.IsDispose)
+                    {
+                        _statusBarMessage = string.Empty;
+                        return;
+                    }
 
                     _statusBarMessage = value;
                     OnPropertyChanged("StatusBarMessage");

@@ -521,7 +521,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
 	        if (string.IsNullOrEmpty(PlaylistName))
 	            return;
 	        PlayListItemManager list = FindPlaylistItemMgr(PlaylistName);
-	        if (list.iteminPlaylist != null)
+	        if (list != null && list.iteminPlaylist != null)
 	        {
 	            foreach (PlayListItem item in list.iteminPlaylist)
 	            {
@@ -624,7 +624,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                 }
                                 else if (MyContentsType == EContentsType.Ringtone)
                                 {
-                                    info.Provider.Title = string.Format(Res.MSG_DevPLItemDeleting, CheckedDeviceName, Res.MNU_Ringtones);
+                                    info.Provider.Title = string.Format(Res.MSG_DevPLItemDeleteComplete, CheckedDeviceName, Res.MNU_Ringtones);
                                 }
 
                                 IsPLdeleting = false;
@@ -948,7 +948,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                 }
                 catch (Exception ex)
                 {
-                    ex.ToString();
+                    THNRLogger.Log(ex.Message);
                 }
     
             }

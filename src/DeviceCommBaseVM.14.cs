@@ -42,8 +42,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
                 // Podcast data is checked first. It is handed to the first plugin named after the
                 // podcast menu title. If podcasts are unsupported or no plugin matches, the drop
                 // falls through to file handling below.
-                PodcastDataObject podcastData = dragData.GetData(PodcastDataObject.DataObjectKey) as PodcastDataObject;
-                SendPodcastChannel podcastSendChannel = dragData.GetData(typeof(SendPodcastChannel)) as SendPodcastChannel;
+                PodcastDataObject podcastData = dragData?.GetData(PodcastDataObject.DataObjectKey) as PodcastDataObject;
+                SendPodcastChannel podcastSendChannel = dragData?.GetData(typeof(SendPodcastChannel)) as SendPodcastChannel;
 
                 if (podcastData != null || podcastSendChannel != null)
                 {
@@ -112,7 +112,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                             {
                                 attr = File.GetAttributes(item);
 
-                                if (attr == FileAttributes.Directory)
+                                if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
                                 {
                                     if (colList.Count == 1)
                                     {
@@ -384,9 +384,12 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                         return;
                                     }
 
-                                    if (p.ContentsType == EContentsType.Music)
+                                    // Only a music playlist is made again on this device; the
+                                    // files of a photo or video playlist go through the memory
+                                    // menu, as without the playlist service.
+                                    if (p.ContentsType == EContentsType.Music || p.ContentsType == EContentsType.Photo || p.ContentsType == EContentsType.Video)
                                     {
-                                        bool hasPlaylistPlaylistManagement = Plugin.DeviceHelper.CheckSupportApp(DeviceServiceEnum.AudioPlaylist);
+                                        bool hasPlaylistPlaylistManagement = p.ContentsType == EContentsType.Music && Plugin.DeviceHelper.CheckSupportApp(DeviceServiceEnum.AudioPlaylist);
                                         if (hasPlaylistPlaylistManagement)
                                         {
                                             System.Collections.IList sourceSelectedItems = null;

@@ -635,6 +635,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
 			ProgressbarforReadyToPlay = 0;
 			if (_Info != null)
 			{
+				_Info.DialogResult = true;
 				_Info.Close();
 				_Info = null;
 			}
@@ -809,8 +810,9 @@ namespace Evvinor.Plugin.DeviceCommonLib
 		#region BAT
 
 		/// <summary>
-		/// BATTotalCount is set from the number of input files. BATDeleteAllTest passes full paths
-		/// and deletes each one directly.
+		/// BATTotalCount is the number of delete requests: one per file for delete-all, which
+		/// passes full paths and deletes each one directly, and one per file and default folder
+		/// otherwise.
 		/// </summary>
 		public void BATDeleteTest(List<string> fileList, EMediaType type, bool IsDeleteAll)
 		{
@@ -841,6 +843,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
 					savedFolderList[i] = savedFolderList[i].Replace('/', '\\');
 				}
 			}
+			if (!IsDeleteAll)
+				BATTotalCount = oneLevelFileList.Count * savedFolderList.Length;
 
 			foreach (string path in oneLevelFileList)
 			{

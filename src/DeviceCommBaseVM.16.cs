@@ -107,7 +107,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                         string filter = string.Format("FileName Like '{0}%'", EscapeLikeValue(System.IO.Path.GetFileNameWithoutExtension(item)));
                         DataRow[] dataRow = ItemsTable.Select(filter);
 
-                        if (null != dataRow)
+                        if (dataRow.Length > 0)
                         {
                             // DB에 DRM, Name이 같은 파일이 있어서 검사.
                             if (134217728 == ((int)Plugin.PluginHost.FileFormatManager.RetrieveFileMediaType(item) & 134217728))
@@ -116,12 +116,14 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
                                 foreach (DataRow row in ItemsTable.Rows)
                                 {
+                                    // Deleted rows cannot be read, and rows with an empty path
+                                    // are skipped.
+                                    if (row.RowState == DataRowState.Deleted)
+                                        continue;
                                     _file = row["FilePath"].ToString();
 
-                                    // The scan stops at the first row with an empty path, so rows
-                                    // after it are never checked for this item.
                                     if (string.IsNullOrEmpty(_file))
-                                        break;
+                                        continue;
 
                                     // This is a substring match on the full path, and only the
                                     // first matching row is added for each item.
@@ -267,10 +269,17 @@ namespace Evvinor.Plugin.DeviceCommonLib
             }
             else if (info.Status == CallStatus.Completed)
             {
+                // Add-to-list starts one transfer per file, so it reports once, when the last one
+                // completes, and fails if any file did.
+                bool addToList = this.isAddTolist;
+                if (addToList && ++this.BATProgressCount < this.BATTotalCount)
+                    return true;
+                this.isAddTolist = false;
+
                 BATErrorCode error = BATErrorCode.Success;
                 string ProgressCount = string.Empty;
 
-                if (info.Error == CallError.None)
+                if (info.Error == CallError.None && !(addToList && this.BATSuccessCount < this.BATTotalCount))
                 {
                     error = BATErrorCode.Success;
                     this.BATStringBuilder.Append("Success - TransferToDevice\n");
@@ -294,6 +303,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
             }
             else if (info.Status == CallStatus.Cancel)
             {
+                this.isAddTolist = false;
                 this.BATStringBuilder.Append("Cancel - TransferToDevice\n");
                 EndTest(BATErrorCode.CancelOfFileTransfer, this.BATStringBuilder.ToString(), this.BATSuccessCount, this.BATTotalValidFileSize);
             }
@@ -370,7 +380,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                 else
                 {
 
-                    this.BATSuccessCount = 0;
+                    this.BATSuccessCount = this.BATProgressCount = 0;
                     this.BATTotalCount = fileList.Length;
                     // Completed callbacks are counted under this flag until BATProgressCount
                     // reaches BATTotalCount.
@@ -520,8 +530,9 @@ namespace Evvinor.Plugin.DeviceCommonLib
                     if (null != PlaylistItemMgr && PlaylistItemMgr.Count > 0) PlaylistItemMgr.Clear();
                     this.Plugin.DeviceHelper.ListPlaylist(EContentsType.CONTENTS_MUSIC, new ExecCallback(BATPlayListCallBack));
                 }));
-                // This blocks the calling thread until BATPlayListCallBack sees Completed while
-                // isFirstListPlaylist is set. The listing only runs while the event field is null.
+                // This blocks the calling thread until BATPlayListCallBack sees Completed or an
+                // error while isFirstListPlaylist is set. The listing only runs while the event
+                // field is null.
                 _waitListPlaylistEvent.WaitOne();
             }
         }
@@ -563,9 +574,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
                         name = System.IO.Path.GetFileNameWithoutExtension(info.FileInfo.Path);
                         string key = AddToPlayListTable(name, EPlaylistType.NORMAL);
-                        // The name already has its extension stripped, so a second strip only
-                        // changes dotted names. For example, "a.b" becomes "a".
-                        PlayListItemManager mgr = new PlayListItemManager(System.IO.Path.GetFileNameWithoutExtension(name));
+                        PlayListItemManager mgr = new PlayListItemManager(name);
                         PlaylistItemMgr.Add(mgr);
                         this.BATStringBuilder.Append("Create Playlist - " + name + "\n");
                         THNRLogger.Log("Create PlayList", LOG_LEVEL.INFO);
@@ -664,9 +673,17 @@ namespace Evvinor.Plugin.DeviceCommonLib
                         {
                             this.BATStringBuilder.Append("Fail - " + info.ErrorMessage + "\n");
                             EndTest(BATErrorCode.Fail, this.BATStringBuilder.ToString());
+                            isDeleteAllPlaylist = false;
                             isAddAllPlaylist = false;
                             isAddTolist = false;
                         }
+                    }
+                    else if (isFirstListPlaylist)
+                    {
+                        // A failed first listing ends it, so the waiting test is released and
+                        // goes on to its action.
+                        isFirstListPlaylist = false;
+                        _waitListPlaylistEvent.Set();
                     }
                     else
                     {

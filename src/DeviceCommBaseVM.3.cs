@@ -227,8 +227,6 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
                                     // On a device-to-device paste, the fields are copied from the
                                     // first row whose file name matches without its extension.
-                                    // This step dereferences metadata.Date, so it expects the
-                                    // earlier metadata match to have found something.
                                     if (IsDeviceToDevicePaste)
                                     {
                                         String fileName = Path.GetFileNameWithoutExtension(e.FileInfo.Path);
@@ -253,10 +251,10 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                         item["Category"] = itemMov["Category"].ToString();
                                         item["Copyright"] = itemMov["Copyright"].ToString();
                                         item["Publisher"] = itemMov["Publisher"].ToString();
-                                        item["PublishedDate"] = metadata.Date.ToString("yyyy-MM-dd");
+                                        item["PublishedDate"] = itemMov["PublishedDate"].ToString();
                                         item["ISBN"] = itemMov["ISBN"].ToString();
                                         item["ReadDate"] = itemMov["ReadDate"].ToString();
-                                        if (metadata.BookCover != null)
+                                        if (itemMov["Cover"] != DBNull.Value)
                                             item["Cover"] = itemMov["Cover"];
                                     }
                                     

@@ -259,6 +259,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
                 MediaItemFilenameNode = xmlDoc.CreateElement("Filename");
                 MediaItemFilenameNode.InnerText = Title;
 
+                MediaItem.Attributes.Append(MediaItemIDAttribute);
+                MediaItem.Attributes.Append(MediaItemTypeAttribute);
                 MediaItem.AppendChild(MediaItemPathNode);
                 MediaItem.AppendChild(MediaItemFilenameNode);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
@@ -308,10 +309,11 @@ namespace Evvinor.Plugin.DeviceCommonLib
                         pRow = ItemsTable.Rows.Find(new object[] { drv.Row["FilePath"].ToString(), drv.Row["Position"].ToString() });
                         if (pRow != null)
                         {
+                            // The row's view comes from a plain view of ItemsTable, because the
+                            // default view's sort and search filter do not follow Rows' order.
                             index = ItemsTable.Rows.IndexOf(pRow);
-                            if (ItemsTable.DefaultView[0] != null)
-                                if (index > -1)
-                                    PluginHost.ClipboardManager.SelectedItems.Add(ItemsTable.DefaultView[0].DataView[ItemsTable.Rows.IndexOf(pRow)]);
+                            if (index > -1)
+                                PluginHost.ClipboardManager.SelectedItems.Add(new DataView(ItemsTable).Cast<DataRowView>().First(v => v.Row == pRow));
                         }
                     }
                     else
@@ -673,9 +675,10 @@ namespace Evvinor.Plugin.DeviceCommonLib
                         metadata = GetEbookMetadata(str);
                         AddEBookDownloadFolderMetaList(metadata);
                         FileInfo file = new FileInfo(str);
-                        // The name is matched as written, with no wildcard added and quotes
-                        // doubled. O'Brien.epub becomes FileName Like 'O''Brien.epub'.
-                        string searchfield = string.Format("FileName Like '{0}'", file.Name.Replace("'", "''"));
+                        // The name is matched as written, with no wildcard added, and with
+                        // quotes, brackets and wildcards escaped. O'Brien.epub becomes
+                        // FileName Like 'O''Brien.epub'.
+                        string searchfield = string.Format("FileName Like '{0}'", EscapeLikeValue(file.Name));
                         DataRow[] rows = ItemsTable.Select(searchfield);
                         foreach (DataRow item in rows)
                         {
@@ -1156,8 +1159,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
                     foreach (string field in searchField)
                     {
                         // Single quotes are doubled so that a name such as O'Brien stays inside
-                        // the quoted literal.
-                        str += field + " like '%" + searchText.Replace("'", "''") + "%' OR ";
+                        // the quoted literal, and brackets and wildcards are matched as text.
+                        str += field + " like '%" + EscapeLikeValue(searchText) + "%' OR ";
                     }
                     // Drops the trailing " OR ", which is exactly four characters.
                     str = str.Substring(0, str.Length - 4);

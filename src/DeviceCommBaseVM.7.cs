@@ -47,12 +47,12 @@ namespace Evvinor.Plugin.DeviceCommonLib
                         // Whole falls back to external storage when there is no internal storage.
                         if (DevInfo_Internal == null)
                         {
-                            _addMemoryPosiotion = "in";
+                            _addMemoryPosiotion = "out_add1";
                             DevInfo_Current = DevInfo_External;
                         }
                         else
                         {
-                            _addMemoryPosiotion = "out_add1";
+                            _addMemoryPosiotion = "in";
                             DevInfo_Current = DevInfo_Internal;
                         }
                         break;

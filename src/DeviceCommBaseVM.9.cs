@@ -296,9 +296,9 @@ namespace Evvinor.Plugin.DeviceCommonLib
                         ConInfo = DevInfo_Ringtone;
                     else
                         ConInfo = GetConnectionInfo(row["Position"].ToString());
-                    // A row with no matching connection ends the whole pass, not just that row.
+                    // A row with no matching connection is skipped.
                     if (ConInfo == null)
-                        break;
+                        continue;
                     if (ConInfo.ConnectionMode == ConnectionMode.CONNECTION_MODE_USB_MSC || ConInfo.ConnectionMode == ConnectionMode.CONNECTION_MODE_WIFI)
                     {
                         // Runs synchronously at SystemIdle so table edits happen on the UI thread.
@@ -372,14 +372,13 @@ namespace Evvinor.Plugin.DeviceCommonLib
                             string PCFilePath = row["PCFilePath"].ToString();
                             string PCFileSize = row["PCFileSize"].ToString();
 
-                            // Registration needs both a cached PC path and size. FileSize is
-                            // parsed without an empty check here, so an empty value is caught by
-                            // the outer handler and ends the pass.
+                            // Registration needs both a cached PC path and size. An empty
+                            // FileSize is read as 0.
                             if (!string.IsNullOrEmpty(PCFilePath) && !string.IsNullOrEmpty(PCFileSize))
                             {
                                  DeviceMediaFileInfo fileInfo = new DeviceMediaFileInfo {
 									   DeviceSpecificID = DeviceID,
-										fileSize = ulong.Parse(row["FileSize"].ToString()),
+										fileSize = ulong.Parse(row["FileSize"].ToString() == "" ? "0" : row["FileSize"].ToString()),
 										DeviceMemType = row["Position"].ToString(),
 										DeviceFilePath = GetPrefixDeviceFilePath(row["FilePath"].ToString(), row["Position"].ToString()),
 										PCFilePath = PCFilePath,
@@ -419,9 +418,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
         }
 
         /// <summary>
-        /// Listing metadata callback. Only the internal connection maps to internal memory; every
-        /// other connection, including Internal_2, Internal_3 and ringtone, is searched as
-        /// external.
+        /// Listing metadata callback. The row is looked up under the memory code of the
+        /// callback's connection, as the listing stored it.
         /// </summary>
         private bool MetaData_Callback(CallbackInfo info)
         {
@@ -434,17 +432,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                     return false;
                 }
 
-                EMemoryType eMemoryType = EMemoryType.Internal;
-                if (Minfo.ConInfo == DevInfo_Internal)
-                {
-                    eMemoryType = EMemoryType.Internal;
-                }
-                else
-                {
-                    eMemoryType = EMemoryType.External_Add1;
-                }
-
-                string strMemoryType = GetStringMemoryType(eMemoryType);
+                string strMemoryType = GetMemoryTypeByConn(Minfo.ConInfo);
 
                 DataRow row = ItemsTable.Rows.Find(new[] { Minfo.SourcePath , strMemoryType });
 
@@ -562,8 +550,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
         }
 
         /// <summary>
-        /// The MTP path uses the "[PUOID]" form. Wi-Fi gets an empty path here even though the
-        /// string overload handles Wi-Fi.
+        /// The MTP path uses the "[PUOID]" form; Wi-Fi and MSC use the plain path, as the string
+        /// overload expects.
         /// </summary>
         private void InsertPlayListItem(DataRow row, string MemoryType, string PlayListName)
         {
@@ -572,7 +560,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
             {
                 FilePath = "[PUOID]" + row["PUOID"] + row["FilePath"];
             }
-            else if (ConMode == ConnectionMode.CONNECTION_MODE_USB_MSC)
+            else if (DeviceType == DeviceType.EVVINOR_CONN_WIFI || ConMode == ConnectionMode.CONNECTION_MODE_USB_MSC)
             {
                 FilePath = row["FilePath"].ToString();
             }
@@ -586,7 +574,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
             {
                 FilePath = "[PUOID]" + fileInfo.PUOID + fileInfo.Path;
             }
-            else if(ConMode == ConnectionMode.CONNECTION_MODE_USB_MSC)
+            else if (DeviceType == DeviceType.EVVINOR_CONN_WIFI || ConMode == ConnectionMode.CONNECTION_MODE_USB_MSC)
             {
                 FilePath = fileInfo.Path;
             }

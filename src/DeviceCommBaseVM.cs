@@ -704,7 +704,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
         /// <summary>
         /// The getter creates the table on demand only when not listing from root. In root listing
-        /// it expects the table to be set already.
+        /// it returns null until the table is set.
         /// </summary>
         public System.Data.DataTable ItemsTable
         {
@@ -715,9 +715,9 @@ namespace Evvinor.Plugin.DeviceCommonLib
                     {
                         this._itemsTable = new DataTable("DataTable1");
                     }
-                // Every read also syncs HeaderCheckEnable with the view's row count: 0 rows turn
-                // the header checkbox off, and 1 or more turn it on.
-                if (this._itemsTable.DefaultView.Count == 0)
+                // Every read also syncs HeaderCheckEnable with the view's row count: no table or
+                // 0 rows turn the header checkbox off, and 1 or more turn it on.
+                if (this._itemsTable == null || this._itemsTable.DefaultView.Count == 0)
                     HeaderCheckEnable = false;
                 else
                     HeaderCheckEnable = true;

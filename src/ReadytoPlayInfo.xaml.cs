@@ -22,15 +22,13 @@ namespace Evvinor.Plugin.DeviceCommonLib
         }
 
         /// <summary>
-        /// Every Close that reaches a subscriber reports true, overriding any value set earlier.
+        /// Reports DialogResult as it was set: true when the caller ends the popup, false after
+        /// cancel.
         /// </summary>
         public void Close()
         {
             if (CloseEvent != null)
             {
-                // Because this runs inside Close, a cancel that calls Close is also reported as
-                // true.
-                DialogResult = true;
                 CloseEvent();
             }
         }
