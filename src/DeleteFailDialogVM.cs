@@ -45,7 +45,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
         {
             get
             {
-                    return (string)checkContent;
+                    return checkContent;
             }
         }
         

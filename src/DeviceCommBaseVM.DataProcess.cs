@@ -476,7 +476,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
                     case EContentsType.CONTENTS_EBOOK:
                         row["IsListing"] = true;
-                        row["FileSize"] = (long)Minfo.FileSize;
+                        row["FileSize"] = Minfo.FileSize;
                         row["OriFileSize"] = Minfo.FileSize;
                         break;
                 }

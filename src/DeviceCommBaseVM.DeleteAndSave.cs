@@ -287,8 +287,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
         private string _deleteFileTargetPlaylistName
         {
-            get { return currentMenifestPath; }
-            set { currentMenifestPath = value; }
+            get { return _deleteFileTargetPlaylist; }
+            set { _deleteFileTargetPlaylist = value; }
         }
 
         #endregion

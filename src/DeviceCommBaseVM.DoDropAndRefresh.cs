@@ -194,13 +194,13 @@ namespace Evvinor.Plugin.DeviceCommonLib
 					// declining it cancels the drop.
 					if (SelectedItems.Count > (internalFiles.Count + internalFiles2.Count + internalFiles3.Count + externalFiles.Count))
 					{
-                        if (!((PluginBase)this.Plugin).PluginHost.EnvironVar.DoNotAskLaterDRM)
+                        if (!this.Plugin.PluginHost.EnvironVar.DoNotAskLaterDRM)
 						{
 							var dialog = new DRMFileDialog();
 
 							var Msg = string.Format(Res.MSG_DeviceDRMFileTransfer, CheckedDeviceName);
 
-							dialog.DataContext = new DRMFileDialogVM(((PluginBase)this.Plugin).PluginHost, Msg, false);
+							dialog.DataContext = new DRMFileDialogVM(this.Plugin.PluginHost, Msg, false);
 
 							EvvinorPopupFrame.Show(Application.Current.MainWindow, dialog, Res.MNU_Notice);
 
@@ -363,19 +363,19 @@ namespace Evvinor.Plugin.DeviceCommonLib
 			switch (MyContentsType)
 			{
 				case EContentsType.MUSIC:
-					defaultpath = ((PluginBase)this.Plugin).PluginHost.EnvironVar.DefaultAudioFolder;
+					defaultpath = this.Plugin.PluginHost.EnvironVar.DefaultAudioFolder;
 					break;
 				case EContentsType.IMAGE:
-					defaultpath = ((PluginBase)this.Plugin).PluginHost.EnvironVar.DefaultPhotoFolder;
+					defaultpath = this.Plugin.PluginHost.EnvironVar.DefaultPhotoFolder;
 					break;
 				case EContentsType.VIDEO:
-					defaultpath = ((PluginBase)this.Plugin).PluginHost.EnvironVar.DefaultVideoFolder;
+					defaultpath = this.Plugin.PluginHost.EnvironVar.DefaultVideoFolder;
 					break;
 				case EContentsType.EBOOK:
-					defaultpath = ((PluginBase)this.Plugin).PluginHost.EnvironVar.DefaultEbookFolder;
+					defaultpath = this.Plugin.PluginHost.EnvironVar.DefaultEbookFolder;
 					break;
 				case EContentsType.RINGTONE:
-					defaultpath = ((PluginBase)this.Plugin).PluginHost.EnvironVar.DefaultRingtoneFolder;
+					defaultpath = this.Plugin.PluginHost.EnvironVar.DefaultRingtoneFolder;
 					break;
 			}
 			return defaultpath;
@@ -526,7 +526,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                 }
 				var listRefresh = new List<DataRow>();
 				var bUIUpdate = false;
-				var currentIDTable = ((PluginBase)this.Plugin).PluginHost.DeviceMediaFileManager.GetSpecificIDTable(DeviceID);
+				var currentIDTable = this.Plugin.PluginHost.DeviceMediaFileManager.GetSpecificIDTable(DeviceID);
 				foreach (DataRow row in ItemsTable.Rows)
 				{
 					// Deleted and detached rows are skipped because reading their fields throws.
@@ -765,9 +765,9 @@ namespace Evvinor.Plugin.DeviceCommonLib
 				this.Plugin.DeviceHelper.Device.AddableConnectionEvent -= AddableConnection_Event;
 				if (UseAddMTPEvent)
 				{
-					((PluginBase)this.Plugin).PluginHost.DeviceCenter.OnDirectCreated -= DeviceCenter_OnDirectCreated;
-					((PluginBase)this.Plugin).PluginHost.DeviceCenter.OnDirectDeleted -= DeviceCenter_OnDirectDeleted;
-					((PluginBase)this.Plugin).PluginHost.DeviceCenter.OnDirectUpdated -= DeviceCenter_OnDirectUpdated;
+					this.Plugin.PluginHost.DeviceCenter.OnDirectCreated -= DeviceCenter_OnDirectCreated;
+					this.Plugin.PluginHost.DeviceCenter.OnDirectDeleted -= DeviceCenter_OnDirectDeleted;
+					this.Plugin.PluginHost.DeviceCenter.OnDirectUpdated -= DeviceCenter_OnDirectUpdated;
 				}
 				if (_waitMTPTransfer != null)
 				{
@@ -889,7 +889,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                 if (_dr.RowState == DataRowState.Deleted || _dr.RowState == DataRowState.Detached)
                     continue;
 				filePath = _dr["FilePath"].ToString();
-				EMediaType converted = ((PluginBase)this.Plugin).PluginHost.FileFormatManager.RetrieveFileMediaType(filePath);
+				EMediaType converted = this.Plugin.PluginHost.FileFormatManager.RetrieveFileMediaType(filePath);
 				if (MediaType == ConvertDetailsTypeToTypicalType(converted))
 				{
 					if (_dr["POSITION"].ToString() == GetMemoryTypeByConn(DevInfo_Current))
@@ -1050,11 +1050,11 @@ namespace Evvinor.Plugin.DeviceCommonLib
 		public void EndTest(BATErrorCode errorCode, string errorMessage)
 		{
 			ActionResponse res = new ActionResponse();
-			res.ActionID = ((PluginBase)this.Plugin).BatActionID;
+			res.ActionID = this.Plugin.BatActionID;
 			res.Parameter.ErrorCode = errorCode;
 			res.Parameter.ErrorDescription = errorMessage;
 
-			((PluginBase)this.Plugin).PluginHost.SendBATResult(res);
+			this.Plugin.PluginHost.SendBATResult(res);
 
 			IsBATTestMode = false;
 
@@ -1065,13 +1065,13 @@ namespace Evvinor.Plugin.DeviceCommonLib
 		public void EndTest(BATErrorCode errorCode, string errorMessage, int validFileCount, long totalValidFileSize)
 		{
 			ActionResponse res = new ActionResponse();
-			res.ActionID = ((PluginBase)this.Plugin).BatActionID;
+			res.ActionID = this.Plugin.BatActionID;
 			res.Parameter.ErrorCode = errorCode;
 			res.Parameter.ErrorDescription = errorMessage;
 			res.Parameter.ValidFileCount = validFileCount;
 			res.Parameter.TotalValidFileSize = totalValidFileSize;
 
-			((PluginBase)this.Plugin).PluginHost.SendBATResult(res);
+			this.Plugin.PluginHost.SendBATResult(res);
 
 			IsBATTestMode = false;
 

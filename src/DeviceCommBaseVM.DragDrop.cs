@@ -206,10 +206,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                                 this.ShowLoadingAnimation = true;
                                             }
                                             // Internal memory is preferred; external is used only
-                                            // when there is no internal connection info. The
-                                            // (object) cast makes this a reference comparison,
-                                            // bypassing any == overload on the connection type.
-                                            if ((object)DevInfo_Internal != null)
+                                            // when there is no internal connection info.
+                                            if (DevInfo_Internal != null)
                                             { this.Plugin.DeviceHelper.TransferToDevice(DevInfo_Internal, _arrDropFiles, Callback_Progress, true, newPlayListFileTitle); }
                                             else
                                             { this.Plugin.DeviceHelper.TransferToDevice(DevInfo_External, _arrDropFiles, Callback_Progress, true, newPlayListFileTitle); }
@@ -239,7 +237,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                                 // command runs, so that command executes with the
                                                 // flag already true.
                                                 _bDragAndDropContextOpened = true;
-                                                if ((object)DevInfo_Internal != null)
+                                                if (DevInfo_Internal != null)
                                                 {
                                                     this.MemorySelectCommand_File_Execute("in");
                                                 }
@@ -321,7 +319,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                         }
                                         else
                                         {
-                                            if ((object)DevInfo_Internal != null)
+                                            if (DevInfo_Internal != null)
                                             {
                                                 this.MemorySelectCommand_File_Execute("in");
                                             }
@@ -339,7 +337,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                 else if (Memorymenu.Items.Count == 1)
                                 {
                                     _bDragAndDropContextOpened = true;
-                                    if ((object)DevInfo_Internal != null)
+                                    if (DevInfo_Internal != null)
                                     {
                                         this.MemorySelectCommand_File_Execute("in");
                                     }
@@ -463,7 +461,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                             // internal memory if it has one, otherwise to its
                                             // external memory, under the root "\\". A list that is
                                             // empty starts no transfer.
-                                            if ((object)DevInfo_Internal != null)
+                                            if (DevInfo_Internal != null)
                                             {
                                                 if (armDropFileList_INT.Count > 0)
                                                 {
@@ -491,7 +489,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                             if (Memorymenu.Items.Count == 1)
                                             {
                                                 _bDragAndDropContextOpened = true;
-                                                if ((object)DevInfo_Internal != null)
+                                                if (DevInfo_Internal != null)
                                                 {
                                                     this.MemorySelectCommand_File_Execute("in");
                                                 }
@@ -514,7 +512,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
                                 if (Memorymenu.Items.Count == 1)
                                 {
                                     _bDragAndDropContextOpened = true;
-                                    if ((object)DevInfo_Internal != null)
+                                    if (DevInfo_Internal != null)
                                     {
                                         this.MemorySelectCommand_File_Execute("in");
                                     }
@@ -754,11 +752,11 @@ namespace Evvinor.Plugin.DeviceCommonLib
     {
       get
       {
-        return currentDropAction;
+        return _fileRegisterCallback;
       }
       set
       {
-        currentDropAction = value;
+        _fileRegisterCallback = value;
       }
     }
 
@@ -766,11 +764,11 @@ namespace Evvinor.Plugin.DeviceCommonLib
     {
       get
       {
-        return currentDropData;
+        return _callbackParam;
       }
       set
       {
-        currentDropData = value;
+        _callbackParam = value;
       }
     }
   }

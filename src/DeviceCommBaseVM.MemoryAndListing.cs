@@ -22,8 +22,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
         #region ContextMenu-Managed for Drag&Drop
         private ContextMenu Memorymenu
         {
-            get { return _contextMenu; }
-            set { _contextMenu = value; }
+            get { return _memorymenu; }
+            set { _memorymenu = value; }
         }
 
         /// <summary>

@@ -745,11 +745,11 @@ namespace Evvinor.Plugin.DeviceCommonLib
 		{
 			get
 			{
-				return selectedPlaylist;
+				return _playedPlaylist;
 			}
 			set
 			{
-				selectedPlaylist = value;
+				_playedPlaylist = value;
 			}
 		}
 		public virtual void InitPluginContextMenu()

@@ -919,8 +919,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
         private int CurSelectedItems
         {
-            get { return CurrentIndex; }
-            set { CurrentIndex = value; }
+            get { return _curSelectedItems; }
+            set { _curSelectedItems = value; }
         }
 
         public bool DelFilesCommand_CanExecute(object sender)

@@ -743,8 +743,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
         #region Indivisual
 
-        private ContextMenu _contextMenu;
-        private IPluginPlaylist selectedPlaylist = null;
+        private ContextMenu _memorymenu;
+        private IPluginPlaylist _playedPlaylist = null;
         ConnectionMode _connectionMode = ConnectionMode.None;
         DeviceType _deviceType = DeviceType.None;
         protected DevicePluginBase Plugin { get; set; }
@@ -759,10 +759,10 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
         #region Device Information
         
-        private int CurrentIndex = 0;
-        string currentMenifestPath = string.Empty;
-        private Action<IEnumerable<string>> currentDropAction;
-        private object currentDropData = null;
+        private int _curSelectedItems = 0;
+        string _deleteFileTargetPlaylist = string.Empty;
+        private Action<IEnumerable<string>> _fileRegisterCallback;
+        private object _callbackParam = null;
         
 
         protected IDeviceConnectionInfo DevInfo_Current { get; set; }
