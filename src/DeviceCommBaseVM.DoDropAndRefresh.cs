@@ -182,8 +182,8 @@ namespace Evvinor.Plugin.DeviceCommonLib
 					}
 					if (MyContentsType == EContentsType.RINGTONE)
 					{
-						// A ringtone row whose PlayState is 0 stops playback before it is copied.
-						if (int.Parse(drv.Row["PlayState"].ToString()) == 0)
+						// A ringtone row whose PlayState is PLAY stops playback before it is copied.
+						if (int.Parse(drv.Row["PlayState"].ToString()) == (int)EPlayState.PLAY)
 							PlayStop(false);
 					}
 				}

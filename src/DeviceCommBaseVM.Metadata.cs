@@ -48,7 +48,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
 				#region [Music]
 				if(dataType == EMediaType.Music)
 				{
-					dtRow = dataTable.Rows.Add(false, false, 2, strName, (long)callbackinfo.FileInfo.Size, strName, "", "", "", "", MemType,
+					dtRow = dataTable.Rows.Add(false, false, (int)EPlayState.Unknown, strName, (long)callbackinfo.FileInfo.Size, strName, "", "", "", "", MemType,
 						strFilePath, "", callbackinfo.FileInfo.ConInfo.VolumeInfo.ToString(), callbackinfo.FileInfo.PUOID);
 					if(callbackinfo.FileInfo.ConInfo.ConnectionMode == ConnectionMode.MTP) bSuccessMTP = true;
 					PlayStates play = PlayStates.Unknown;
@@ -116,7 +116,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
 					else
 						newModifiedTime = callbackinfo.FileInfo.ModifiedTime.ToString();
 
-					dtRow = dataTable.Rows.Add(false, false, 2, strName, "", newCreatedTime, newModifiedTime, (long)callbackinfo.FileInfo.Size, 0, 0, "",
+					dtRow = dataTable.Rows.Add(false, false, (int)EPlayState.Unknown, strName, "", newCreatedTime, newModifiedTime, (long)callbackinfo.FileInfo.Size, 0, 0, "",
 						MemType, strFilePath, "", callbackinfo.FileInfo.ConInfo.VolumeInfo.ToString(), callbackinfo.FileInfo.PUOID, DBNull.Value, "", newModifiedTime);
 					#endregion
 
@@ -167,7 +167,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
 				#region [Music]
 				if(dataType == EMediaType.Music)
 				{
-					dtRow = dataTable.Rows.Add(false, false, 2, strName, (long)callbackinfo.FileInfo.Size, strName, "", "", "", "", MemType,
+					dtRow = dataTable.Rows.Add(false, false, (int)EPlayState.Unknown, strName, (long)callbackinfo.FileInfo.Size, strName, "", "", "", "", MemType,
 						strFilePath, "", callbackinfo.FileInfo.ConInfo.VolumeInfo.ToString(), "");
 					PlayStates play = PlayStates.Unknown;
 
@@ -194,7 +194,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
 				}
 				else if(dataType == EMediaType.Movie)
 				{
-					dtRow = dataTable.Rows.Add(false, false, 2, strName, "", callbackinfo.FileInfo.CreatedTime.ToString(), callbackinfo.FileInfo.ModifiedTime.ToString(), (long)callbackinfo.FileInfo.Size, 0, 0, "",
+					dtRow = dataTable.Rows.Add(false, false, (int)EPlayState.Unknown, strName, "", callbackinfo.FileInfo.CreatedTime.ToString(), callbackinfo.FileInfo.ModifiedTime.ToString(), (long)callbackinfo.FileInfo.Size, 0, 0, "",
 						MemType, strFilePath, "", callbackinfo.FileInfo.ConInfo.VolumeInfo.ToString(), "", DBNull.Value, "", callbackinfo.FileInfo.ModifiedTime.ToString());
 				}
 				else if(dataType == EMediaType.ePub)

@@ -577,14 +577,12 @@ namespace Evvinor.Plugin.DeviceCommonLib
 
         protected string GetFilePath(DataRowView item)
         {
-            string filePath = item.Row["FilePath"] as string;
-            return filePath;
+            return item.Row["FilePath"] as string;
         }
 
         protected string GetFilePath(DataRow item)
         {
-            string filePath = item["FilePath"] as string;
-            return filePath;
+            return item["FilePath"] as string;
         }
 
         /// <summary>
