@@ -970,7 +970,7 @@ namespace Evvinor.Plugin.DeviceCommonLib
         /// Root listing fills the given result table rather than ItemsTable. It takes no lock and
         /// applies no per-type filter.
         /// </summary>
-        public void DataProcessThreadForRootListing(object objParam1, object objParam2, EMediaType objParam3)
+        public void DataProcessThreadForRootListing(object objParam1, object objParam2, EMediaType mediaType)
         {
             if (_itemsTable == null)
             {
@@ -980,7 +980,6 @@ namespace Evvinor.Plugin.DeviceCommonLib
             {
                 if (Plugin.IsDispose) return;
                 DataTable resultDataTable = objParam1 as DataTable;
-                EMediaType mediaType = objParam3;
                 CallbackInfo callbackinfo = objParam2 as CallbackInfo;
                 string MemType = string.Empty, strName = string.Empty, strFilePath = string.Empty;
                 if (!MakePartialDataRowFromCallback(callbackinfo, ref mediaType, ref MemType, ref strName, ref strFilePath))
